@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Web.Http.Filters;
+using System.Web.Http;
+using ZalvaZo.Common;
+using ZalvaZo.Common.Variables;
+using ZalvaZo.Cloud.Protocol;
+
+namespace CardProduction.PrintingServer
+{
+    public class CORSAttribute : ActionFilterAttribute
+    {
+        public override void OnActionExecuting(System.Web.Http.Controllers.HttpActionContext actionContext)
+        {
+            var request = actionContext.Request;
+
+            if (!request.Headers.Contains("Origin"))
+            {
+                return; //not CORS request
+            }
+
+            var origin = request.Headers.GetValues("Origin")?.SingleOrDefault();
+
+            if (request.Method.Method == "OPTIONS" && origin != null)
+            {
+                var response = new HttpResponseMessage();
+                response.Headers.Add("Access-Control-Allow-Origin", origin);
+
+                var requestMethod = request.Headers.GetValues("Access-Control-Request-Method")?.SingleOrDefault();
+
+                if (requestMethod != null)
+                {
+                    response.Headers.Add("Access-Control-Allow-Methods", requestMethod);
+                }
+
+                var requestHeaders = request.Headers.GetValues("Access-Control-Request-Headers")?.SingleOrDefault();
+
+                if (requestHeaders != null)
+                {
+                    response.Headers.Add("Access-Control-Allow-Headers", requestHeaders);
+                }
+
+                actionContext.Response = response;
+            }
+
+            base.OnActionExecuting(actionContext);
+        }
+
+        public override void OnActionExecuted(HttpActionExecutedContext actionContext)
+        {
+            if (actionContext.Exception != null && actionContext.Response == null)
+            {
+                var request = actionContext.Request;
+                var err = actionContext.Exception.ToErrorDTO();
+                var response = request.CreateResponse(HttpStatusCode.InternalServerError, err);
+                actionContext.Response = response;
+            }
+
+            this.HandleRequestWithOrigin(actionContext);
+            base.OnActionExecuted(actionContext);
+        }
+
+
+        /// <summary>
+        /// Handle request Origin
+        /// </summary>
+        /// <param name="context">Request context</param>
+        private void HandleRequestWithOrigin(HttpActionExecutedContext context)
+        {
+            var request = context.Request;
+
+            if (!request.Headers.Contains("Origin"))
+            {
+                return;
+            }
+
+            var headerOrigin = request.Headers.GetValues("Origin").FirstOrDefault();
+            if (string.IsNullOrEmpty(headerOrigin))
+                return;
+
+            var response = context.Response;
+
+            if (response == null)
+                return;
+
+            response.Headers.Add("Access-Control-Allow-Origin", headerOrigin);
+        }
+    }
+}

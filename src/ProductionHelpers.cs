@@ -1,0 +1,13 @@
+#region Using Directives
+
+
+#endregion
+
+namespace CardProduction
+{
+    /// <summary>
+    /// Returns true when the key was handled.
+    /// </summary>
+    public delegate bool ShortcutEventHandler(System.Windows.Forms.Keys key);
+
+}
