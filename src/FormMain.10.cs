@@ -3,29 +3,21 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Data;
 using BLM;
-using BLM.CardDesign;
 using System.IO;
 using Plugins.Common;
-using CardProduction.UI;
 using AForge.Imaging;
 using System.Linq;
 using UI.Common;
 using System.Drawing;
 using System.Transactions;
-using ZalvaZo.UI.Common;
 using System.Drawing.Printing;
 using System.Media;
-using BLM.Cards;
 using BL;
 using ZalvaZo.Common;
 using CardPrinter;
-using EM.Services;
-using StyleKind = BLM.CardDesign.StyleKind;
 using Resource = Plugins.Common.Properties.Resources;
 using DesignerControls;
 using ZalvaZo.Cloud.BL;
-using CardPrinter.Controls;
-using CheckAccessHelper = BL.CheckAccessHelper;
 
 namespace CardProduction
 {

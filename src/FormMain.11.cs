@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using BLM;
 
 using Common;
-using Common.Enums;
+using static Common.Enums;
 
 using DesignerControls;
 

@@ -1,32 +1,20 @@
 #region using
 
-using AForge.Video.DirectShow;
 using Common;
 using Common.DB;
-using Common.Enums;
+using static Common.Enums;
 using Common.Licensing;
-using ZalvaZo.Cloud.AppCenter;
 using ZalvaZo.Cloud.BL;
-using ZalvaZo.Cloud.BL.Products;
-using ZalvaZo.Cloud.Protocol.Community;
 using ZalvaZo.Common;
-using ZalvaZo.UI.Common;
-using ZalvaZo.UI.Common.Drawing;
 using DesignerControls;
-using GridHelper;
 using GridViewExtensions;
 using log4net.Core;
 using Plugins;
 using Plugins.Common;
 using Plugins.EM;
 using Plugins.EM.Plugin;
-using Plugins.Preloaded.Base;
 using ProductionPrintLog;
 // ReSharper disable SuspiciousTypeConversion.Global
-using ProductionPrintLog.ProductionPrintLog;
-using RunTimeControls.Labels;
-using RunTimeControls.PictureBoxes;
-using RunTimeControls.TextBoxes;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -52,120 +40,27 @@ using BLM.AppXml;
 using BLM.Mifare;
 using CardProduction.Devices;
 using CardProduction.Properties;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Debug;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Errors;
-using DataExporter;
-using Utils;
-using DataGrid = RunTimeControls.DataGridTypes.DataGrid;
-using DataGridViewCheckBoxColumn = RunTimeControls.DataGridTypes.DataGridViewCheckBoxColumn;
-using DataGridViewComboBoxColumn = RunTimeControls.DataGridTypes.DataGridViewComboBoxColumn;
-using DataGridViewImageColumn = RunTimeControls.DataGridTypes.DataGridViewImageColumn;
-using DataGridViewTextBoxColumn = RunTimeControls.DataGridTypes.DataGridViewTextBoxColumn;
 using Timer = System.Windows.Forms.Timer;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Helpers;
 
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.PDCommands;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.PDCommandManagers;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.UserConfiguration;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.UserDesignConfiguration;
-using ZalvaZo.UI.Common.Utils;
-using ProductionPrintLog.DataCache;
-using ZalvaZo.Cloud.ASCOM;
-using ZalvaZo.Cloud.ASCOM.Processor;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Forms;
 using Plugin.FactorySolution;
 using Castle.Windsor;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Transactions;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Common;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine;
 using PluginContracts;
-using BL.Plugins;
-using Mifare.Infra;
-using Mifare.Infra.UserRolesConfigurations.File;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.Converters;
 
 using Help = System.Windows.Forms.Help;
 using System.Windows.Forms.VisualStyles;
 using System.Drawing.Drawing2D;
-using GridViewExtensions.Mifare;
-using Mifare;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Plugins.Mifare;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Managers;
 using UI.Common;
 using ZalvaZo.Cloud.Protocol;
-using BL.BadgeDesigner;
 using System.Text;
-using ProductionPrintLog.Logging.Base;
-using ProductionPrintLog.Print;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Gui.Infra;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Common.Infra;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.Infra;
-using CardProduction.Definitions;
-using Utils.SimpleJson;
 using System.Web.Http.Controllers;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.ProjectLibraries;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.RolesDataSource;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.ProjectLibraries.Entities;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.Projects;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.BadgeAssociations;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Incubator;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.Connectivity;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations.SlotsColumns;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.UserRolesConfigurations;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.Controller;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.Db;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Controls;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.UpdateController;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Gui;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers.Interface;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers.BackgroundControllers.Interface;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers.Interface.PanelsControllers;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.ThresholdsConnectors;
 
-using Mifare.Infra.Managers;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers.Editors;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Plugins.Mifare.Guards;
-using BLM.VendingMachine;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.VendingMachine.MessagePerformers.Processors;
-using DesignerServices.Utils;
 using System.Media;
 
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.DataServices;
-using Mifare.DesignServices;
-using Mifare.Backup;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Backup;
 using Castle.Windsor.Installer;
-using Mifare.Security.PrivacyPolicy;
-using Mifare.Security.JWT;
-using Mifare.Cloud.Delegations;
-using Mifare.Vending.VendingUI;
 using ThreadState = System.Threading.ThreadState;
 using ParameterizedThreadStart = System.Threading.ParameterizedThreadStart;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.AccessPoints;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.PluginsInt;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Controls.PrivilegesEditor;
-using BL.ExportImport;
 
-using Mifare.Requests;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.Groups;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.DevicesAccess;
-using Mifare.Preloaded.Cloud;
-using Mifare.Preloaded;
-using Mifare.Preloaded.Users;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.CastleWindsor.ViewModel;
-using Mifare.Preloaded.Cloud.TableUpdater;
-using Gui.CastleWindsor.Module.Api.DIProvider;
 
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.RemoteAccess.Api;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.RemoteAccess.Api.Operations;
-using ZalvaZo.CardDesigner.CardsPlugins.Mifare.GUI.CastleWindsor.UserManagement;
-using Mifare.Preloaded.Cloud.Utils;
-using Mifare.Preloaded.Cloud.ChangeRegistry;
-using Mifare.UI.Preloaded.Cloud.TableDownloader;
-using Mifare.Preloaded.Utils;
-using UI.Common.Forms;
 
 #endregion using
 
@@ -1016,7 +911,7 @@ namespace CardProduction
                     if (projConnSettings != null)
                     {
                         toolStripComboBoxPagingMode.Visible = projConnSettings.AllowChangingPagingMode;
-                        pagingMode = projConnSettings.EnablePaging ? PagingMode.Yes : PagingMode.No;
+                        pagingMode = projConnSettings.EnablePaging ? PagingMode.Enable : PagingMode.Disable;
                         UpdatePagingModeUI();
                         pageSize = projConnSettings.DefaultPageSize;
                         UpdatePageSizeUI();

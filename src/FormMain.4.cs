@@ -1,7 +1,6 @@
 namespace CardProduction
 {
     using ZalvaZo.Common;
-    using ZalvaZo.UI.Common;
     using DataImportExport;
     using DataImportExport.Connections;
     using DataImportExport.Formats;
@@ -20,11 +19,11 @@ namespace CardProduction
     using System.Linq;
     using System.Windows.Forms;
     using Common;
-    using Common.Enums;
-    using Common.Interfaces;
+    using static Common.Enums;
     using Common.Project;
     using Common.UI;
     using Plugins.Common;
+    using UI.Common;
     public sealed partial class FormMain : Form, IProductionProject, IPluginHost, IPrintReport, ICardProductionApp
     {
         private void UpdatePageSizeUI()

@@ -9,7 +9,7 @@ using System.Text;
 using System.Windows.Forms;
 using BLM;
 using Common;
-using Common.Enums;
+using static Common.Enums;
 using DesignerControls;
 using Plugins.Common;
 using RunTimeControls;

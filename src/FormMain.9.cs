@@ -3,27 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using BL;
 using CardPrinter;
-using BLM.AppParams;
-using BLM.AppParams.XmlHandlers;
-using Common.Tracking;
 using System.Windows.Forms;
 using System.IO;
 using System.Xml.Serialization;
 using Common;
-using Common.Prints;
 using UI.Common;
-using BLM.GridFilter;
-using ZalvaZo.Common.ExceptionHandling;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using Plugins.Common;
 using Plugins;
-using DesignerControls.CustomControls;
-using BLM.SelectPrinter;
-using BLM.Image;
-using FargoNetAPI;
-using BLM.API.FargoNet;
 
 namespace CardProduction
 {

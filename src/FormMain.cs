@@ -1,16 +1,12 @@
 using AForge.Imaging;
 using BL;
 using BLM;
-using CachingCloudLayer;
 using Common;
-using Common.Enums;
-using Common.HelperClasses;
+using static Common.Enums;
 using Common.Licensing;
 using Common.Project;
-using Common.Project.Assembly;
 using CardPrinter.Preview;
 using CardProduction.Properties;
-using CloudLayer;
 using ZalvaZo.Cloud.BL;
 using ZalvaZo.Common;
 using DataGridViewEx;
@@ -18,12 +14,10 @@ using DataImportExport;
 using DesignerControls;
 using GridViewExtensions;
 using log4net;
-using ZalvaZo.UI.Common;
 using Plugins.Common;
 using ProductionPrintLog;
 using CardPrinter;
 using RunTimeControls;
-using RunTimeControls.Properties;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -36,7 +30,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using CardProduction.PrintingServer;
-using ZalvaZo.Cloud.Protocol.Controller;
 namespace CardProduction
 {
     public sealed partial class FormMain : Form, IProductionProject, IPluginHost, IPrintReport, UI.Common.ICardProductionApp
@@ -367,7 +360,7 @@ namespace CardProduction
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemSelectNumberOfRecords;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemSelectAllTillLast;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemShowPrintStatus;
-        private DataGridViewEx dataGridView;
+        private DataGridViewEx.DataGridViewEx dataGridView;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemShowPrintSummary;
         private System.Windows.Forms.NotifyIcon notifyIcon;
         private System.Windows.Forms.ContextMenuStrip notifyIconContextMenuStrip;
@@ -385,11 +378,6 @@ namespace CardProduction
         public event EventHandler PrintFailed;
 
         public event EventHandler PrintEnd;
-
-        private System.Windows.Forms.CurrencyManager GridCurrencyManager
-        {
-            get { return (System.Windows.Forms.CurrencyManager)dataGridView.BindingContext[dataGridView.DataSource, dataGridView.DataMember]; }
-        }
 
         #region Methods
 

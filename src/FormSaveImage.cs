@@ -14,9 +14,8 @@ namespace CardProduction
     using Microsoft.Win32.SafeHandles;
     using AForge.Imaging.Filters;
     using Common;
-    using Common.Enums;
+    using static Common.Enums;
     using BLM;
-    using Plugins.PluginRegistry;
     using TwainGui;
     using UI.Common;
 
@@ -584,7 +583,7 @@ namespace CardProduction
             {
                 UIHelpers.MessageBox(
                    this,
-                   "Save", "Failed to save image. Error is: " + exc.Message, MessageBoxIcon.Hand);
+                   "Failed to save image. Error is: " + exc.Message, "Save", MessageBoxIcon.Hand);
 
             }
         }

@@ -298,7 +298,7 @@ namespace CardProduction
 
             catch (Exception ex)
             {
-                UIHelpers.MessageBox(this, "Save", "Failed to save image. Error is: " + ex.Message, MessageBoxIcon.Error);
+                UIHelpers.MessageBox(this, "Failed to save image. Error is: " + ex.Message, "Save", MessageBoxIcon.Error);
             }
         }
 

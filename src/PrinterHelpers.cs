@@ -149,7 +149,7 @@ namespace CardProduction
                         hDevMode = dialog.PrinterSettings.GetHdevmode();
                         SavePrinterSettings(dialog.PrinterSettings.PrinterName, hDevMode);
                     }
-                    catch (UnauthorizedAccessException ex) {
+                    catch (Exception ex) when (ex is UnauthorizedAccessException || ex is NotImplementedException) {
                         log.Error("PrinterHelpers.SavePrinterSettings failed with error: " + ex.ToString());
                     }
                     return dialog.PrinterSettings;

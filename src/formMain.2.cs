@@ -8,15 +8,12 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using BLM;
 using Common;
-using Common.Helpers;
-using DataExporter;
 using DesignerControls;
 using log4net;
 using Plugins.Common;
 using RunTimeControls;
 using UI.Common;
 using Fargo.PrinterSDK;
-using CardProduction.Utils.Helpers;
 
 namespace CardProduction
 {
@@ -552,12 +549,13 @@ namespace CardProduction
 			printSettingsDialog.MultiDesignProject = multiDesignProject;
 			printSettingsDialog.AllowChangeProject = isMultiDesignProject && !printState.IsExternalProject;
 
-			// Preview turns off the Inet and EM plugs but leaves the Mifare and NFC flags unset
-			// here.
+			// Preview turns off every encoder plug.
 			if (printState.IsPrintPreview)
 			{
 				printSettingsDialog.InetPlugEnabled = false;
 				printSettingsDialog.EMPlugEnabled = false;
+				printSettingsDialog.MifarePlugEnabled = false;
+				printSettingsDialog.NFCPlugEnabled = false;
 			}
 			else
 			{

@@ -4,13 +4,13 @@ using System.Drawing.Imaging;
 
 namespace CardProduction.PrintingServer
 {
-    public class ImageHelpers
+    public static class ImageHelpers
     {
-        public static byte[] GetImageBytes(Image image)
+        public static byte[] GetImageBytes(this Image image)
         {
             MemoryStream ms = new MemoryStream();
             image.Save(ms, ImageFormat.Jpeg);
-            var res = ms.GetBuffer();
+            var res = ms.ToArray();
             return res;
         }
     }

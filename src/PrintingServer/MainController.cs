@@ -9,7 +9,6 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using ZalvaZo.Common;
 using ZalvaZo.Common.Variables;
-using ZalvaZo.Common.Dto;
 using ZalvaZo.Cloud.Protocol;
 using System.Windows.Forms;
 using System.Threading;
@@ -113,9 +112,7 @@ namespace CardProduction.PrintingServer
                 {
                     bitmap = (Bitmap)bitmap.Clone();
 
-                    var converter = new System.Drawing.ImageConverter();
-
-                    var imageBytes = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                    var imageBytes = bitmap.GetImageBytes();
 
                     var memStream = new System.IO.MemoryStream(imageBytes);
 
@@ -145,9 +142,7 @@ namespace CardProduction.PrintingServer
                 {
                     bitmap = (Bitmap)bitmap.Clone();
 
-                    var converter = new System.Drawing.ImageConverter();
-
-                    var imageBytes = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                    var imageBytes = bitmap.GetImageBytes();
 
                     var base64String = Convert.ToBase64String(imageBytes);
 

@@ -1,4 +1,3 @@
-using ZalvaZo.UI.Common;
 using ZalvaZo.Cloud.BL;
 using ZalvaZo.Cloud.Protocol;
 using System;
@@ -6,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using CardProduction.Properties;
-using CardProduction.UI.Common;
+using UI.Common;
 using System.Diagnostics;
 using System.Windows.Forms;
 using ZalvaZo.Common;
@@ -15,7 +14,6 @@ using System.IO;
 using ZalvaZo.Common.Logging;
 using System.Threading;
 using System.Drawing;
-using CameraSDK;
 using System.Drawing.Imaging;
 using ZalvaZo.Common.Extensions;
 using System.Web.Http;
@@ -28,7 +26,6 @@ using Microsoft.Win32;
 using BLM;
 using CardPrinter;
 using BL;
-using DataExporter;
 
 
 namespace CardProduction.PrintingServer
@@ -85,9 +82,9 @@ namespace CardProduction.PrintingServer
                     MaxReceivedMessageSize = int.MaxValue
                 };
 
-            // Any URL of one or two segments maps here: the first names the action, Main when
-            // absent, and the second is an optional id.
-            config.Routes.MapHttpRoute("API\u00A0Default", "{action}/{id}", new { action = "Main", id = RouteParameter.Optional });
+            // Any URL of up to two segments maps to MainController: the first names the action,
+            // Main when absent, and the second is an optional id.
+            config.Routes.MapHttpRoute("API\u00A0Default", "{action}/{id}", new { controller = "Main", action = "Main", id = RouteParameter.Optional });
 
             config.Filters.Add(new CloudExceptionFilterAttribute());
 
