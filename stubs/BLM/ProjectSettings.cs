@@ -176,7 +176,7 @@ namespace BLM
 
         public Setting<bool> AllowChangeColumnOrder => S(nameof(AllowChangeColumnOrder), true);
         public Setting<string[]> ColumnsOrder => S<string[]>(nameof(ColumnsOrder));
-        public Setting<string> FieldConfirmationErrorMessage => S(nameof(FieldConfirmationErrorMessage), "The value does not match its confirmation.");
+        public Setting<string> FieldConfirmationErrorMessage => S<string>(nameof(FieldConfirmationErrorMessage));
         public Setting<string> WorkspaceDirectory => S<string>(nameof(WorkspaceDirectory));
 
         public Setting<bool?> ExportPictures => S<bool?>(nameof(ExportPictures));

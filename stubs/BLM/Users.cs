@@ -92,7 +92,8 @@ namespace BLM
         /// <summary>The signed-in user; null when nobody is.</summary>
         public UserDetails User { get; private set; }
 
-        public bool IsLoggedIn => User != null;
+        /// <summary>Whether the user may work: someone signed in, or no sign-in is configured.</summary>
+        public bool IsLoggedIn => User != null || GlobalConfiguration.Instance.LogonWays == LogonWays.None;
 
         private static IEnumerable<string[]> Users()
         {

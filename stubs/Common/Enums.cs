@@ -81,9 +81,9 @@ namespace Common
 
         public enum ImageColumnType
         {
-            FilePath = 0,
+            Binary = 0,
+            FilePath = 1,
             FileName = FilePath,
-            Binary = 1,
         }
 
         public enum PrintImageOptions
