@@ -31,7 +31,7 @@ namespace UI.Common
             timer.Tick += (s, e) =>
             {
                 timer.Dispose();
-                Close();
+                Dispose();
             };
             timer.Start();
         }
