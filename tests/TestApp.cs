@@ -83,5 +83,77 @@ namespace CardProduction.Tests
             form.Dispose();
             Pump(() => false, 100);
         }
+
+        /// <summary>A fresh copy of tests/Sample (the sample project, its database and photos) in a folder of its own.</summary>
+        public static string CopySample()
+        {
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample");
+            string dir = Path.Combine(Path.GetTempPath(), "CardProductionSample-" + Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(dir, file.Substring(source.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// Starts the main window and opens a copy of the sample project as File > Open does, in
+        /// the copy's folder (the project's paths are relative to it); waits for its records.
+        /// </summary>
+        public static FormMain OpenSample(out string dir, string project = "people.cdp")
+        {
+            dir = CopySample();
+            Directory.SetCurrentDirectory(dir);
+            FormMain form = Start();
+            Assert.True(form.LoadSingleProject(Path.Combine(dir, project), false, null, false));
+            WaitForRecords(form);
+            return form;
+        }
+
+        /// <summary>Waits until the records are loaded into the grid.</summary>
+        public static void WaitForRecords(FormMain form)
+        {
+            Assert.True(Pump(() => Records(form) != null && Records(form).Rows.Count > 0 && Grid(form).Rows.Count >= Records(form).DefaultView.Count));
+            Pump(() => false, 200);
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+                if (field != null) return (T)field.GetValue(owner);
+            }
+            throw new ArgumentException("No field " + name);
+        }
+
+        /// <summary>Clicks one of the main window's menu or toolbar items, by its field name.</summary>
+        public static void Click(FormMain form, string item)
+        {
+            Field<ToolStripItem>(form, item).PerformClick();
+            Pump(() => false, 100);
+        }
+
+        public static DataGridView Grid(FormMain form) => Field<DataGridView>(form, "dataGridView");
+
+        public static System.Data.DataTable Records(FormMain form) => Field<System.Data.DataTable>(form, "dtRecords");
+
+        /// <summary>Runs a query on the sample copy's database file, as another program would see it.</summary>
+        public static System.Data.DataTable Query(string dir, string sql)
+        {
+            var factory = System.Data.Common.DbProviderFactories.GetFactory("Mono.Data.Sqlite");
+            using (var connection = factory.CreateConnection())
+            {
+                connection.ConnectionString = "Data Source=" + Path.Combine(dir, "people.db");
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = sql;
+                var table = new System.Data.DataTable();
+                table.Load(command.ExecuteReader());
+                return table;
+            }
+        }
     }
 }
