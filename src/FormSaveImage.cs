@@ -177,6 +177,7 @@ namespace CardProduction
                             var bytes = File.ReadAllBytes(imagePath);
                             var mem = new MemoryStream();
                             mem.Write(bytes, 0, bytes.Length);
+                            mem.Position = 0;
                             var img = new Bitmap(mem);
                             // The decoded bitmap reaches the UI thread through ReportProgress, and
                             // the UI thread takes ownership of it in BindImage.
@@ -525,10 +526,9 @@ namespace CardProduction
         {
             if (pictureBox.Image != null)
             {
-                // The ratio is read from InitialImage, not Image, and is shown as height per unit
-                // width.
+                // The ratio is shown as height per unit width.
                 lblImageRatio.Text = String.Format("Image Ratio: w=1 h={0:0.000}",
-                    pictureBox.InitialImage.Height * 1.0 / pictureBox.InitialImage.Width);
+                    pictureBox.Image.Height * 1.0 / pictureBox.Image.Width);
             }
             else
             {

@@ -45,6 +45,8 @@ namespace CardProduction
                 UI.Common.FormSplash2.Open();
                 FormMain form = new FormMain();
                 form.Init();
+                if (options.EnableAutomationServer)
+                    AutomationServer.Start(form, options.ServerName, options.ServerPort);
                 // In print server mode the form is set up but never shown; Application.Run() pumps
                 // messages until Application.Exit is called.
                 if (PrintServerMode)

@@ -91,7 +91,6 @@ namespace UI.Common
             {
                 var d = (Point)handle.Tag;
                 handle.Location = new Point(b.Left + (d.X + 1) * b.Width / 2 - HandleSize / 2, b.Top + (d.Y + 1) * b.Height / 2 - HandleSize / 2);
-                handle.Visible = true;
                 handle.BringToFront();
             }
         }
