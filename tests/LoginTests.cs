@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BLM;
+using UI.Common;
+using Xunit;
+
+namespace CardProduction.Tests
+{
+    /// <summary>Sign-in at start (logon ways, user rights), auto-open of the last project, and the plug-ins.</summary>
+    public class LoginTests
+    {
+        private static readonly string Plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
+
+        /// <summary>
+        /// Puts GlobalConfiguration.xml, users.txt and, if asked, the stand-in plug-ins next to the
+        /// program for one test; Dispose removes them and signs the user out.
+        /// </summary>
+        private sealed class Configuration : IDisposable
+        {
+            public Configuration(string settings, bool plugins = false)
+            {
+                File.WriteAllText(GlobalConfiguration.FilePath, "<GlobalConfiguration>" + settings + "</GlobalConfiguration>");
+                File.WriteAllLines(LoginService.UsersFilePath, new[] { "anna|secret|Admin", "bob|pw|EditRecords", Environment.UserName + "||ExportData" });
+                GlobalConfiguration.Reload();
+                if (plugins)
+                {
+                    Directory.CreateDirectory(Plugins);
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandIn", "CardProduction.StandInPlugins.dll"), Path.Combine(Plugins, "StandIn.dll"));
+                }
+            }
+
+            public void Dispose()
+            {
+                File.Delete(GlobalConfiguration.FilePath);
+                File.Delete(LoginService.UsersFilePath);
+                if (Directory.Exists(Plugins)) Directory.Delete(Plugins, true);
+                GlobalConfiguration.Reload();
+                LoginService.Instance.Logout();
+            }
+        }
+
+        /// <summary>Types each name and password in turn into the login window and clicks its OK.</summary>
+        private static Timer SignIn(params string[] namesAndPasswords)
+        {
+            var queue = new Queue<string>(namesAndPasswords);
+            var timer = new Timer { Interval = 150 };
+            timer.Tick += (s, e) =>
+            {
+                if (!(Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal) is FormLogin login) || queue.Count == 0) return;
+                TextBox[] boxes = login.Controls.OfType<TextBox>().ToArray();
+                boxes[0].Text = queue.Dequeue();
+                boxes[1].Text = queue.Dequeue();
+                login.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            };
+            timer.Start();
+            return timer;
+        }
+
+        private static bool Enabled(FormMain form, string item) => TestApp.Field<ToolStripItem>(form, item).Enabled;
+
+        [Fact]
+        public void InternalLogonRefusesAWrongPasswordAndEnablesTheMenusByTheUsersRights()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("<LogonWays>Internal</LogonWays>"))
+                using (var boxes = new DialogWatcher(f => f is FormLogin ? (DialogResult?)null : DialogResult.OK))
+                using (SignIn("bob", "wrong", "bob", "pw"))
+                {
+                    FormMain form = TestApp.OpenSample(out _);
+                    try
+                    {
+                        Assert.Equal(new[] { "Login: Wrong user name or password." }, boxes.Texts);
+                        Assert.Equal("bob", LoginService.Instance.User.LoginName);
+                        Assert.Equal("bob", Properties.Settings.Default.userName);
+                        Assert.False(Enabled(form, "printToolStripMenuItem"));
+                        Assert.False(Enabled(form, "menuItemFastPrint"));
+                        Assert.False(Enabled(form, "bindingNavigatorAddNewItem"));
+                        Assert.False(Enabled(form, "toolStripButtonLoadImage"));
+                        Assert.False(TestApp.Grid(form).ReadOnly);
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void ACancelledOrImpossibleSignInEndsTheProgram()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("<LogonWays>Internal</LogonWays>"))
+                using (var boxes = new DialogWatcher(DialogResult.Cancel))
+                {
+                    Assert.True(TestApp.Start().IsDisposed);
+                    Assert.Equal(new[] { "Login" }, boxes.Texts);
+                }
+                using (new Configuration("<LogonWays>External</LogonWays>"))
+                using (var boxes = new DialogWatcher())
+                {
+                    Assert.True(TestApp.Start().IsDisposed);
+                    Assert.Equal(new[] { "Login: Application is configured to use external login system but no login plugin was found" }, boxes.Texts);
+                }
+            });
+        }
+
+        [Fact]
+        public void ExternalLogonSignsInTheUserTheLoginPluginReturns()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("<LogonWays>External</LogonWays>", true))
+                {
+                    FormMain form = TestApp.Start();
+                    try
+                    {
+                        Assert.True(form.Visible);
+                        Assert.Equal(Environment.UserName, LoginService.Instance.User.LoginName);
+                        Assert.True(LoginService.Instance.User.CanExportData);
+                        Assert.False(LoginService.Instance.User.CanPrint);
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void AutoOpenLastProjectOpensTheLastProjectAtStart()
+        {
+            TestApp.Run(() =>
+            {
+                TestApp.Close(TestApp.OpenSample(out string dir));
+                using (new Configuration("<AutoOpenLastProject>true</AutoOpenLastProject>"))
+                {
+                    FormMain form = TestApp.Start();
+                    try
+                    {
+                        TestApp.WaitForRecords(form);
+                        Assert.Equal(Path.Combine(dir, "people.cdp"), TestApp.Field<string>(form, "currentProjectPath"));
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void TheDatabasePluginNarrowsTheProjectsRecords()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("", true))
+                {
+                    File.WriteAllText(Path.Combine(Plugins, "DatabasePlugin.xml"), "<DatabasePlugin><Filter>Kind = 'Staff'</Filter></DatabasePlugin>");
+                    FormMain form = TestApp.OpenSample(out _);
+                    try
+                    {
+                        Assert.Equal(new[] { "Dana", "Noa" }, TestApp.Records(form).Rows.Cast<System.Data.DataRow>().Select(r => r["FirstName"]));
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void TheSmartCardPluginEncodesEachPrintedCard()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("", true))
+                using (new DialogWatcher())
+                {
+                    string dir = TestApp.CopySample();
+                    string project = Path.Combine(dir, "people.cdp");
+                    File.WriteAllText(project, File.ReadAllText(project).Replace("</FrontPanel>",
+                        "<Control type=\"DesignerControls.SmartCardControl\"><PluginName>StandInSmartCardPlugin</PluginName><PluginData>FirstName,LastName</PluginData></Control></FrontPanel>"));
+                    Directory.SetCurrentDirectory(dir);
+                    FormMain form = TestApp.Start();
+                    try
+                    {
+                        Assert.True(form.LoadSingleProject(project, false, null, false));
+                        TestApp.WaitForRecords(form);
+                        TestApp.Click(form, "menuItemFastPrint");
+                        ListBox progress = TestApp.Field<ListBox>(TestApp.Field<Form>(form, "printStatusWindow"), "listProgress");
+                        Assert.True(TestApp.Pump(() => progress.Items.Contains("Smart card encoding completed successfully")));
+                        Assert.Contains("Smart card encoded on CardPrinter: LastName = Cohen", progress.Items.Cast<string>());
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+    }
+}
