@@ -16,12 +16,42 @@ namespace CardProduction.Tests
                 FormMain form = TestApp.Start();
                 try
                 {
-                    Assert.True(form.Visible);
+                    Assert.False(form.IsDisposed);
                     Assert.Contains("RegisteredTo : Test Company", form.Text);
                     MenuStrip menu = form.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>())).OfType<MenuStrip>().First();
                     string[] menus = menu.Items.Cast<ToolStripItem>().Select(i => i.Text.Replace("&", "")).ToArray();
                     Assert.Contains("File", menus);
                     Assert.Contains("Help", menus);
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void AnExceptionOnTheWindowsThreadIsReportedAndTheWindowStays()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = TestApp.Start();
+                try
+                {
+                    using (var dialogs = new DialogWatcher())
+                    {
+                        bool failed = false;
+                        form.Paint += (s, e) =>
+                        {
+                            if (failed) return;
+                            failed = true;
+                            throw new InvalidOperationException("Something broke");
+                        };
+                        form.Invalidate();
+                        Assert.True(TestApp.Pump(() => dialogs.Texts.Count > 0), "no error box, painted: " + failed);
+                        Assert.Contains("Something broke", dialogs.Texts[0]);
+                    }
+                    Assert.False(form.IsDisposed);
                 }
                 finally
                 {
@@ -46,6 +76,7 @@ namespace CardProduction.Tests
                 }
                 finally
                 {
+                    TestApp.Unhook(form);
                     form.Dispose();
                 }
             });

@@ -58,7 +58,8 @@ namespace CardProduction.Tests
         {
             InstallLicense();
             Program.PrintServerMode = false;
-            var form = new FormMain();
+            if (lastForm != null) Unhook(lastForm);
+            var form = lastForm = new FormMain();
             form.Init();
             form.Show();
             Pump(() => false, 200);
@@ -76,6 +77,15 @@ namespace CardProduction.Tests
                 Thread.Sleep(20);
             }
             return until();
+        }
+
+        private static FormMain lastForm;
+
+        /// <summary>Unhooks a window of an earlier test from the application's events.</summary>
+        public static void Unhook(FormMain form)
+        {
+            Application.ThreadException -= (System.Threading.ThreadExceptionEventHandler)Delegate.CreateDelegate(typeof(System.Threading.ThreadExceptionEventHandler), form, "Application_ThreadException");
+            Application.Idle -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "Application_Idle");
         }
 
         public static void Close(FormMain form)
