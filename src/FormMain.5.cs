@@ -536,6 +536,7 @@ namespace CardProduction
                 this.BeginInvoke(new MethodInvoker(() =>
                 {
                     UpdatePagingModeUI();
+                    UpdatePageSizeUI();
                 }));
             };
 

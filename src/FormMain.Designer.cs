@@ -2077,6 +2077,9 @@ namespace CardProduction
             this.bindingNavigator.Name = "bindingNavigator";
             this.bindingNavigator.PositionItem = null;
             this.bindingNavigator.Size = new System.Drawing.Size(860, 25);
+            // Under Mono only a stretched strip keeps to the window's width, so its last items
+            // (paging) go to the overflow button instead of beyond the window's edge.
+            this.bindingNavigator.Stretch = true;
             this.bindingNavigator.TabIndex = 1;
             this.bindingNavigator.Text = "Navigator";
             this.bindingNavigator.EnabledChanged += new System.EventHandler(this.bindingNavigator_EnabledChanged);
@@ -2112,6 +2115,8 @@ namespace CardProduction
             this.bindingNavigatorPositionItem.AutoSize = false;
             this.bindingNavigatorPositionItem.Name = "bindingNavigatorPositionItem";
             this.bindingNavigatorPositionItem.Size = new System.Drawing.Size(50, 23);
+            // Mono sizes a tool-strip text box by its text, which leaves an empty box no room.
+            this.bindingNavigatorPositionItem.TextBox.MinimumSize = new System.Drawing.Size(50, 0);
             this.bindingNavigatorPositionItem.Text = "0";
             this.bindingNavigatorPositionItem.ToolTipText = "Current position";
             // 
