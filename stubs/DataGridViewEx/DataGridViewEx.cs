@@ -1,8 +1,13 @@
 // Stand-in for the maker's DataGridViewEx library: the program's record grid. Under Mono a
 // DataGridView loses track of its bound rows when the list changes under it (a table's rows
-// cleared and merged, a new row committed); this grid keeps them in step with the list.
+// cleared and merged, a new row committed, the record of the new-row line dropped); this grid
+// keeps them, and its current cell, in step with the list. It also orders its columns by display
+// index as .NET does.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -13,8 +18,24 @@ namespace DataGridViewEx
         /// <summary>Mono's rebuild of the grid's rows from its list; null on a runtime without it.</summary>
         private static readonly MethodInfo ResetRows = typeof(DataGridView).GetMethod("ResetRows", BindingFlags.NonPublic | BindingFlags.Instance);
 
+        /// <summary>Mono's flag of a record being added on the new-row line, and its current cell; null elsewhere.</summary>
+        private static readonly FieldInfo NewRowEditing = typeof(DataGridView).GetField("new_row_editing", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo CurrentCellField = typeof(DataGridView).GetField("currentCell", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>Mono's list of a grid's columns (BaseCollection.list) and a column's display index.</summary>
+        private static readonly FieldInfo ColumnList = typeof(BaseCollection).GetField("list", BindingFlags.NonPublic | BindingFlags.Instance);
+        private static readonly FieldInfo ColumnDisplayIndex = typeof(DataGridViewColumn).GetField("displayIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+
         private CurrencyManager manager;
         private bool addingRow;
+
+        public DataGridViewEx()
+        {
+            if (ColumnList != null && ColumnDisplayIndex != null && Columns.Count == 0)
+            {
+                ColumnList.SetValue(Columns, new DisplayOrderedColumns());
+            }
+        }
 
         private int BoundRowCount => Rows.Count - (AllowUserToAddRows ? 1 : 0);
 
@@ -47,19 +68,70 @@ namespace DataGridViewEx
 
         /// <summary>
         /// The current cell landing on the new-row line adds a record, except while the list is
-        /// being reset and the rows have not followed it yet.
+        /// being reset and the rows have not followed it yet. Mono moves the current cell away
+        /// while it swaps the line for the record's row; the cell is put on that row after.
         /// </summary>
         protected override void OnUserAddedRow(DataGridViewRowEventArgs e)
         {
             if (manager != null && BoundRowCount != manager.Count) return;
+            int column = CurrentCell?.ColumnIndex ?? 0;
+            KeepingCurrentCell(() => base.OnUserAddedRow(e));
+            if (CurrentCellField != null) base.SetCurrentCellAddressCore(column, NewRowIndex, true, false, false);
+        }
+
+        /// <summary>
+        /// Leaving the new-row line while its record is untouched drops the record first: Mono
+        /// drops it only after it picked the cell to go to (a cell of the old rows), and then
+        /// goes back to the line, adding a record again.
+        /// </summary>
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            if (addingRow && CurrentCellField != null) return true;
+            if (NewRowEditing != null && CurrentCell != null && rowIndex >= 0 && rowIndex != CurrentCell.RowIndex && CurrentCell.RowIndex == NewRowIndex
+                && !IsCurrentCellInEditMode && (bool)NewRowEditing.GetValue(this))
+            {
+                KeepingCurrentCell(() => CancelEdit());
+            }
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+        }
+
+        /// <summary>Runs the grid's own change of the new-row line without moving the current cell; a current cell whose row went is dropped.</summary>
+        private void KeepingCurrentCell(Action change)
+        {
             addingRow = true;
             try
             {
-                base.OnUserAddedRow(e);
+                change();
             }
             finally
             {
                 addingRow = false;
+                if (CurrentCell != null && CurrentCell.DataGridView == null) CurrentCellField?.SetValue(this, null);
+            }
+        }
+
+        /// <summary>
+        /// Mono sorts the columns by display index with ties in any order, so a column given the
+        /// index of another may stay behind it. Here the column given an index takes that place
+        /// and the columns between move aside, as in .NET.
+        /// </summary>
+        private class DisplayOrderedColumns : ArrayList
+        {
+            /// <summary>Each column's place when the columns were last put in order.</summary>
+            private readonly Dictionary<object, int> places = new Dictionary<object, int>();
+
+            /// <summary>Called by Mono to sort the columns by display index.</summary>
+            public override Array ToArray(Type type)
+            {
+                DataGridViewColumn[] order = this.Cast<DataGridViewColumn>().OrderBy(c => c.DisplayIndex)
+                    .ThenBy(c => places.TryGetValue(c, out int was) ? Math.Sign(c.DisplayIndex - was) : 0).ToArray();
+                places.Clear();
+                for (int i = 0; i < order.Length; i++)
+                {
+                    places[order[i]] = i;
+                    ColumnDisplayIndex.SetValue(order[i], i);
+                }
+                return order;
             }
         }
     }
