@@ -65,7 +65,7 @@ namespace Common.Licensing
         {
             Text = "Registration";
             ClientSize = new System.Drawing.Size(360, 90);
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             var label = new Label { Text = "Licence key:", Dock = DockStyle.Top };
             var register = new Button { Text = "Register", Dock = DockStyle.Bottom };
             register.Click += (s, e) =>

@@ -79,7 +79,7 @@ namespace UI.Common
                 form.FormBorderStyle = FormBorderStyle.FixedDialog;
                 form.MaximizeBox = form.MinimizeBox = false;
                 form.ShowInTaskbar = false;
-                form.StartPosition = FormStartPosition.CenterParent;
+                form.StartPosition = FormStartPosition.CenterScreen;
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
                 if (form.ShowDialog() != DialogResult.OK) return false;
