@@ -14,10 +14,12 @@ namespace Common
     public class DbFactoryProvider
     {
         private readonly DbProviderFactory factory;
+        private readonly bool isSqlite;
 
         public DbFactoryProvider(string providerName)
         {
             factory = DbProviderFactories.GetFactory(providerName);
+            isSqlite = DB.DbUtils.GetDBType(providerName, null, out Enums.DBTypes dbType) && dbType == Enums.DBTypes.sqlite;
         }
 
         public DbConnection GetConnection()
@@ -29,7 +31,25 @@ namespace Common
         {
             DbDataAdapter adapter = factory.CreateDataAdapter();
             adapter.SelectCommand = selectCommand;
+            if (isSqlite)
+            {
+                // The provider's own event (its adapter type is not known here).
+                var rowUpdated = adapter.GetType().GetEvent("RowUpdated");
+                rowUpdated.AddEventHandler(adapter, Delegate.CreateDelegate(rowUpdated.EventHandlerType, typeof(DbFactoryProvider).GetMethod(nameof(SqliteRowUpdated), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)));
+            }
             return adapter;
+        }
+
+        /// <summary>An inserted record takes the auto-number the database gave it, so it can be updated and deleted later.</summary>
+        private static void SqliteRowUpdated(object sender, RowUpdatedEventArgs e)
+        {
+            DataColumn key = e.Row.Table.Columns.Cast<DataColumn>().FirstOrDefault(c => c.AutoIncrement);
+            if (e.StatementType != StatementType.Insert || e.Status != UpdateStatus.Continue || key == null) return;
+            using (IDbCommand command = e.Command.Connection.CreateCommand())
+            {
+                command.CommandText = "SELECT last_insert_rowid()";
+                e.Row[key] = command.ExecuteScalar();
+            }
         }
 
         public DbCommandBuilder GetCommandBuilder()
