@@ -24,10 +24,29 @@ namespace RunTimeControls
     /// <summary>The form view's surface.</summary>
     public class RunTimeFormPanel : Panel
     {
+        private bool entered;
+
         /// <summary>Whether the background image is stored in the project (else it is read from BackgroundImagePath).</summary>
         public bool EmbeddedResource { get; set; }
 
         public string BackgroundImagePath { get; set; }
+
+        /// <summary>
+        /// Mono raises Enter again each time the focus moves from one of the panel's controls to
+        /// another; as on Windows, the panel is entered once until it is left.
+        /// </summary>
+        protected override void OnEnter(EventArgs e)
+        {
+            if (entered) return;
+            entered = true;
+            base.OnEnter(e);
+        }
+
+        protected override void OnLeave(EventArgs e)
+        {
+            entered = false;
+            base.OnLeave(e);
+        }
     }
 
     public class RunTimeTextBoxControl : FormTextBoxControl, IRunTimeControl
