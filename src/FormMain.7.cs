@@ -513,6 +513,10 @@ namespace CardProduction
 				{
 					((DataView)dataGridView.DataSource).Sort = string.Empty;
 					dataGridView.Invalidate();
+					// The records are sorted by the query: back to the key order they open in.
+					orderByColumnName = primaryKey.Length > 0 ? primaryKey[0].ColumnName : dtRecords.Columns[0].ColumnName;
+					orderByASC = true;
+					LoadDataSource(false, true, null, true);
 				}
 			}
 			catch (Exception ex)
@@ -804,15 +808,6 @@ namespace CardProduction
 					case Enums.SearchDirection.NONE:
 						index = (++index) % dataGridView.Rows.Count;
 						break;
-				}
-
-				// Reaching index 0 always ends the search, even when the scan started in the
-				// middle. A forward search from row 5 therefore never checks rows 0 to 4. A
-				// reverse search stops once it reaches row 0 without checking it, and a search
-				// started at row 0 ends when it wraps back to 0.
-				if (index == 0)
-				{
-					return -1;
 				}
 
 				if (index == startIndex)

@@ -994,7 +994,7 @@ namespace CardProduction
         /// </summary>
         private bool CanActAsAdmin()
         {
-            var user = BLM.LoginService.Instance.User;
+            var user = BLM.LoginService.Instance.User ?? new BLM.UserDetails();
             bool canAct = user.IsAdmin;
 
             if (!user.IsAdmin)

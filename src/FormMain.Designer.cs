@@ -338,16 +338,11 @@ namespace CardProduction
             try
             {
                 
-                DataGridViewRow crrRow = dataGridView.CurrentRow;
-                
                 DataView dv = (DataView)dataGridView.DataSource;
                 dv.Table.RejectChanges();
                 dataGridView.BindingContext[dataGridView.DataSource].CancelCurrentEdit();
 
-                if (formViewAdding == true)
-                    DeleteRow(crrRow, false);
-                else
-                    UpdateFormView(crrRow);
+                CancelChanges(false);
             }
             catch (Exception ex)
             {
