@@ -40,9 +40,9 @@ namespace DataImportExport
             Text = "Export";
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new System.Drawing.Size(440, 370);
-            var browse = new Button { Left = 398, Top = 139, Width = 30, Height = picturesDirectory.Height, Text = "..." };
+            var browse = new Button { Left = 398, Top = 138, Width = 30, Text = "..." };
             browse.Click += (s, e) => BrowsePicturesDirectory();
             var export = new Button { Left = 272, Top = 334, Width = 75, Text = "Export" };
             export.Click += (s, e) => RunExport();

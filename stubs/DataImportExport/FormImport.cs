@@ -22,7 +22,7 @@ namespace DataImportExport
             MaximizeBox = MinimizeBox = false;
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new System.Drawing.Size(440, 130);
-            var browse = new Button { Left = 398, Top = 55, Width = 30, Height = file.Height, Text = "..." };
+            var browse = new Button { Left = 398, Top = 54, Width = 30, Text = "..." };
             browse.Click += (s, e) => Browse();
             var import = new Button { Left = 272, Top = 94, Width = 75, Text = "Import" };
             import.Click += (s, e) => RunImport();
