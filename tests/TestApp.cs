@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Common.Licensing;
@@ -58,6 +59,8 @@ namespace CardProduction.Tests
         {
             InstallLicense();
             Program.PrintServerMode = false;
+            // A window an earlier test left open would take part in this one (e.g. refuse an exit).
+            foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Dispose();
             if (lastForm != null) Unhook(lastForm);
             var form = lastForm = new FormMain();
             form.Init();
