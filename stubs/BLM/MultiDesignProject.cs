@@ -20,7 +20,8 @@ namespace BLM
     {
         Simple,
         AgeBased,
-        ColumnSplit,
+        /// <summary>The age-based split under the name the card-name stamping uses.</summary>
+        ColumnSplit = AgeBased,
     }
 
     public class MappedProject
