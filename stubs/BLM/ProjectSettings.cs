@@ -190,7 +190,8 @@ namespace BLM
 
     /// <summary>
     /// The settings of a multi-design project: each design has its own, and the settings read
-    /// and write those of the current design.
+    /// those of the current design, else the project's own, which follow every change (so a
+    /// window shown on one design stays shown on a design that has no choice of its own).
     /// </summary>
     public class MultiProjectSettings : ProjectSettings
     {
@@ -219,13 +220,13 @@ namespace BLM
 
         public override string GetValue(string name)
         {
-            return current != null ? current.GetValue(name) : base.GetValue(name);
+            return current?.GetValue(name) ?? base.GetValue(name);
         }
 
         public override void SetValue(string name, string value)
         {
-            if (current != null) current.SetValue(name, value);
-            else base.SetValue(name, value);
+            current?.SetValue(name, value);
+            base.SetValue(name, value);
         }
 
         public override void Save()
