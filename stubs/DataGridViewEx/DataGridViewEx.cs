@@ -18,6 +18,15 @@ namespace DataGridViewEx
 
         private int BoundRowCount => Rows.Count - (AllowUserToAddRows ? 1 : 0);
 
+        /// <summary>A bound record's error (DataRow.RowError) shows on its row, as on Windows; Mono's grid does not read it.</summary>
+        protected override void OnRowPrePaint(DataGridViewRowPrePaintEventArgs e)
+        {
+            DataGridViewRow row = Rows[e.RowIndex];
+            string error = (row.DataBoundItem as IDataErrorInfo)?.Error ?? "";
+            if (row.ErrorText != error) row.ErrorText = error;
+            base.OnRowPrePaint(e);
+        }
+
         protected override void OnDataSourceChanged(EventArgs e)
         {
             base.OnDataSourceChanged(e);
