@@ -975,7 +975,7 @@ namespace CardProduction
                 // The title shows the license state. It shows "RegisteredTo :" plus the company
                 // only when the license validates and is not temporary.
                 this.Text = string.Format("Card Production - MultiDesign Project {0}{1}{2}{3} ",
-                    Path.GetFileNameWithoutExtension(openMultiDesignDialog.FileName),
+                    Path.GetFileNameWithoutExtension(filePath),
                         new string(' ', 30),
                         LicenseManager.Current.Validate() ? (!LicenseManager.Current.License.IsTemporary ? ("RegisteredTo : ") : "NOT REGISTERED") : "",
                         !LicenseManager.Current.License.IsTemporary ? LicenseManager.Current.License.UserCompany : "");
