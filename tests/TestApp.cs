@@ -61,6 +61,8 @@ namespace CardProduction.Tests
             Program.PrintServerMode = false;
             // A window an earlier test left open would take part in this one (e.g. refuse an exit).
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Dispose();
+            // As Program.Main: a context that posts to this thread (an earlier test's exit may have ended the last one).
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             if (lastForm != null) Unhook(lastForm);
             var form = lastForm = new FormMain();
             form.Init();
