@@ -1075,6 +1075,7 @@ namespace CardProduction
                                     {
                                         byte[] bytes = (byte[]) imageColumnValue;
                                         ms.Write(bytes, 0, bytes.Length);
+                                        ms.Position = 0;
                                         Bitmap imageFromDb = new Bitmap(ms);
                                         imageControl.Image = imageFromDb;
                                         imageControl.IsLoading = false;
