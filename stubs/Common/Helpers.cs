@@ -246,7 +246,13 @@ namespace Common
                 windows[typeof(T)] = window;
                 window.FormClosed += (s, e) => windows.Remove(typeof(T));
             }
-            if (!window.Visible) window.Show(owner);
+            if (!window.Visible)
+            {
+                // Mono centres a window shown with CenterParent after its Load; as on Windows, a
+                // modeless one keeps the place its Load gives it.
+                window.StartPosition = FormStartPosition.Manual;
+                window.Show(owner);
+            }
             return window;
         }
 
