@@ -178,6 +178,8 @@ namespace CardProduction
             foreach (var imageControl in imageControls)
             {
                 string columnName = (string)imageControl.DataSourcePropertyWrapper;
+                // A constant image has no column in the record.
+                if (columnName == null) continue;
                 dtRecords.Rows[currentCell.RowIndex][columnName] = (object)DBNull.Value;
             }
             UpdateDataSource();
