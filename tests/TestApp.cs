@@ -61,7 +61,15 @@ namespace CardProduction.Tests
             Program.PrintServerMode = false;
             // A window an earlier test left open would take part in this one (e.g. refuse an exit).
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Dispose();
-            // As Program.Main: a context that posts to this thread (an earlier test's exit may have ended the last one).
+            // As Program.Main: a context that posts to this thread. An earlier test's exit disposes
+            // Mono's control that the context posts through; it gets a new one.
+            var poster = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (poster != null && ((Control)poster.GetValue(null)).IsDisposed)
+            {
+                var control = new Control();
+                control.CreateControl();
+                poster.SetValue(null, control);
+            }
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             if (lastForm != null) Unhook(lastForm);
             var form = lastForm = new FormMain();

@@ -123,6 +123,12 @@ namespace DataGridViewEx
                     return null;
                 }
             }
+
+            /// <summary>A picture set as the value is stored as its bytes, as Windows converts it.</summary>
+            protected override bool SetValue(int rowIndex, object value)
+            {
+                return base.SetValue(rowIndex, value is Image image ? new ImageConverter().ConvertTo(image, typeof(byte[])) : value);
+            }
         }
 
         /// <summary>
