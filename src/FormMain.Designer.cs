@@ -487,7 +487,6 @@ namespace CardProduction
                 }
 
                 dataGridView.Invalidate(dataGridView.ClientRectangle);
-                UpdateDataSource();
 
                 return true;
             }

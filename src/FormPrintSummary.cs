@@ -40,7 +40,10 @@ namespace CardProduction
             listRows.Items.Clear();
         }
 
-        /// <summary>Adds the row's line; may be called from any thread.</summary>
+        /// <summary>
+        /// Shows how the row's printing ended, on the row's one line (a later copy of the row updates
+        /// it); may be called from any thread.
+        /// </summary>
         public void OnRowSummary(PrintRowSummary summary)
         {
             if (InvokeRequired)
@@ -48,7 +51,8 @@ namespace CardProduction
                 Invoke(new Action<PrintRowSummary>(OnRowSummary), summary);
                 return;
             }
-            listRows.Items.Add(new ListViewItem(new[] { summary.ID, summary.Status.ToString(), summary.Message })).EnsureVisible();
+            listRows.Items.RemoveByKey(summary.ID);
+            listRows.Items.Add(new ListViewItem(new[] { summary.ID, summary.Status.ToString(), summary.Message }) { Name = summary.ID }).EnsureVisible();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

@@ -763,18 +763,18 @@ namespace CardProduction
 			logger.Debug("    ExternalProjectFilePath: " + printState.ExternalProjectFilePath);
 
 			OnPrintBegin(printState);  // raise event
-			PrinterInfo pInfo = new PrinterInfo(printerName);
+			PrinterInfo pInfo = new PrinterInfo((printState.OverwritePrinterSettings ?? pd.PrinterSettings).PrinterName);
 			var successEvent = new AutoResetEvent(false);
 			var errorEvent = new AutoResetEvent(false);
 
-			if (settings.IS_PRINT_STATUS_CHECKED == "True")
+			if (settings.IS_PRINT_STATUS_CHECKED == "True" && !printState.IsPrintPreview)
 				Task.Factory.StartNew(() =>
 				{
 					// Status polling runs on a pool thread every 100 ms while the rows print on
-					// this thread. It only stops once the success condition has been met.
+					// this thread. It stops once the success condition has been met or the job has ended.
 					var waitingStates = new List<CurrentActivity>() { CurrentActivity.Idle, CurrentActivity.Feeding, CurrentActivity.Jobfinished };
 					var activities = new List<CurrentActivity>();
-					while (true)
+					while (printJobIsRunning)
 					{
 						var activity =  pInfo.CurrentActivity();
 						if (activities.LastOrDefault() != activity)
@@ -854,7 +854,7 @@ namespace CardProduction
 						}
 					}
 
-					if (Properties.Settings.Default.IS_PRINT_STATUS_CHECKED == "True")
+					if (Properties.Settings.Default.IS_PRINT_STATUS_CHECKED == "True" && !printState.IsPrintPreview)
 					{
 						// WaitAny returns the index of the handle that fired. Index 0 is
 						// successEvent and 1 is errorEvent, so reordering this array changes what
@@ -953,7 +953,7 @@ namespace CardProduction
 					}
 				}
 			}
-			return rows.ToArray();
+			return rows.Where(row => !row.IsNewRow).ToArray();
 		}
 
 		private void PrePrintRow(PrintRowOperationState operation)
