@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Plugins.Common;
+using Xunit;
+
+namespace CardProduction.Tests
+{
+    /// <summary>
+    /// Printing on the CUPS-PDF card printer. Others may print at the same time, so a test knows its
+    /// own cards by their look: its copy of the sample gives its people last names of their own.
+    /// </summary>
+    public class PrintTests
+    {
+        /// <summary>Opens a copy of the sample (the project file with the extra settings) whose people have last names of its own.</summary>
+        private static FormMain Open(out string dir, string projectSettings = "", string project = "people.cdp")
+        {
+            dir = TestApp.CopySample();
+            string file = Path.Combine(dir, project);
+            File.WriteAllText(file, File.ReadAllText(file).Replace("</Project>", projectSettings + "</Project>"));
+            TestApp.Query(dir, "UPDATE People SET LastName = LastName || '-" + Guid.NewGuid().ToString("N").Substring(0, 6) + "'");
+            Directory.SetCurrentDirectory(dir);
+            FormMain form = TestApp.Start();
+            Assert.True(form.LoadSingleProject(file, false, null, false));
+            TestApp.WaitForRecords(form);
+            return form;
+        }
+
+        /// <summary>Releases a function key as ShortcutsManager sees it.</summary>
+        private static void Key(Keys key)
+        {
+            Message m = Message.Create(IntPtr.Zero, 0x101, (IntPtr)(int)key, IntPtr.Zero);
+            ShortcutsManager.Instance.PreFilterMessage(ref m);
+        }
+
+        /// <summary>The card sides of the current record, front and back, as the program draws them.</summary>
+        private static Bitmap[] Card(FormMain form, int row)
+        {
+            TestApp.Grid(form).CurrentCell = TestApp.Grid(form).Rows[row].Cells[1];
+            return ((UI.Common.ICardProductionApp)form).GetCardPreview().Select(side => new Bitmap(side)).ToArray();
+        }
+
+        private static bool Same(Image a, Image b)
+        {
+            return a.Size == b.Size && Pixels(a).SequenceEqual(Pixels(b));
+        }
+
+        private static int[] Pixels(Image image)
+        {
+            using (var bitmap = new Bitmap(image))
+            {
+                BitmapData data = bitmap.LockBits(new Rectangle(Point.Empty, bitmap.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                var pixels = new int[bitmap.Width * bitmap.Height];
+                Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+                bitmap.UnlockBits(data);
+                return pixels;
+            }
+        }
+
+        /// <summary>
+        /// The printed documents CUPS-PDF has written since the time (each its page images, in page
+        /// order) once the condition holds for them; it is given 30 s.
+        /// </summary>
+        private static List<Bitmap[]> Printed(DateTime since, Func<List<Bitmap[]>, bool> until)
+        {
+            var documents = new List<Bitmap[]>();
+            TestApp.Pump(() =>
+            {
+                documents.Clear();
+                foreach (FileInfo pdf in new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
+                    .Where(f => f.LastWriteTime >= since).OrderBy(f => f.LastWriteTime))
+                {
+                    string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                    Directory.CreateDirectory(folder);
+                    Process.Start("pdfimages", "-png \"" + pdf.FullName + "\" " + folder + "/p").WaitForExit();
+                    documents.Add(Directory.GetFiles(folder).OrderBy(f => f).Select(f => new Bitmap(f)).ToArray());
+                }
+                return until(documents);
+            }, 30000);
+            return documents;
+        }
+
+        /// <summary>The lines of the print summary window: ID, status and message.</summary>
+        private static string[] Summary(FormMain form)
+        {
+            ListView list = TestApp.Field<ListView>(TestApp.Field<FormPrintSummary>(form, "formPrintSummary"), "listRows");
+            return list.Items.Cast<ListViewItem>().Select(item => string.Join(" ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)).Trim()).ToArray();
+        }
+
+        private static string[] Status(FormMain form)
+        {
+            return TestApp.Field<ListBox>(TestApp.Field<FormPrintStatus>(form, "printStatusWindow"), "listProgress").Items.Cast<string>().ToArray();
+        }
+
+        private static string Stamps(string dir)
+        {
+            return string.Join(";", TestApp.Query(dir, "SELECT Id, PrintDate IS NOT NULL, PrintCount FROM People ORDER BY Id").Rows
+                .Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray)));
+        }
+
+        [Fact]
+        public void PrintingTwoSelectedRecordsWithTwoCopiesPrintsEachTwiceFrontThenBackAndStampsThem()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir);
+                try
+                {
+                    Bitmap[] first = Card(form, 0), third = Card(form, 2);
+                    DataGridView grid = TestApp.Grid(form);
+                    using (var watcher = new DialogWatcher(f =>
+                    {
+                        var mode = f as FormPrintSettings;
+                        if (mode == null)
+                            return DialogResult.OK;
+                        // Change Printer (its print dialog is answered OK), then 2 copies and Print.
+                        if (mode.OverwritePrinterSettings == null && mode.Tag == null)
+                        {
+                            mode.Tag = "printer";
+                            mode.BeginInvoke(new Action(() => TestApp.Field<Button>(mode, "btnChangePrinter").PerformClick()));
+                        }
+                        else if (mode.OverwritePrinterSettings != null)
+                        {
+                            TestApp.Field<NumericUpDown>(mode, "numericUpDownCopies").Value = 2;
+                            TestApp.Field<Button>(mode, "btnPrint").PerformClick();
+                        }
+                        return null;
+                    }))
+                    {
+                        TestApp.Click(form, "toolStripPageSetup");
+                        Assert.True(TestApp.Field<PrintDocument>(form, "pd").DefaultPageSettings.Landscape);
+                        grid.ClearSelection();
+                        grid.Rows[0].Selected = true;
+                        grid.Rows[2].Selected = true;
+                        DateTime start = DateTime.Now;
+                        TestApp.Click(form, "printToolStripMenuItem");
+
+                        Assert.Equal(new[] { "Page Setup", "Print" }, watcher.Texts);
+                        Func<Bitmap[], Bitmap[], bool> isCard = (document, card) => document.Length == 2 && Same(document[0], card[0]) && Same(document[1], card[1]);
+                        List<Bitmap[]> printed = Printed(start, documents => documents.Count(d => isCard(d, first)) == 2 && documents.Count(d => isCard(d, third)) == 2);
+                        Assert.Equal(2, printed.Count(d => isCard(d, first)));
+                        Assert.Equal(2, printed.Count(d => isCard(d, third)));
+                    }
+                    Assert.Equal("1,1,2;2,0,;3,1,2;4,0,;5,0,", Stamps(dir));
+                    Assert.Equal(new[] { "1 Completed", "3 Completed" }, Summary(form));
+                    Assert.Contains("Printing 2 cards, 2 copies", Status(form));
+                    Assert.Equal("Completed", Status(form).Last());
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void PreviewShowsOneRecordsCardAndStampsNothing()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir);
+                try
+                {
+                    int pages = 0;
+                    TestApp.Field<PrintDocument>(form, "pd").PrintPage += (s, e) => pages++;
+                    DataGridView grid = TestApp.Grid(form);
+                    using (var watcher = new DialogWatcher(f => f is PrintPreviewDialog && pages < 2 ? (DialogResult?)null : DialogResult.OK))
+                    {
+                        grid.Rows[1].Selected = true;
+                        TestApp.Click(form, "toolStripButtonPrintPreview");
+                        Assert.Equal(0, pages);
+
+                        grid.ClearSelection();
+                        grid.Rows[1].Selected = true;
+                        TestApp.Click(form, "toolStripButtonPrintPreview");
+
+                        Assert.Equal(new[] { "Print Preview: Print preview is available only for single record selection. Please change your selection and try again", "Print Mode", "" }, watcher.Texts);
+                    }
+                    Assert.Equal(2, pages);
+                    Assert.Equal("1,0,;2,0,;3,0,;4,0,;5,0,", Stamps(dir));
+                    Assert.Empty(Summary(form));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void PrintEpPrintsWithTheExternalDesignAndComesBackToTheProject()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir, "<PrintEPFilePath>people-ep.cdp</PrintEPFilePath>");
+                try
+                {
+                    Assert.True(TestApp.Field<ToolStripItem>(form, "toolStripButtonPrintEP").Visible);
+                    var front = TestApp.Field<Control>(form, "currentWorkPanel");
+                    DateTime start = DateTime.Now;
+                    using (var watcher = new DialogWatcher())
+                    {
+                        Key(Keys.F9);
+                        Assert.Empty(watcher.Texts);
+                    }
+                    // The external design keeps the record it printed: drawn again, it is the printed page.
+                    object external = ((System.Collections.IDictionary)TestApp.Field<object>(form, "loadedProjects"))["people-ep.cdp"];
+                    Bitmap pass = ((DesignerControls.WorkPanel)external.GetType().GetProperty("Front").GetValue(external)).RenderCard(false);
+                    Assert.Contains(Printed(start, documents => documents.Any(d => d.Length == 1 && Same(d[0], pass))), d => d.Length == 1 && Same(d[0], pass));
+                    Assert.Equal(Color.Gold.ToArgb(), pass.GetPixel(5, 5).ToArgb());
+                    Assert.Equal(Path.Combine(dir, "people.cdp"), TestApp.Field<string>(form, "currentProjectPath"));
+                    Assert.Same(front, TestApp.Field<Control>(form, "currentWorkPanel"));
+                    Assert.Equal("1 Completed", Summary(form).Single());
+                    Assert.StartsWith("1,1,1;2,0,", Stamps(dir));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void CancellingDuringARunStopsItAtTheNextCardAndReportsItCancelled()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir);
+                try
+                {
+                    int cards = 0;
+                    form.PrintDocumentBegin += (s, e) =>
+                    {
+                        if (++cards < 2)
+                            return;
+                        TestApp.Click(form, "cancelPrintingToolStripMenuItem");
+                        TestApp.Pump(() => TestApp.Field<bool>(form, "printCancellationPending"), 5000);
+                    };
+                    TestApp.Grid(form).SelectAll();
+                    using (new DialogWatcher())
+                    {
+                        Key(Keys.F4);
+                    }
+                    Assert.Equal(new[] { "1 Completed", "2 Cancelled Print cancelled" }, Summary(form));
+                    Assert.Equal("Canceled", Status(form).Last());
+                    Assert.Equal("1,1,1;2,0,;3,0,;4,0,;5,0,", Stamps(dir));
+                    Assert.True(TestApp.Grid(form).Enabled);
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void PrintingOnAPrinterThatIsNotInstalledFailsTheRowWithAnErrorBox()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir);
+                try
+                {
+                    // The printer is gone from CUPS: Mono checks the name as it is set, and keeps it.
+                    try
+                    {
+                        TestApp.Field<PrintDocument>(form, "pd").PrinterSettings.PrinterName = "NoSuchCardPrinter";
+                    }
+                    catch (NullReferenceException)
+                    {
+                    }
+                    TestApp.Grid(form).CurrentCell = TestApp.Grid(form).Rows[1].Cells[1];
+                    using (var watcher = new DialogWatcher())
+                    {
+                        TestApp.Click(form, "menuItemFastPrint");
+                        Assert.Equal(new[] { "Print Error: Error occuried while printing: Settings to access printer 'NoSuchCardPrinter' are not valid." }, watcher.Texts);
+                    }
+                    Assert.Contains("NoSuchCardPrinter", TestApp.Records(form).Rows[1].RowError);
+                    Assert.Equal("2 Failed Settings to access printer 'NoSuchCardPrinter' are not valid.", Summary(form).Single());
+                    Assert.Equal("1,0,;2,0,;3,0,;4,0,;5,0,", Stamps(dir));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+    }
+}
