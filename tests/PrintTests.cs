@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Plugins.Common;
 using Xunit;
 
@@ -19,18 +20,26 @@ namespace CardProduction.Tests
     /// </summary>
     public class PrintTests
     {
-        /// <summary>Opens a copy of the sample (the project file with the extra settings) whose people have last names of its own.</summary>
-        private static FormMain Open(out string dir, string projectSettings = "", string project = "people.cdp")
+        /// <summary>
+        /// Opens a copy of the sample, made ready by the preparation (given the copy's folder), whose
+        /// people have last names of its own.
+        /// </summary>
+        private static FormMain Open(out string dir, Action<string> prepare = null, string project = "people.cdp")
         {
             dir = TestApp.CopySample();
-            string file = Path.Combine(dir, project);
-            File.WriteAllText(file, File.ReadAllText(file).Replace("</Project>", projectSettings + "</Project>"));
+            prepare?.Invoke(dir);
             TestApp.Query(dir, "UPDATE People SET LastName = LastName || '-" + Guid.NewGuid().ToString("N").Substring(0, 6) + "'");
             Directory.SetCurrentDirectory(dir);
             FormMain form = TestApp.Start();
-            Assert.True(form.LoadSingleProject(file, false, null, false));
+            Assert.True(form.LoadSingleProject(Path.Combine(dir, project), false, null, false));
             TestApp.WaitForRecords(form);
             return form;
+        }
+
+        private static void AddToProject(string dir, string settings)
+        {
+            string file = Path.Combine(dir, "people.cdp");
+            File.WriteAllText(file, File.ReadAllText(file).Replace("</Project>", settings + "</Project>"));
         }
 
         /// <summary>Releases a function key as ShortcutsManager sees it.</summary>
@@ -199,7 +208,7 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
-                FormMain form = Open(out string dir, "<PrintEPFilePath>people-ep.cdp</PrintEPFilePath>");
+                FormMain form = Open(out string dir, d => AddToProject(d, "<PrintEPFilePath>people-ep.cdp</PrintEPFilePath>"));
                 try
                 {
                     Assert.True(TestApp.Field<ToolStripItem>(form, "toolStripButtonPrintEP").Visible);
@@ -291,6 +300,153 @@ namespace CardProduction.Tests
                     TestApp.Close(form);
                 }
             });
+        }
+
+        [Fact]
+        public void RowsToPrintFollowTheModeChosenInThePrintModeDialog()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = TestApp.OpenSample(out string dir);
+                try
+                {
+                    DataGridView grid = TestApp.Grid(form);
+                    grid.CurrentCell = grid.Rows[3].Cells[1];
+                    grid.Rows[1].Selected = true;
+                    var dialog = new FormPrintSettings(TestApp.Field<PrintDocument>(form, "pd"));
+                    typeof(FormMain).GetField("printSettingsDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(form, dialog);
+                    Func<string> rows = () => string.Join(",", ((DataGridViewRow[])typeof(FormMain).GetMethod("CollectRowsToPrint", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(form, null)).Select(row => row.Cells["Id"].Value));
+
+                    dialog.PrintCurrentRowOnly = true;
+                    Assert.Equal("4", rows());
+                    dialog.PrintSelected = true;
+                    Assert.Equal("4,2", rows());
+                    // All rows (one by one): every record, not the grid's new-row line.
+                    TestApp.Field<RadioButton>(dialog, "rbtnAll").Checked = true;
+                    Assert.Equal("1,2,3,4,5", rows());
+                    TestApp.Field<RadioButton>(dialog, "radioButton1").Checked = true;
+                    TestApp.Field<NumericUpDown>(dialog, "numericFrom").Value = 2;
+                    TestApp.Field<NumericUpDown>(dialog, "numericTo").Value = 6;
+                    Assert.Equal("2,3,4,5", rows());
+                    TestApp.Field<NumericUpDown>(dialog, "numericFrom").Value = 5;
+                    TestApp.Field<NumericUpDown>(dialog, "numericTo").Value = 4;
+                    Assert.Equal("", rows());
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        /// <summary>The proximity reader of the card printer, fed with the serials of the cards to come.</summary>
+        private class Reader : IInetPlugin
+        {
+            public readonly Queue<string> Cards = new Queue<string>();
+
+            public string ReadSerial(string printerName, string serialPortName, FargoCardType cardType, int readyTimeout)
+            {
+                if (Cards.Count == 0)
+                    throw new TimeoutException();
+                return Cards.Dequeue();
+            }
+
+            public void Eject(string printerName)
+            {
+            }
+        }
+
+        [Fact]
+        public void AReaderTimeOutAsksWhatToDoAndEachSerialIsStoredInDecimalAndInHexWithParity()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = Open(out string dir, d =>
+                {
+                    TestApp.Query(d, "ALTER TABLE People ADD COLUMN CardNumber TEXT");
+                    TestApp.Query(d, "ALTER TABLE People ADD COLUMN CardHex TEXT");
+                    AddToProject(d, "<InetPluginSettings><![CDATA[<InetPlugSettings><Enabled>true</Enabled><CardType>Prox</CardType><SNStart>3</SNStart><SNLength>8</SNLength>"
+                        + "<UpdateColumn1>CardNumber</UpdateColumn1><CustRowTo>CardHex</CustRowTo><CustFieldNum></CustFieldNum><IsParityCheck>true</IsParityCheck></InetPlugSettings>]]></InetPluginSettings>");
+                });
+                try
+                {
+                    var reader = new Reader();
+                    PluginsLoader plugins = TestApp.Field<PluginsLoader>(form, "pluginsLoader");
+                    typeof(PluginsLoader).GetProperty("InetPlugin").SetValue(plugins, reader);
+                    TestApp.Grid(form).Rows[1].Selected = true;
+                    using (var watcher = new DialogWatcher(f =>
+                    {
+                        if (!(f is FormPrinterRetry))
+                            return DialogResult.OK;
+                        // The cards arrive while the operator keeps waiting; bit 31 alone is odd parity, bits 31 and 30 even.
+                        reader.Cards.Enqueue("FF80000001");
+                        reader.Cards.Enqueue("FFC0000001");
+                        TestApp.Field<Button>(f, "waitButton").PerformClick();
+                        return null;
+                    }))
+                    {
+                        Key(Keys.F4);
+                        Assert.Empty(watcher.Texts);
+                    }
+                    Assert.Equal(new[] { "1 Completed", "2 Completed" }, Summary(form));
+                    Assert.Equal("2147483649,180000001;3221225473,C0000001", string.Join(";", TestApp.Query(dir, "SELECT CardNumber, CardHex FROM People WHERE Id < 3 ORDER BY Id").Rows
+                        .Cast<System.Data.DataRow>().Select(r => string.Join(",", r.ItemArray))));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void ABadgeProjectPrintsTheSelectedRecordsAsOneSheetOfBadges()
+        {
+            TestApp.Run(() =>
+            {
+                // The sample's card, less its bar code and photo and with a mark of the test for the
+                // company's name, made a badge design: two badges across, three down. (Mono's printer
+                // graphics misplace text drawn in a box, so the names on the sheet are not read.)
+                string mark = "B" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                FormMain form = Open(out string dir, d =>
+                {
+                    XDocument project = XDocument.Load(Path.Combine(d, "people.cdp"));
+                    XElement[] front = project.Root.Element("FrontPanel").Elements().ToArray();
+                    front.Where(c => !((string)c.Attribute("type")).EndsWith("LabelControl")).Skip(1).Remove();
+                    front[0].Add(new XElement("IsBadge", "true"), new XElement("BadgeCountX", 2), new XElement("BadgeCountY", 3));
+                    front[1].Element("Text").Value = mark;
+                    project.Save(Path.Combine(d, "badges.cdp"));
+                }, "badges.cdp");
+                try
+                {
+                    TestApp.Grid(form).SelectAll();
+                    DateTime start = DateTime.Now;
+                    using (var watcher = new DialogWatcher())
+                    {
+                        Key(Keys.F4);
+                        Assert.Empty(watcher.Texts);
+                    }
+                    string text = null;
+                    Assert.True(TestApp.Pump(() => new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
+                        .Where(f => f.LastWriteTime >= start).Any(f => (text = PdfText(f.FullName)).Contains(mark)), 30000));
+                    Assert.Equal(5, text.Split(new[] { mark }, StringSplitOptions.None).Length - 1);
+                    Assert.Equal(1, text.Count(c => c == '\f'));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        private static string PdfText(string pdf)
+        {
+            var start = new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(start))
+            {
+                return process.StandardOutput.ReadToEnd();
+            }
         }
     }
 }
