@@ -176,10 +176,13 @@ namespace CardProduction.Tests
                 TestApp.Click(form, "printToolStripMenuItem");
 
                 Assert.Equal(new[] { "Page Setup", "Print" }, watcher.Texts);
-                Func<Bitmap[], Bitmap[], bool> isCard = (document, card) => document.Length == 2 && Same(document[0], card[0]) && Same(document[1], card[1]);
-                List<Bitmap[]> printed = Printed(start, Pages, documents => documents.Count(d => isCard(d, first)) == 2 && documents.Count(d => isCard(d, third)) == 2);
-                Assert.Equal(2, printed.Count(d => isCard(d, first)));
-                Assert.Equal(2, printed.Count(d => isCard(d, third)));
+                // Each card's page also carries its magnetic stripe's track 2 (the record's id) for the driver.
+                Func<Tuple<Bitmap[], string>, Bitmap[], int, bool> isCard = (document, card, id) => document.Item1.Length == 2 && Same(document.Item1[0], card[0])
+                    && Same(document.Item1[1], card[1]) && document.Item2.Replace(" ", "").StartsWith("~2;" + id + "?");
+                var printed = Printed(start, pdf => Tuple.Create(Pages(pdf), Output("pdftotext", "\"" + pdf + "\" -")),
+                    documents => documents.Count(d => isCard(d, first, 1)) == 2 && documents.Count(d => isCard(d, third, 3)) == 2);
+                Assert.Equal(2, printed.Count(d => isCard(d, first, 1)));
+                Assert.Equal(2, printed.Count(d => isCard(d, third, 3)));
             }
             Assert.Equal("1,1,2;2,0,;3,1,2;4,0,;5,0,", Rows(dir));
             Assert.Equal(new[] { "1 Completed", "3 Completed" }, Summary(form));
