@@ -482,7 +482,6 @@ namespace CardProduction
                 }
 
                 dataGridView.Invalidate(dataGridView.ClientRectangle);
-                UpdateDataSource();
 
                 return true;
             }
