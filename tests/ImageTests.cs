@@ -44,7 +44,7 @@ namespace CardProduction.Tests
         /// thumbnail worker needs it), a folder dialog with the folder, the field chooser with the
         /// field, any other with OK. A file dialog's title is recorded too.
         /// </summary>
-        private static DialogWatcher Answer(string path, string field = null)
+        internal static DialogWatcher Answer(string path, string field = null)
         {
             DialogWatcher watcher = null;
             watcher = new DialogWatcher(f =>

@@ -54,11 +54,14 @@ namespace CardProduction.Tests
             LicenseManager.Current.Install(new License { UserCompany = "Test Company", Databases = { "sqlite" } });
         }
 
-        /// <summary>Builds the main window in desktop mode, runs Init and shows it (on the UI thread).</summary>
-        public static FormMain Start()
+        /// <summary>
+        /// Builds the main window, runs Init and, in desktop mode, shows it (on the UI thread). In
+        /// print-server mode Init opens the HTTP server; the test closes it.
+        /// </summary>
+        public static FormMain Start(bool printServerMode = false)
         {
             InstallLicense();
-            Program.PrintServerMode = false;
+            Program.PrintServerMode = printServerMode;
             // A window an earlier test left open would take part in this one (e.g. refuse an exit).
             foreach (Form open in Application.OpenForms.Cast<Form>().ToArray()) open.Dispose();
             // As Program.Main: a context that posts to this thread. An earlier test's exit disposes
@@ -71,10 +74,11 @@ namespace CardProduction.Tests
                 poster.SetValue(null, control);
             }
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            typeof(Program).GetField("syncContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, SynchronizationContext.Current);
             if (lastForm != null) Unhook(lastForm);
             var form = lastForm = new FormMain();
             form.Init();
-            form.Show();
+            if (!printServerMode) form.Show();
             Pump(() => false, 200);
             return form;
         }
@@ -107,10 +111,10 @@ namespace CardProduction.Tests
             Pump(() => false, 100);
         }
 
-        /// <summary>A fresh copy of tests/Sample (the sample project, its database and photos) in a folder of its own.</summary>
-        public static string CopySample()
+        /// <summary>A fresh copy of tests/Sample (the sample project, its database and photos), or of another folder of tests/, in a folder of its own.</summary>
+        public static string CopySample(string folder = "Sample")
         {
-            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample");
+            string source = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder);
             string dir = Path.Combine(Path.GetTempPath(), "CardProductionSample-" + Guid.NewGuid().ToString("N"));
             foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {

@@ -9,8 +9,8 @@
 //       <Field Source="Member.Image" Target="Photo" FieldType="image" />
 //     </Fields>
 //   </Manifest>
-// A field's Source is a path into the PrintDetailsDTO; an image field holds the photo's file name
-// in the images folder.
+// A field's Source is a path into the PrintDetailsDTO; an image field holds the full path of the
+// photo in the images folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,7 +123,7 @@ namespace ZalvaZo.Cloud.BL
                 if (field.FieldType == "image")
                 {
                     var path = GetImagePath(printDetails.Member);
-                    value = File.Exists(path) ? Path.GetFileName(path) : null;
+                    value = File.Exists(path) ? path : null;
                 }
                 else
                 {

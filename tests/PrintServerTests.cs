@@ -1,0 +1,278 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CardProduction.Tests
+{
+    /// <summary>
+    /// The cloud web server's stand-in (stubs/CloudServer), started once for the print-server tests
+    /// on a copy of tests/Cloud; member 1001 has a photo of the sample's.
+    /// </summary>
+    public sealed class CloudServer : IDisposable
+    {
+        public const string Url = "http://localhost:4391";
+
+        public string Folder { get; } = TestApp.CopySample("Cloud");
+
+        private readonly Process process;
+
+        public CloudServer()
+        {
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample", "photos", "Levi_Avi.jpg"), Path.Combine(Folder, "members", "1001.jpg"));
+            process = Process.Start(new ProcessStartInfo("mono", "CloudServer.exe \"" + Folder + "\" 4391")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            });
+            // Its first line says it listens.
+            process.StandardOutput.ReadLine();
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+        }
+    }
+
+    /// <summary>
+    /// The print server as the cloud system uses it: the program started in print-server mode (its
+    /// HTTP server on localhost:4200), the cloud stand-in beside it, requests over HTTP.
+    /// </summary>
+    public class PrintServerTests : IClassFixture<CloudServer>
+    {
+        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
+
+        private readonly CloudServer cloud;
+
+        public PrintServerTests(CloudServer cloud)
+        {
+            this.cloud = cloud;
+        }
+
+        /// <summary>
+        /// Starts the program in print-server mode in a copy of the sample's folder, runs the test
+        /// and closes the HTTP server again.
+        /// </summary>
+        private static void Test(Action<FormMain, string> test)
+        {
+            TestApp.Run(() =>
+            {
+                string dir = TestApp.CopySample();
+                Directory.SetCurrentDirectory(dir);
+                FormMain form = TestApp.Start(printServerMode: true);
+                try
+                {
+                    test(form, dir);
+                }
+                finally
+                {
+                    object server = TestApp.Field<object>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "server");
+                    ((Task)server.GetType().GetMethod("CloseAsync").Invoke(server, null)).Wait(10000);
+                    Program.PrintServerMode = false;
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Sends a request to the print server and pumps this (the UI) thread's messages, where the
+        /// server does its work, until the answer comes. With auth, the cloud system's headers go
+        /// with it. A message box, which would hold the answer back, is closed and fails the test.
+        /// </summary>
+        private static HttpResponseMessage Send(HttpMethod method, string path, object body = null, bool auth = true, Action<HttpRequestMessage> setUp = null)
+        {
+            var request = new HttpRequestMessage(method, "http://localhost:4200/" + path);
+            if (body != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            }
+            if (auth)
+            {
+                request.Headers.Add("CloudAuth", "token");
+                request.Headers.Add("WebServerUrl", CloudServer.Url);
+            }
+            setUp?.Invoke(request);
+            using (var dialogs = new DialogWatcher())
+            {
+                Task<HttpResponseMessage> answer = client.SendAsync(request);
+                Assert.True(TestApp.Pump(() => answer.IsCompleted, 120000) && dialogs.Texts.Count == 0, method + " " + path + ": " + string.Join("|", dialogs.Texts));
+                return answer.Result;
+            }
+        }
+
+        private static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+
+        /// <summary>The text of the PDFs CUPS-PDF writes from now on, until one holds the magnetic track (or 30 s have passed).</summary>
+        private static Func<string> PrintedTrack(string track)
+        {
+            DateTime since = DateTime.Now.AddSeconds(-1);
+            return () =>
+            {
+                string text = "";
+                TestApp.Pump(() => (text = string.Join("\n", new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
+                    .Where(f => f.LastWriteTime >= since).Select(f => PdfText(f.FullName)))).Contains(track), 30000);
+                return text;
+            };
+        }
+
+        private static string PdfText(string pdf)
+        {
+            using (Process process = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                return process.StandardOutput.ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void ServerModeHasTheTrayIconAnswersIsAliveAndInitAndExitsFromTheTray()
+        {
+            Test((form, dir) =>
+            {
+                Assert.True(TestApp.Field<NotifyIcon>(form, "notifyIcon").Visible);
+                Assert.False(form.Visible);
+                Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "IsAlive", auth: false).StatusCode);
+                Assert.True(Send(HttpMethod.Post, "Init?webServerUrl=" + CloudServer.Url, new { }, auth: false).IsSuccessStatusCode);
+
+                // The tray icon's double click shows the window, its Exit ends the program.
+                typeof(FormMain).GetMethod("notifyIcon_DoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                Assert.True(form.Visible);
+                TestApp.Field<ToolStripItem>(form, "exitToolStripMenuItem1").PerformClick();
+                Assert.True(TestApp.Pump(() => form.IsDisposed));
+            });
+        }
+
+        [Fact]
+        public void PrintMemberPrintsTheLocalProjectWithTheGivenFieldsAndAnswers500WithoutThem()
+        {
+            Test((form, dir) =>
+            {
+                int id = new Random().Next(100000, 999999);
+                Func<string> printed = PrintedTrack("2;" + id + "?");
+                var fields = new { Id = id, FirstName = "Dana", LastName = "Member", Photo = "Cohen_Dana.jpg" };
+                HttpResponseMessage response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp"), Fields = fields }, auth: false);
+                Assert.True(response.IsSuccessStatusCode, Text(response));
+                Assert.Contains("2;" + id + "?", printed());
+                Assert.Equal("Member", TestApp.Records(form).Rows.Cast<System.Data.DataRow>().Single()["LastName"]);
+
+                // Without fields it cannot.
+                response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp") }, auth: false);
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            });
+        }
+
+        [Fact]
+        public void PrintFetchesTheCardsMemberFromTheCloudAndPrintsTheCard()
+        {
+            Test((form, dir) =>
+            {
+                Func<string> printed = PrintedTrack("2;1001?");
+                HttpResponseMessage response = Send(HttpMethod.Post, "Print", new { ProjectID = 1, CardID = 7 });
+                Assert.True(response.IsSuccessStatusCode, Text(response));
+                Assert.Contains("2;1001?", printed());
+                Assert.Equal("Dana", TestApp.Records(form).Rows[0]["FirstName"]);
+            });
+        }
+
+        [Fact]
+        public void PreviewAnswersTheCardSideAsAJpegAndPreview2AsADataUrl()
+        {
+            Test((form, dir) =>
+            {
+                string query = "?webServerUrl=" + CloudServer.Url + "&authToken=token&projectId=1&cardType=Student&ssn=1001&front=";
+                HttpResponseMessage response = Send(HttpMethod.Get, "Preview" + query + "true", auth: false);
+                Assert.True(response.IsSuccessStatusCode, Text(response));
+                Assert.Equal("image/jpg", response.Content.Headers.ContentType.MediaType);
+                using (var front = new Bitmap(new MemoryStream(response.Content.ReadAsByteArrayAsync().Result)))
+                {
+                    Assert.Equal(new Size(856, 540), front.Size);
+                    // The member's photo is in the image control, on the card's light background.
+                    Color photo = front.GetPixel(165, 155);
+                    Assert.True(photo.R + photo.G + photo.B < 600, photo.ToString());
+                }
+
+                string dataUrl = JsonConvert.DeserializeObject<string>(Text(Send(HttpMethod.Get, "Preview2" + query + "false", auth: false)));
+                Assert.StartsWith("data:image/jpg;base64,", dataUrl);
+                using (var back = new Bitmap(new MemoryStream(Convert.FromBase64String(dataUrl.Substring("data:image/jpg;base64,".Length)))))
+                {
+                    Assert.Equal(new Size(856, 540), back.Size);
+                }
+            });
+        }
+
+        [Fact]
+        public void FiltersRefuseWithoutTheAuthHeaderAnswerPreflightsAndReportErrors()
+        {
+            Test((form, dir) =>
+            {
+                Assert.Equal(HttpStatusCode.MethodNotAllowed, Send(HttpMethod.Post, "Print", new { ProjectID = 1, CardID = 7 }, auth: false).StatusCode);
+
+                HttpResponseMessage preflight = Send(HttpMethod.Options, "Print", auth: false, setUp: request =>
+                {
+                    request.Headers.Add("Origin", "http://cloud.example");
+                    request.Headers.Add("Access-Control-Request-Method", "POST");
+                    request.Headers.Add("Access-Control-Request-Headers", "CloudAuth");
+                });
+                Assert.Equal("http://cloud.example", preflight.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                Assert.Equal("POST", preflight.Headers.GetValues("Access-Control-Allow-Methods").Single());
+                Assert.Equal("CloudAuth", preflight.Headers.GetValues("Access-Control-Allow-Headers").Single());
+
+                HttpResponseMessage failed = Send(HttpMethod.Post, "Print", new { ProjectID = 1, CardID = 99 });
+                Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+                var error = JObject.Parse(Text(failed));
+                Assert.Contains("No card 99", (string)error["InternalMessage"]);
+                Assert.NotNull(error["ErrorCode"]);
+            });
+        }
+
+        [Fact]
+        public void TakePictureUploadsThePickedPictureAndClosingTheWindowAnswersFalse()
+        {
+            Test((form, dir) =>
+            {
+                string picked = Path.Combine(dir, "photos", "Mizrahi_Noa.jpg");
+                string uploaded = Path.Combine(cloud.Folder, "members", "1001.jpg");
+                bool TakePicture(Action<Form> done)
+                {
+                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "http://localhost:4200/TakePicture")
+                    {
+                        Headers = { { "CloudAuth", "token" }, { "WebServerUrl", CloudServer.Url } },
+                        Content = new StringContent("{\"ProjectID\":1,\"CardName\":\"Student\",\"SSN\":\"1001\"}", Encoding.UTF8, "application/json")
+                    }));
+                    Form window = null;
+                    // The TWAIN stand-in asks for the picture file; then the picture window shows.
+                    using (ImageTests.Answer(picked))
+                    {
+                        Assert.True(TestApp.Pump(() => (window = Application.OpenForms.OfType<FormTakePicture>().FirstOrDefault(f => f.Visible)) != null, 30000), "no picture window");
+                    }
+                    // The server waits for the window from when it shows; the user answers it a moment later.
+                    TestApp.Pump(() => false, 1000);
+                    done(window);
+                    Assert.True(TestApp.Pump(() => answer.IsCompleted, 30000), "no answer");
+                    return JsonConvert.DeserializeObject<bool>(Text(answer.Result));
+                }
+
+                Assert.True(TakePicture(window => TestApp.Field<Button>(window, "btnSave").PerformClick()));
+                using (var picture = new Bitmap(new MemoryStream(File.ReadAllBytes(uploaded))))
+                using (var original = new Bitmap(picked))
+                {
+                    Assert.Equal(original.Size, picture.Size);
+                }
+
+                byte[] before = File.ReadAllBytes(uploaded);
+                Assert.False(TakePicture(window => window.Close()));
+                Assert.Equal(before, File.ReadAllBytes(uploaded));
+            });
+        }
+    }
+}
