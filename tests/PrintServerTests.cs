@@ -47,7 +47,7 @@ namespace CardProduction.Tests
 
     /// <summary>
     /// The print server as the cloud system uses it: the program started in print-server mode (its
-    /// HTTP server on localhost:4200), the cloud stand-in beside it, requests over HTTP.
+    /// HTTP server on localhost), the cloud stand-in beside it, requests over HTTP.
     /// </summary>
     public class PrintServerTests : IClassFixture<CloudServer>
     {
@@ -60,6 +60,9 @@ namespace CardProduction.Tests
             this.cloud = cloud;
         }
 
+        /// <summary>The print server's address; each test opens it on a port of its own, away from the lingering listener of the one before.</summary>
+        private static string server = "http://localhost:4200/";
+
         /// <summary>
         /// Starts the program in print-server mode in a copy of the sample's folder, runs the test
         /// and closes the HTTP server again.
@@ -68,6 +71,12 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
+                // Under Mono each server's receive loops hold pool threads, also after it closed; the
+                // pool has threads enough for the servers of a whole test run.
+                System.Threading.ThreadPool.SetMinThreads(400, 400);
+                int port = new Uri(server).Port + 1;
+                Properties.Settings.Default["PrintServerPort"] = port.ToString();
+                server = "http://localhost:" + port + "/";
                 string dir = TestApp.CopySample();
                 Directory.SetCurrentDirectory(dir);
                 FormMain form = TestApp.Start(printServerMode: true);
@@ -77,8 +86,8 @@ namespace CardProduction.Tests
                 }
                 finally
                 {
-                    object server = TestApp.Field<object>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "server");
-                    ((Task)server.GetType().GetMethod("CloseAsync").Invoke(server, null)).Wait(10000);
+                    object host = TestApp.Field<object>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "server");
+                    ((Task)host.GetType().GetMethod("CloseAsync").Invoke(host, null)).Wait(10000);
                     Program.PrintServerMode = false;
                     TestApp.Close(form);
                 }
@@ -92,7 +101,7 @@ namespace CardProduction.Tests
         /// </summary>
         private static HttpResponseMessage Send(HttpMethod method, string path, object body = null, bool auth = true, Action<HttpRequestMessage> setUp = null)
         {
-            var request = new HttpRequestMessage(method, "http://localhost:4200/" + path);
+            var request = new HttpRequestMessage(method, server + path);
             if (body != null)
             {
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
@@ -244,16 +253,17 @@ namespace CardProduction.Tests
                 string uploaded = Path.Combine(cloud.Folder, "members", "1001.jpg");
                 bool TakePicture(Action<Form> done)
                 {
-                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "http://localhost:4200/TakePicture")
+                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(new HttpRequestMessage(HttpMethod.Post, server + "TakePicture")
                     {
                         Headers = { { "CloudAuth", "token" }, { "WebServerUrl", CloudServer.Url } },
                         Content = new StringContent("{\"ProjectID\":1,\"CardName\":\"Student\",\"SSN\":\"1001\"}", Encoding.UTF8, "application/json")
                     }));
                     Form window = null;
                     // The TWAIN stand-in asks for the picture file; then the picture window shows.
-                    using (ImageTests.Answer(picked))
+                    using (DialogWatcher dialogs = ImageTests.Answer(picked))
                     {
-                        Assert.True(TestApp.Pump(() => (window = Application.OpenForms.OfType<FormTakePicture>().FirstOrDefault(f => f.Visible)) != null, 30000), "no picture window");
+                        TestApp.Pump(() => (window = Application.OpenForms.OfType<FormTakePicture>().FirstOrDefault(f => f.Visible)) != null || answer.IsCompleted, 30000);
+                        Assert.True(window != null, "no picture window: " + string.Join("|", dialogs.Texts) + (answer.IsCompleted ? " " + (answer.IsFaulted ? answer.Exception.ToString() : Text(answer.Result)) : ""));
                     }
                     // The server waits for the window from when it shows; the user answers it a moment later.
                     TestApp.Pump(() => false, 1000);
