@@ -60,7 +60,7 @@ namespace CardProduction.Tests
             this.cloud = cloud;
         }
 
-        /// <summary>The print server's address; each test opens it on a port of its own, away from the lingering listener of the one before.</summary>
+        /// <summary>The print server's address; each test opens it on a port of its own.</summary>
         private static string server = "http://localhost:4200/";
 
         /// <summary>
@@ -71,9 +71,6 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
-                // Under Mono each server's receive loops hold pool threads, also after it closed; the
-                // pool has threads enough for the servers of a whole test run.
-                System.Threading.ThreadPool.SetMinThreads(400, 400);
                 int port = new Uri(server).Port + 1;
                 Properties.Settings.Default["PrintServerPort"] = port.ToString();
                 server = "http://localhost:" + port + "/";
@@ -101,6 +98,19 @@ namespace CardProduction.Tests
         /// </summary>
         private static HttpResponseMessage Send(HttpMethod method, string path, object body = null, bool auth = true, Action<HttpRequestMessage> setUp = null)
         {
+            HttpRequestMessage request = Request(method, path, body, auth);
+            setUp?.Invoke(request);
+            using (var dialogs = new DialogWatcher())
+            {
+                Task<HttpResponseMessage> answer = client.SendAsync(request);
+                Assert.True(TestApp.Pump(() => answer.IsCompleted, 120000) && dialogs.Texts.Count == 0, method + " " + path + ": " + string.Join("|", dialogs.Texts));
+                return answer.Result;
+            }
+        }
+
+        /// <summary>A request to the print server; with auth, the cloud system's headers go with it.</summary>
+        private static HttpRequestMessage Request(HttpMethod method, string path, object body = null, bool auth = true)
+        {
             var request = new HttpRequestMessage(method, server + path);
             if (body != null)
             {
@@ -111,36 +121,15 @@ namespace CardProduction.Tests
                 request.Headers.Add("CloudAuth", "token");
                 request.Headers.Add("WebServerUrl", CloudServer.Url);
             }
-            setUp?.Invoke(request);
-            using (var dialogs = new DialogWatcher())
-            {
-                Task<HttpResponseMessage> answer = client.SendAsync(request);
-                Assert.True(TestApp.Pump(() => answer.IsCompleted, 120000) && dialogs.Texts.Count == 0, method + " " + path + ": " + string.Join("|", dialogs.Texts));
-                return answer.Result;
-            }
+            return request;
         }
 
         private static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
-        /// <summary>The text of the PDFs CUPS-PDF writes from now on, until one holds the magnetic track (or 30 s have passed).</summary>
-        private static Func<string> PrintedTrack(string track)
+        /// <summary>Whether a PDF that CUPS-PDF wrote since the time holds the magnetic track (waits 30 s at most).</summary>
+        private static bool PrintedTrack(DateTime since, string track)
         {
-            DateTime since = DateTime.Now.AddSeconds(-1);
-            return () =>
-            {
-                string text = "";
-                TestApp.Pump(() => (text = string.Join("\n", new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
-                    .Where(f => f.LastWriteTime >= since).Select(f => PdfText(f.FullName)))).Contains(track), 30000);
-                return text;
-            };
-        }
-
-        private static string PdfText(string pdf)
-        {
-            using (Process process = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                return process.StandardOutput.ReadToEnd();
-            }
+            return PrintTests.Printed(since, pdf => PrintTests.Output("pdftotext", "\"" + pdf + "\" -"), texts => texts.Any(t => t.Contains(track))).Any(t => t.Contains(track));
         }
 
         [Fact]
@@ -167,11 +156,11 @@ namespace CardProduction.Tests
             Test((form, dir) =>
             {
                 int id = new Random().Next(100000, 999999);
-                Func<string> printed = PrintedTrack("2;" + id + "?");
+                DateTime start = DateTime.Now.AddSeconds(-1);
                 var fields = new { Id = id, FirstName = "Dana", LastName = "Member", Photo = "Cohen_Dana.jpg" };
                 HttpResponseMessage response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp"), Fields = fields }, auth: false);
                 Assert.True(response.IsSuccessStatusCode, Text(response));
-                Assert.Contains("2;" + id + "?", printed());
+                Assert.True(PrintedTrack(start, "2;" + id + "?"));
                 Assert.Equal("Member", TestApp.Records(form).Rows.Cast<System.Data.DataRow>().Single()["LastName"]);
 
                 // Without fields it cannot.
@@ -185,10 +174,10 @@ namespace CardProduction.Tests
         {
             Test((form, dir) =>
             {
-                Func<string> printed = PrintedTrack("2;1001?");
+                DateTime start = DateTime.Now.AddSeconds(-1);
                 HttpResponseMessage response = Send(HttpMethod.Post, "Print", new { ProjectID = 1, CardID = 7 });
                 Assert.True(response.IsSuccessStatusCode, Text(response));
-                Assert.Contains("2;1001?", printed());
+                Assert.True(PrintedTrack(start, "2;1001?"));
                 Assert.Equal("Dana", TestApp.Records(form).Rows[0]["FirstName"]);
             });
         }
@@ -253,11 +242,7 @@ namespace CardProduction.Tests
                 string uploaded = Path.Combine(cloud.Folder, "members", "1001.jpg");
                 bool TakePicture(Action<Form> done)
                 {
-                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(new HttpRequestMessage(HttpMethod.Post, server + "TakePicture")
-                    {
-                        Headers = { { "CloudAuth", "token" }, { "WebServerUrl", CloudServer.Url } },
-                        Content = new StringContent("{\"ProjectID\":1,\"CardName\":\"Student\",\"SSN\":\"1001\"}", Encoding.UTF8, "application/json")
-                    }));
+                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(Request(HttpMethod.Post, "TakePicture", new { ProjectID = 1, CardName = "Student", SSN = "1001" })));
                     Form window = null;
                     // The TWAIN stand-in asks for the picture file; then the picture window shows.
                     using (DialogWatcher dialogs = ImageTests.Answer(picked))

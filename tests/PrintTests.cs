@@ -97,7 +97,7 @@ namespace CardProduction.Tests
         /// The PDFs CUPS-PDF has written since the time, each as the reader reads it, once the
         /// condition holds for them (or 30 s have passed).
         /// </summary>
-        private static List<T> Printed<T>(DateTime since, Func<string, T> read, Func<List<T>, bool> until)
+        internal static List<T> Printed<T>(DateTime since, Func<string, T> read, Func<List<T>, bool> until)
         {
             var documents = new List<T>();
             TestApp.Pump(() => until(documents = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
@@ -116,7 +116,7 @@ namespace CardProduction.Tests
             return pages;
         }
 
-        private static string Output(string program, string arguments)
+        internal static string Output(string program, string arguments)
         {
             using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
             {

@@ -32,19 +32,28 @@ namespace CardProduction.Tests
             thread.Start();
         }
 
-        /// <summary>Runs the action on the UI thread and waits for it; its exception is rethrown here.</summary>
+        /// <summary>A test that did not end in time and holds the UI thread.</summary>
+        private static bool held;
+
+        /// <summary>
+        /// Runs the action on the UI thread and waits for it (5 minutes at most; the tests after one
+        /// that holds the thread fail at once); its exception is rethrown here.
+        /// </summary>
         public static void Run(Action action)
         {
+            Assert.False(held, "An earlier test holds the UI thread");
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var done = new ManualResetEventSlim();
+            work.Add(() =>
             {
-                work.Add(() =>
-                {
-                    try { action(); }
-                    catch (Exception ex) { error = ex; }
-                    finally { done.Set(); }
-                });
-                done.Wait();
+                try { action(); }
+                catch (Exception ex) { error = ex; }
+                finally { done.Set(); }
+            });
+            if (!done.Wait(TimeSpan.FromMinutes(5)))
+            {
+                held = true;
+                throw new TimeoutException("The test did not end within 5 minutes");
             }
             if (error != null) throw new Exception(error.Message, error);
         }

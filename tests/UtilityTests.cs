@@ -31,19 +31,23 @@ namespace CardProduction.Tests
         [Fact]
         public void ShortcutsManagerRunsDefinedKeysAndReportsFailingActions()
         {
-            Keys pressed = Keys.None;
-            ShortcutsManager.Instance.AddKeyDefinition(Keys.F21, key => { pressed = key; return true; });
-            ShortcutsManager.Instance.AddKeyDefinition(Keys.F22, key => throw new InvalidOperationException("action broke"));
-
-            Assert.True(KeyUp(Keys.F21));
-            Assert.Equal(Keys.F21, pressed);
-            Assert.False(KeyUp(Keys.F23));
-
-            using (var dialogs = new DialogWatcher())
+            // On the UI thread: Mono posts to the thread that made the first window, the error box here.
+            TestApp.Run(() =>
             {
-                Assert.False(KeyUp(Keys.F22));
-                Assert.Contains(dialogs.Texts, t => t.Contains("action broke"));
-            }
+                Keys pressed = Keys.None;
+                ShortcutsManager.Instance.AddKeyDefinition(Keys.F21, key => { pressed = key; return true; });
+                ShortcutsManager.Instance.AddKeyDefinition(Keys.F22, key => throw new InvalidOperationException("action broke"));
+
+                Assert.True(KeyUp(Keys.F21));
+                Assert.Equal(Keys.F21, pressed);
+                Assert.False(KeyUp(Keys.F23));
+
+                using (var dialogs = new DialogWatcher())
+                {
+                    Assert.False(KeyUp(Keys.F22));
+                    Assert.Contains(dialogs.Texts, t => t.Contains("action broke"));
+                }
+            });
         }
 
         [Fact]

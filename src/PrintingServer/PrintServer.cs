@@ -79,7 +79,12 @@ namespace CardProduction.PrintingServer
             var config =
                 new HttpSelfHostConfiguration("http://localhost:" + CardProduction.Properties.Settings.Default.PrintServerPort)
                 {
-                    MaxReceivedMessageSize = int.MaxValue
+                    MaxReceivedMessageSize = int.MaxValue,
+                    // Under Mono the self-host holds a pool thread for each request it waits for,
+                    // also after it closes; with the default (100 per processor) it takes all the
+                    // pool's threads and requests stall. The requests' work runs on the window's
+                    // thread one at a time; a few let IsAlive answer while TakePicture waits.
+                    MaxConcurrentRequests = 4
                 };
 
             // Any URL of up to two segments maps to MainController: the first names the action,
