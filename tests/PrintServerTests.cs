@@ -129,7 +129,7 @@ namespace CardProduction.Tests
         /// <summary>Whether a PDF that CUPS-PDF wrote since the time holds the magnetic track (waits 30 s at most).</summary>
         private static bool PrintedTrack(DateTime since, string track)
         {
-            return PrintTests.Printed(since, pdf => PrintTests.Output("pdftotext", "\"" + pdf + "\" -"), texts => texts.Any(t => t.Contains(track))).Any(t => t.Contains(track));
+            return PrintTests.Printed(since, PrintTests.Text, texts => texts.Any(t => t.Contains(track))).Any(t => t.Contains(track));
         }
 
         [Fact]

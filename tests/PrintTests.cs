@@ -116,7 +116,10 @@ namespace CardProduction.Tests
             return pages;
         }
 
-        internal static string Output(string program, string arguments)
+        /// <summary>The text of a PDF.</summary>
+        internal static string Text(string pdf) => Output("pdftotext", "\"" + pdf + "\" -");
+
+        private static string Output(string program, string arguments)
         {
             using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
@@ -179,7 +182,7 @@ namespace CardProduction.Tests
                 // Each card's page also carries its magnetic stripe's track 2 (the record's id) for the driver.
                 Func<Tuple<Bitmap[], string>, Bitmap[], int, bool> isCard = (document, card, id) => document.Item1.Length == 2 && Same(document.Item1[0], card[0])
                     && Same(document.Item1[1], card[1]) && document.Item2.Replace(" ", "").StartsWith("~2;" + id + "?");
-                var printed = Printed(start, pdf => Tuple.Create(Pages(pdf), Output("pdftotext", "\"" + pdf + "\" -")),
+                var printed = Printed(start, pdf => Tuple.Create(Pages(pdf), Text(pdf)),
                     documents => documents.Count(d => isCard(d, first, 1)) == 2 && documents.Count(d => isCard(d, third, 3)) == 2);
                 Assert.Equal(2, printed.Count(d => isCard(d, first, 1)));
                 Assert.Equal(2, printed.Count(d => isCard(d, third, 3)));
@@ -378,7 +381,7 @@ namespace CardProduction.Tests
             TestApp.Grid(form).SelectAll();
             DateTime start = DateTime.Now;
             Assert.Empty(Press(Keys.F4));
-            string sheet = Printed(start, pdf => Output("pdftotext", "\"" + pdf + "\" -"), texts => texts.Any(t => t.Contains(mark))).Single(t => t.Contains(mark));
+            string sheet = Printed(start, Text, texts => texts.Any(t => t.Contains(mark))).Single(t => t.Contains(mark));
             Assert.Equal(5, sheet.Split(new[] { mark }, StringSplitOptions.None).Length - 1);
             Assert.Equal(1, sheet.Count(c => c == '\f'));
         }, dir =>
