@@ -65,7 +65,7 @@ namespace CardProduction
                     {
                         if (!column.ReadOnly)
                         {
-                            column.ReadOnly = !confColumn.ReadOnly;
+                            column.ReadOnly = confColumn.ReadOnly;
                         }
 
                         column.Frozen = confColumn.Frozen;

@@ -66,6 +66,14 @@ namespace CardProduction.Tests
             TestApp.Pump(() => false, 100);
         }
 
+        /// <summary>Types the text into the grid's cell, leaving it in edit.</summary>
+        private static void Edit(DataGridView grid, int row, string column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(true);
+            grid.EditingControl.Text = text;
+        }
+
         private static string Rows(string dir, string column) =>
             string.Join(",", TestApp.Query(dir, "SELECT " + column + " FROM People ORDER BY Id").Rows.Cast<DataRow>().Select(r => r[0]));
 
@@ -176,6 +184,73 @@ namespace CardProduction.Tests
                 Assert.StartsWith("Error: Failed to commit data.", Assert.Single(said));
                 Assert.Equal(2, grid.CurrentRow.Index);
                 grid.CancelEdit();
+            });
+        }
+
+        [Fact]
+        public void AfterAGridEditOfTheLastRowEnterLeadsToTheNewLineAndMovesFromItGoWhereAsked()
+        {
+            WithSample((form, dir, said) =>
+            {
+                DataGridView grid = TestApp.Grid(form);
+                Edit(grid, 4, "FirstName", "Tami");
+                typeof(DataGridView).GetMethod("ProcessEnterKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { Keys.Enter });
+                TestApp.Pump(() => false, 100);
+                Assert.Equal("Dana,Avi,Noa,Yoni,Tami", Rows(dir, "FirstName"));
+                Assert.Equal(grid.NewRowIndex, grid.CurrentCell.RowIndex);
+
+                TestApp.Click(form, "bindingNavigatorMoveFirstItem");
+                Assert.Equal(0, grid.CurrentCell.RowIndex);
+                grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells["FirstName"];
+                grid.CurrentCell = grid.Rows[2].Cells["FirstName"];
+                Assert.Equal(2, grid.CurrentCell.RowIndex);
+                grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells["FirstName"];
+                TestApp.Click(form, "searchToolStripMenuItem");
+                Form search = TestApp.Field<Form>(form, "searchForm");
+                Find<TextBox>(search, "txtSearch").Text = "Avi";
+                Find<Button>(search, "btnSearch").PerformClick();
+                Assert.Equal(1, grid.CurrentCell.RowIndex);
+                Assert.Empty(said);
+
+                int line = grid.NewRowIndex;
+                Edit(grid, line, "FirstName", "Rina");
+                Edit(grid, line, "LastName", "Golan");
+                grid.CurrentCell = grid.Rows[0].Cells["FirstName"];
+                Assert.Equal("Dana,Avi,Noa,Yoni,Tami,Rina", Rows(dir, "FirstName"));
+            });
+        }
+
+        [Fact]
+        public void OnlyTheColumnsTheGridConfigurationMarksReadOnlyCannotBeEditedInTheGrid()
+        {
+            TestApp.Run(() =>
+            {
+                string dir = TestApp.CopySample();
+                string project = Path.Combine(dir, "people.cdp");
+                File.WriteAllText(project, File.ReadAllText(project).Replace("</Columns>", "<Item><ColumnName>CardName</ColumnName><ReadOnly>true</ReadOnly></Item></Columns>"));
+                Directory.SetCurrentDirectory(dir);
+                FormMain form = TestApp.Start();
+                try
+                {
+                    Assert.True(form.LoadSingleProject(project, false, null, false));
+                    TestApp.WaitForRecords(form);
+                    DataGridView grid = TestApp.Grid(form);
+                    Func<string, bool> editable = column =>
+                    {
+                        grid.CurrentCell = grid.Rows[0].Cells[column];
+                        bool editing = grid.BeginEdit(true);
+                        grid.CancelEdit();
+                        grid.EndEdit();
+                        return editing;
+                    };
+                    Assert.True(editable("Kind"));
+                    Assert.True(editable("BirthDate"));
+                    Assert.False(editable("CardName"));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
             });
         }
 

@@ -100,7 +100,7 @@ namespace CardProduction.Tests
         internal static List<T> Printed<T>(DateTime since, Func<string, T> read, Func<List<T>, bool> until)
         {
             var documents = new List<T>();
-            TestApp.Pump(() => until(documents = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
+            TestApp.Pump(() => until(documents = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
                 .Where(f => f.LastWriteTime >= since).OrderBy(f => f.LastWriteTime).Select(f => read(f.FullName)).ToList()), 30000);
             return documents;
         }

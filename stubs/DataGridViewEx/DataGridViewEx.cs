@@ -169,7 +169,7 @@ namespace DataGridViewEx
         /// goes back to the line, adding a record again. Mono moves off a row without validating
         /// it: as on Windows, the cell is validated (its edit ended) and RowValidating and
         /// RowValidated are raised first, and a cancelled validation keeps the row. Moves the list
-        /// makes (its position or rows changing) are not validated.
+        /// makes (its position or rows changing) and moves off a dropped record are not validated.
         /// </summary>
         protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
         {
@@ -179,7 +179,7 @@ namespace DataGridViewEx
             {
                 KeepingCurrentCell(() => CancelEdit());
             }
-            int row = CurrentCellAddress.Y;
+            int row = CurrentCell == null ? -1 : CurrentCellAddress.Y;
             if (row >= 0 && rowIndex >= 0 && rowIndex != row && manager != null && manager.Position != rowIndex && BoundRowCount == manager.Count)
             {
                 if (IsCurrentCellInEditMode)
