@@ -45,7 +45,7 @@ namespace CardProduction.Tests
 
         private static Control View(FormMain form, string name) => TestApp.Field<Panel>(form, "formPanel").Controls.Find(name, true)[0];
 
-        private static void Type(FormMain form, string name, string text)
+        internal static void Type(FormMain form, string name, string text)
         {
             View(form, name).Focus();
             View(form, name).Text = text;

@@ -14,21 +14,24 @@ namespace CardProduction.Tests
     {
         private static readonly string Plugins = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
 
+        /// <summary>The stand-in plug-in assemblies: login, Inet reader and smart card; and the database plug-in.</summary>
+        private const string StandInPlugins = "CardProduction.StandInPlugins.dll", DatabasePlugin = "CardProduction.StandInDatabasePlugin.dll";
+
         /// <summary>
-        /// Puts GlobalConfiguration.xml, users.txt and, if asked, the stand-in plug-ins next to the
-        /// program for one test; Dispose removes them and signs the user out.
+        /// Puts GlobalConfiguration.xml, users.txt and the stand-in plug-in files named next to the
+        /// program for one test, as the README says; Dispose removes them and signs the user out.
         /// </summary>
         private sealed class Configuration : IDisposable
         {
-            public Configuration(string settings, bool plugins = false)
+            public Configuration(string settings, params string[] plugins)
             {
                 File.WriteAllText(GlobalConfiguration.FilePath, "<GlobalConfiguration>" + settings + "</GlobalConfiguration>");
                 File.WriteAllLines(LoginService.UsersFilePath, new[] { "anna|secret|Admin", "bob|pw|EditRecords", Environment.UserName + "||ExportData" });
                 GlobalConfiguration.Reload();
-                if (plugins)
+                foreach (string plugin in plugins)
                 {
                     Directory.CreateDirectory(Plugins);
-                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandIn", "CardProduction.StandInPlugins.dll"), Path.Combine(Plugins, "StandIn.dll"));
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandIn", plugin), Path.Combine(Plugins, plugin));
                 }
             }
 
@@ -115,7 +118,7 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
-                using (new Configuration("<LogonWays>External</LogonWays>", true))
+                using (new Configuration("<LogonWays>External</LogonWays>", StandInPlugins))
                 {
                     FormMain form = TestApp.Start();
                     try
@@ -160,7 +163,7 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
-                using (new Configuration("", true))
+                using (new Configuration("", StandInPlugins, DatabasePlugin))
                 {
                     File.WriteAllText(Path.Combine(Plugins, "DatabasePlugin.xml"), "<DatabasePlugin><Filter>Kind = 'Staff'</Filter></DatabasePlugin>");
                     FormMain form = TestApp.OpenSample(out _);
@@ -177,11 +180,36 @@ namespace CardProduction.Tests
         }
 
         [Fact]
+        public void WithoutTheDatabasePluginAFormViewEditAndAPrintedCardsStampsReachTheDatabase()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("", StandInPlugins))
+                using (new DialogWatcher())
+                {
+                    FormMain form = TestApp.OpenSample(out string dir);
+                    try
+                    {
+                        EditTests.Type(form, "txtFirstName", "Dina");
+                        EditTests.Type(form, "confirmLastName", "Cohen");
+                        TestApp.Click(form, "commitDataToolStripMenuItem");
+                        TestApp.Click(form, "menuItemFastPrint");
+                        Assert.True(TestApp.Pump(() => TestApp.Query(dir, "SELECT Id FROM People WHERE FirstName = 'Dina' AND PrintDate IS NOT NULL AND PrintCount = 1").Rows.Count == 1, 30000));
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void TheSmartCardPluginEncodesEachPrintedCard()
         {
             TestApp.Run(() =>
             {
-                using (new Configuration("", true))
+                using (new Configuration("", StandInPlugins))
                 using (new DialogWatcher())
                 {
                     string dir = TestApp.CopySample();

@@ -1,10 +1,10 @@
 // Stand-in plug-ins for the program's Plugins folder, for what cannot be had: an external login
-// system, a database plug-in, the card printer's proximity (Inet) reader and a smart-card encoder.
+// system, the card printer's proximity (Inet) reader and a smart-card encoder. The database
+// plug-in is in an assembly of its own (stubs/Plugins/StandInDatabase).
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Xml.Linq;
 using Plugins.Common;
 
 namespace Plugins.StandIn
@@ -19,33 +19,6 @@ namespace Plugins.StandIn
         public LoginDetails Login()
         {
             return new LoginDetails { UserName = Environment.UserName };
-        }
-    }
-
-    /// <summary>
-    /// Narrows the project's query and names its key as DatabasePlugin.xml next to the plug-in says:
-    /// &lt;DatabasePlugin&gt;&lt;Filter&gt;SQL condition&lt;/Filter&gt;&lt;PrimaryKey&gt;column,column&lt;/PrimaryKey&gt;&lt;/DatabasePlugin&gt;.
-    /// Without the file (or an element) the project's query (or key) is kept.
-    /// </summary>
-    public class StandInDatabasePlugin : IDatabasePlugin
-    {
-        private readonly XElement settings;
-
-        public StandInDatabasePlugin(IPluginHost host)
-        {
-            string file = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "DatabasePlugin.xml");
-            settings = File.Exists(file) ? XDocument.Load(file).Root : new XElement("DatabasePlugin");
-        }
-
-        public string UpdateQuery(string baseQuery)
-        {
-            string filter = (string)settings.Element("Filter");
-            return filter == null ? baseQuery : "SELECT * FROM (" + baseQuery + ") AS q WHERE " + filter;
-        }
-
-        public string[] GetPrimaryKey()
-        {
-            return ((string)settings.Element("PrimaryKey"))?.Split(',');
         }
     }
 
