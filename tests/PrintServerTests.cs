@@ -140,7 +140,8 @@ namespace CardProduction.Tests
                 Assert.True(TestApp.Field<NotifyIcon>(form, "notifyIcon").Visible);
                 Assert.False(form.Visible);
                 Assert.Equal(HttpStatusCode.OK, Send(HttpMethod.Get, "IsAlive", auth: false).StatusCode);
-                Assert.True(Send(HttpMethod.Post, "Init?webServerUrl=" + CloudServer.Url, new { }, auth: false).IsSuccessStatusCode);
+                // A POST with an empty body and no content type, as a web client posts query values.
+                Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Post, "Init?webServerUrl=" + CloudServer.Url, auth: false).StatusCode);
 
                 // The tray icon's double click shows the window, its Exit ends the program.
                 typeof(FormMain).GetMethod("notifyIcon_DoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });

@@ -13,6 +13,9 @@ using ZalvaZo.Common.Variables;
 using System.IO;
 using ZalvaZo.Common.Logging;
 using System.Threading;
+using System.Reflection;
+using System.ServiceModel.Channels;
+using Message = System.ServiceModel.Channels.Message;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ZalvaZo.Common.Extensions;
@@ -66,13 +69,49 @@ namespace CardProduction.PrintingServer
             }
         }
 
+        /// <summary>
+        /// Under Mono the HTTP channel asks the message encoder whether it takes a request's content
+        /// type also when the request has none (a POST with an empty body, as a web client sends one
+        /// whose values are all in the query string). The self-host's encoder refuses a missing one
+        /// with an exception, and Mono then leaves the request unanswered and stops that receive.
+        /// This encoder takes such a request to the self-host's encoder as it is.
+        /// </summary>
+        class RequestWithoutContentTypeEncoder : MessageEncoder
+        {
+            readonly MessageEncoder encoder;
+
+            public RequestWithoutContentTypeEncoder(MessageEncoder encoder)
+            {
+                this.encoder = encoder;
+            }
+
+            public override string ContentType => encoder.ContentType;
+
+            public override string MediaType => encoder.MediaType;
+
+            public override MessageVersion MessageVersion => encoder.MessageVersion;
+
+            public override bool IsContentTypeSupported(string contentType) => contentType == null || encoder.IsContentTypeSupported(contentType);
+
+            public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType) =>
+                encoder.ReadMessage(buffer, bufferManager, contentType);
+
+            public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType) =>
+                encoder.ReadMessage(stream, maxSizeOfHeaders, contentType);
+
+            public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset) =>
+                encoder.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
+
+            public override void WriteMessage(Message message, Stream stream) => encoder.WriteMessage(message, stream);
+        }
+
         public PrintServer(IVariableProvider variables)
         {
             this.variables = variables;
             this.app = null;
         }
 
-        Task IPrintServer.Start()
+        async Task IPrintServer.Start()
         {
             // MaxReceivedMessageSize is raised to int.MaxValue so large request bodies, such as
             // images, are not rejected by the default limit.
@@ -80,11 +119,13 @@ namespace CardProduction.PrintingServer
                 new HttpSelfHostConfiguration("http://localhost:" + CardProduction.Properties.Settings.Default.PrintServerPort)
                 {
                     MaxReceivedMessageSize = int.MaxValue,
-                    // Under Mono the self-host holds a pool thread for each request it waits for,
-                    // also after it closes; with the default (100 per processor) it takes all the
-                    // pool's threads and requests stall. The requests' work runs on the window's
-                    // thread one at a time; a few let IsAlive answer while TakePicture waits.
-                    MaxConcurrentRequests = 4
+                    // Under Mono the self-host waits for this many requests at once, each wait
+                    // holding a pool thread (also after the server closes), and a request the
+                    // program keeps waiting (a TakePicture whose picture is not taken) keeps its
+                    // place until the program restarts. With the default (100 per processor) the
+                    // pool grows for minutes and requests stall; 16 keep the threads level and
+                    // leave room for the other requests beside 15 such waiting ones.
+                    MaxConcurrentRequests = 16
                 };
 
             // Any URL of up to two segments maps to MainController: the first names the action,
@@ -94,7 +135,15 @@ namespace CardProduction.PrintingServer
             config.Filters.Add(new CloudExceptionFilterAttribute());
 
             server = new HttpSelfHostServer(config);
-            return server.OpenAsync();
+            await server.OpenAsync().ConfigureAwait(false);
+
+            // The opened listener wraps Mono's HTTP channel listener, which holds the encoder it
+            // reads each request with; a listener without such a property is left as it is.
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+            object listener = typeof(HttpSelfHostServer).GetField("_listener", hidden)?.GetValue(server);
+            object httpListener = listener?.GetType().GetField("_innerChannelListener", hidden)?.GetValue(listener);
+            PropertyInfo encoder = httpListener?.GetType().GetProperty("MessageEncoder", hidden);
+            encoder?.SetValue(httpListener, new RequestWithoutContentTypeEncoder((MessageEncoder)encoder.GetValue(httpListener)));
         }
 
         /// <summary>
