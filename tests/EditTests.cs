@@ -225,15 +225,9 @@ namespace CardProduction.Tests
         {
             TestApp.Run(() =>
             {
-                string dir = TestApp.CopySample();
-                string project = Path.Combine(dir, "people.cdp");
-                File.WriteAllText(project, File.ReadAllText(project).Replace("</Columns>", "<Item><ColumnName>CardName</ColumnName><ReadOnly>true</ReadOnly></Item></Columns>"));
-                Directory.SetCurrentDirectory(dir);
-                FormMain form = TestApp.Start();
+                FormMain form = ImageTests.OpenChanged(out _, "</Columns>", "<Item><ColumnName>CardName</ColumnName><ReadOnly>true</ReadOnly></Item></Columns>");
                 try
                 {
-                    Assert.True(form.LoadSingleProject(project, false, null, false));
-                    TestApp.WaitForRecords(form);
                     DataGridView grid = TestApp.Grid(form);
                     Func<string, bool> editable = column =>
                     {

@@ -17,7 +17,7 @@ namespace CardProduction.Tests
     public class ImageTests
     {
         /// <summary>Opens a copy of the sample project with its file changed (each old text replaced by the new one after it), as File > Open does.</summary>
-        private static FormMain OpenChanged(out string dir, params string[] changes)
+        internal static FormMain OpenChanged(out string dir, params string[] changes)
         {
             dir = TestApp.CopySample();
             string project = Path.Combine(dir, "people.cdp");

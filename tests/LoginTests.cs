@@ -212,16 +212,10 @@ namespace CardProduction.Tests
                 using (new Configuration("", StandInPlugins))
                 using (new DialogWatcher())
                 {
-                    string dir = TestApp.CopySample();
-                    string project = Path.Combine(dir, "people.cdp");
-                    File.WriteAllText(project, File.ReadAllText(project).Replace("</FrontPanel>",
-                        "<Control type=\"DesignerControls.SmartCardControl\"><PluginName>StandInSmartCardPlugin</PluginName><PluginData>FirstName,LastName</PluginData></Control></FrontPanel>"));
-                    Directory.SetCurrentDirectory(dir);
-                    FormMain form = TestApp.Start();
+                    FormMain form = ImageTests.OpenChanged(out _, "</FrontPanel>",
+                        "<Control type=\"DesignerControls.SmartCardControl\"><PluginName>StandInSmartCardPlugin</PluginName><PluginData>FirstName,LastName</PluginData></Control></FrontPanel>");
                     try
                     {
-                        Assert.True(form.LoadSingleProject(project, false, null, false));
-                        TestApp.WaitForRecords(form);
                         TestApp.Click(form, "menuItemFastPrint");
                         ListBox progress = TestApp.Field<ListBox>(TestApp.Field<Form>(form, "printStatusWindow"), "listProgress");
                         Assert.True(TestApp.Pump(() => progress.Items.Contains("Smart card encoding completed successfully")));
