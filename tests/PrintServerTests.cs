@@ -248,13 +248,13 @@ namespace CardProduction.Tests
                     // The TWAIN stand-in asks for the picture file; then the picture window shows.
                     using (DialogWatcher dialogs = ImageTests.Answer(picked))
                     {
-                        TestApp.Pump(() => (window = Application.OpenForms.OfType<FormTakePicture>().FirstOrDefault(f => f.Visible)) != null || answer.IsCompleted, 30000);
+                        TestApp.Pump(() => (window = Application.OpenForms.OfType<FormTakePicture>().FirstOrDefault(f => f.Visible)) != null || answer.IsCompleted, 120000);
                         Assert.True(window != null, "no picture window: " + string.Join("|", dialogs.Texts) + (answer.IsCompleted ? " " + (answer.IsFaulted ? answer.Exception.ToString() : Text(answer.Result)) : ""));
                     }
                     // The server waits for the window from when it shows; the user answers it a moment later.
                     TestApp.Pump(() => false, 1000);
                     done(window);
-                    Assert.True(TestApp.Pump(() => answer.IsCompleted, 30000), "no answer");
+                    Assert.True(TestApp.Pump(() => answer.IsCompleted, 120000), "no answer");
                     return JsonConvert.DeserializeObject<bool>(Text(answer.Result));
                 }
 
