@@ -72,7 +72,7 @@ namespace CardProduction.Tests
         }
 
         /// <summary>The documents CUPS-PDF has printed so far (PDFs in ~/PDF).</summary>
-        private static string[] Pdfs() => Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf").Select(f => f.FullName).ToArray();
+        private static string[] Pdfs() => PrintTests.PdfFolder().GetFiles("*.pdf").Select(f => f.FullName).ToArray();
 
         /// <summary>
         /// The card fronts printed since the documents given that are the test's own (others print

@@ -100,10 +100,13 @@ namespace CardProduction.Tests
         internal static List<T> Printed<T>(DateTime since, Func<string, T> read, Func<List<T>, bool> until)
         {
             var documents = new List<T>();
-            TestApp.Pump(() => until(documents = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles("*.pdf")
+            TestApp.Pump(() => until(documents = PdfFolder().GetFiles("*.pdf")
                 .Where(f => f.LastWriteTime >= since).OrderBy(f => f.LastWriteTime).Select(f => read(f.FullName)).ToList()), 30000);
             return documents;
         }
+
+        /// <summary>The folder CUPS-PDF prints into, ~/PDF (made when nothing has printed yet).</summary>
+        internal static DirectoryInfo PdfFolder() => Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF"));
 
         /// <summary>The page images of a PDF (each page holds the card side as one image).</summary>
         private static Bitmap[] Pages(string pdf)
