@@ -46,9 +46,6 @@ namespace CardProduction.Tests
         /// </summary>
         internal static DialogWatcher Answer(string path, string field = null)
         {
-            // Mono's file dialog opens in the folder it last showed, else in ~/Desktop, and stops on
-            // an error box when that folder is gone, as on a fresh machine.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             DialogWatcher watcher = null;
             watcher = new DialogWatcher(f =>
             {

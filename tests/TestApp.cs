@@ -24,6 +24,9 @@ namespace CardProduction.Tests
             string home = Path.Combine(Path.GetTempPath(), "CardProductionTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            // Mono's file dialog opens in the folder it last showed, else in ~/Desktop, and stops on
+            // an error box when that folder is gone, as on a fresh machine.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             var thread = new Thread(() =>
             {
                 foreach (Action a in work.GetConsumingEnumerable()) a();
