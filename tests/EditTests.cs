@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -70,6 +71,12 @@ namespace CardProduction.Tests
         private static void Edit(DataGridView grid, int row, string column, string text)
         {
             grid.CurrentCell = grid.Rows[row].Cells[column];
+            TypeInCell(grid, text);
+        }
+
+        /// <summary>Types the text into the grid's current cell, leaving it in edit.</summary>
+        private static void TypeInCell(DataGridView grid, string text)
+        {
             grid.BeginEdit(true);
             grid.EditingControl.Text = text;
         }
@@ -217,6 +224,59 @@ namespace CardProduction.Tests
                 Edit(grid, line, "LastName", "Golan");
                 grid.CurrentCell = grid.Rows[0].Cells["FirstName"];
                 Assert.Equal("Dana,Avi,Noa,Yoni,Tami,Rina", Rows(dir, "FirstName"));
+            });
+        }
+
+        /// <summary>Clicks a cell of the grid, as the mouse does.</summary>
+        private static void ClickCell(DataGridView grid, int row, string column)
+        {
+            Rectangle cell = grid.GetCellDisplayRectangle(grid.Columns[column].Index, row, false);
+            Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0));
+        }
+
+        [Fact]
+        public void ARecordTypedCellByCellOnTheNewLineIsValidatedOnlyWhenItsRowIsLeft()
+        {
+            WithSample((form, dir, said) =>
+            {
+                DataGridView grid = TestApp.Grid(form);
+                int line = grid.NewRowIndex;
+                ClickCell(grid, line, "FirstName");
+                TypeInCell(grid, "Rina");
+                Raise(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Tab));
+                TypeInCell(grid, "Golan");
+                ClickCell(grid, line, "Kind");
+                Assert.Equal(line, grid.CurrentCell.RowIndex);
+                Assert.Empty(said);
+                Assert.Equal("1,2,3,4,5", Rows(dir, "Id"));
+                ClickCell(grid, 0, "FirstName");
+                Assert.Empty(said);
+                Assert.Equal("Dana,Avi,Noa,Yoni,Tamar,Rina", Rows(dir, "FirstName"));
+
+                ClickCell(grid, grid.NewRowIndex, "FirstName");
+                TypeInCell(grid, "Noam");
+                ClickCell(grid, 0, "FirstName");
+                Assert.Contains("Column 'LastName' does not allow nulls", Assert.Single(said));
+                Assert.Equal("1,2,3,4,5,6", Rows(dir, "Id"));
+            });
+        }
+
+        [Fact]
+        public void CellsOfTheUntouchedNewLineAreClickedInTurnAndARecordTypedThere()
+        {
+            WithSample((form, dir, said) =>
+            {
+                DataGridView grid = TestApp.Grid(form);
+                int line = grid.NewRowIndex;
+                ClickCell(grid, line, "FirstName");
+                ClickCell(grid, line, "LastName");
+                Assert.Equal(line, grid.CurrentCell.RowIndex);
+                TypeInCell(grid, "Golan");
+                ClickCell(grid, line, "FirstName");
+                TypeInCell(grid, "Rina");
+                Raise(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Enter));
+                Assert.Empty(said);
+                Assert.Equal("Dana,Avi,Noa,Yoni,Tamar,Rina", Rows(dir, "FirstName"));
             });
         }
 

@@ -32,6 +32,9 @@ namespace DataGridViewEx
         private CurrencyManager manager;
         private bool addingRow;
 
+        /// <summary>Set while Mono ends the edit of a cell of the record being added (OnCellEndEdit).</summary>
+        private bool endingAdd;
+
         public DataGridViewEx()
         {
             if (ColumnList != null && ColumnDisplayIndex != null && Columns.Count == 0)
@@ -144,10 +147,29 @@ namespace DataGridViewEx
             base.OnPaint(e);
         }
 
-        /// <summary>A key the KeyDown handlers handled (the program's Delete) is not handled again.</summary>
+        /// <summary>
+        /// A key the KeyDown handlers handled (the program's Delete) is not handled again. Enter in a
+        /// cell of the record being added ends the cell's edit first (the record keeps its row, see
+        /// OnCellEndEdit), so that it then moves down to the new-row line, leaving the record, as on Windows.
+        /// </summary>
         protected override bool ProcessDataGridViewKey(KeyEventArgs e)
         {
+            if (!e.Handled && e.KeyCode == Keys.Enter && IsCurrentCellInEditMode && AddingOnNewRow) EndEdit();
             return e.Handled || base.ProcessDataGridViewKey(e);
+        }
+
+        /// <summary>Whether the current cell is on the record being added on the new-row line (Mono only).</summary>
+        private bool AddingOnNewRow => NewRowEditing != null && CurrentCell != null && CurrentCell.RowIndex == NewRowIndex && (bool)NewRowEditing.GetValue(this);
+
+        /// <summary>
+        /// Mono's EndEdit of a cell of the record being added takes the record for a row of its own
+        /// and moves on to a fresh new-row line below it. As on Windows, the current cell stays on the
+        /// record's row, whose other cells can then be typed; the row is validated when it is left.
+        /// </summary>
+        protected override void OnCellEndEdit(DataGridViewCellEventArgs e)
+        {
+            endingAdd = AddingOnNewRow;
+            base.OnCellEndEdit(e);
         }
 
         /// <summary>
@@ -170,12 +192,18 @@ namespace DataGridViewEx
         /// it: as on Windows, the cell is validated (its edit ended) and RowValidating and
         /// RowValidated are raised first, and a cancelled validation keeps the row. Moves the list
         /// makes (its position or rows changing) and moves off a dropped record are not validated.
+        /// A move to another cell of the untouched record keeps it, where Mono drops it and enters a
+        /// cell of the row it removed.
         /// </summary>
         protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
         {
             if (addingRow && CurrentCellField != null) return true;
-            if (NewRowEditing != null && CurrentCell != null && rowIndex >= 0 && rowIndex != CurrentCell.RowIndex && CurrentCell.RowIndex == NewRowIndex
-                && !IsCurrentCellInEditMode && (bool)NewRowEditing.GetValue(this))
+            bool ended = endingAdd;
+            endingAdd = false;
+            if (ended && rowIndex == NewRowIndex) return false;
+            bool untouched = AddingOnNewRow && !IsCurrentCellInEditMode && rowIndex >= 0;
+            bool keep = untouched && rowIndex == CurrentCell.RowIndex;
+            if (untouched && !keep)
             {
                 KeepingCurrentCell(() => CancelEdit());
             }
@@ -198,7 +226,17 @@ namespace DataGridViewEx
                 if (e.Cancel) return false;
                 OnRowValidated(new DataGridViewCellEventArgs(CurrentCellAddress.X, row));
             }
-            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+            // Mono drops the record on any move while it is flagged as being added; OnUserAddedRow
+            // adds no second one meanwhile, since the list holds one more record than the rows.
+            if (keep) NewRowEditing.SetValue(this, false);
+            try
+            {
+                return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+            }
+            finally
+            {
+                if (keep) NewRowEditing.SetValue(this, true);
+            }
         }
 
         /// <summary>Runs the grid's own change of the new-row line without moving the current cell; a current cell whose row went is dropped.</summary>
