@@ -323,9 +323,9 @@ namespace CardProduction
             // owner closing.
             SaveSettings();
 
-            // Any close other than the owner closing is cancelled and turned into a hide.
-            // Done(null) tells the caller that no picture was taken.
-            if (e.CloseReason != CloseReason.FormOwnerClosing)
+            // Any close other than the owner closing or the application's exit is cancelled and
+            // turned into a hide. Done(null) tells the caller that no picture was taken.
+            if (e.CloseReason != CloseReason.FormOwnerClosing && e.CloseReason != CloseReason.ApplicationExitCall)
             {
                 projectSettings.ViewImageWindowIsVisible.Set(false);
 
