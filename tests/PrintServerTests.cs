@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -11,6 +12,8 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace CardProduction.Tests
 {
@@ -46,49 +49,70 @@ namespace CardProduction.Tests
     }
 
     /// <summary>
-    /// The print server as the cloud system uses it: the program started in print-server mode (its
-    /// HTTP server on localhost), the cloud stand-in beside it, requests over HTTP.
+    /// The program started once in print-server mode for all the print-server tests, in a copy of
+    /// the sample's folder, as it opens one HTTP server to which the cloud system sends all its
+    /// requests; the server is closed after the last test.
     /// </summary>
-    public class PrintServerTests : IClassFixture<CloudServer>
+    public sealed class PrintServerProgram : IDisposable
+    {
+        public const string Url = "http://localhost:4201/";
+
+        public string Folder { get; } = TestApp.CopySample();
+
+        public FormMain Form { get; private set; }
+
+        public PrintServerProgram()
+        {
+            TestApp.Run(() =>
+            {
+                Properties.Settings.Default["PrintServerPort"] = new Uri(Url).Port.ToString();
+                Directory.SetCurrentDirectory(Folder);
+                Form = TestApp.Start(printServerMode: true);
+            });
+        }
+
+        public void Dispose()
+        {
+            TestApp.Run(() =>
+            {
+                object host = TestApp.Field<object>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "server");
+                ((Task)host.GetType().GetMethod("CloseAsync").Invoke(host, null)).Wait(10000);
+                Program.PrintServerMode = false;
+                TestApp.Close(Form);
+            });
+        }
+    }
+
+    /// <summary>Runs the tests of a class in their order, those that exit the program last.</summary>
+    public class ExitLast : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase =>
+            testCases.OrderBy(t => t.TestMethod.Method.Name.Contains("Exits"));
+    }
+
+    /// <summary>
+    /// The print server as the cloud system uses it: the program in print-server mode (its HTTP
+    /// server on localhost), the cloud stand-in beside it, requests over HTTP.
+    /// </summary>
+    [TestCaseOrderer("CardProduction.Tests.ExitLast", "CardProduction.Tests")]
+    public class PrintServerTests : IClassFixture<CloudServer>, IClassFixture<PrintServerProgram>
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromMinutes(2) };
 
         private readonly CloudServer cloud;
 
-        public PrintServerTests(CloudServer cloud)
+        private readonly PrintServerProgram program;
+
+        public PrintServerTests(CloudServer cloud, PrintServerProgram program)
         {
             this.cloud = cloud;
+            this.program = program;
         }
 
-        /// <summary>The print server's address; each test opens it on a port of its own.</summary>
-        private static string server = "http://localhost:4200/";
-
-        /// <summary>
-        /// Starts the program in print-server mode in a copy of the sample's folder, runs the test
-        /// and closes the HTTP server again.
-        /// </summary>
-        private static void Test(Action<FormMain, string> test)
+        /// <summary>Runs the test on the UI thread with the program in print-server mode and its folder.</summary>
+        private void Test(Action<FormMain, string> test)
         {
-            TestApp.Run(() =>
-            {
-                int port = new Uri(server).Port + 1;
-                Properties.Settings.Default["PrintServerPort"] = port.ToString();
-                server = "http://localhost:" + port + "/";
-                string dir = TestApp.CopySample();
-                Directory.SetCurrentDirectory(dir);
-                FormMain form = TestApp.Start(printServerMode: true);
-                try
-                {
-                    test(form, dir);
-                }
-                finally
-                {
-                    object host = TestApp.Field<object>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "server");
-                    ((Task)host.GetType().GetMethod("CloseAsync").Invoke(host, null)).Wait(10000);
-                    Program.PrintServerMode = false;
-                    TestApp.Close(form);
-                }
-            });
+            TestApp.Run(() => test(program.Form, program.Folder));
         }
 
         /// <summary>
@@ -111,7 +135,7 @@ namespace CardProduction.Tests
         /// <summary>A request to the print server; with auth, the cloud system's headers go with it.</summary>
         private static HttpRequestMessage Request(HttpMethod method, string path, object body = null, bool auth = true)
         {
-            var request = new HttpRequestMessage(method, server + path);
+            var request = new HttpRequestMessage(method, PrintServerProgram.Url + path);
             if (body != null)
             {
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
