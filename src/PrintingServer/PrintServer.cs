@@ -135,7 +135,17 @@ namespace CardProduction.PrintingServer
             config.Filters.Add(new CloudExceptionFilterAttribute());
 
             server = new HttpSelfHostServer(config);
-            await server.OpenAsync().ConfigureAwait(false);
+            Task open = server.OpenAsync();
+            await Task.WhenAny(open).ConfigureAwait(false);
+
+            // Mono's race: its channel listener may end the self-host's first accept on a pool
+            // thread before BeginAcceptChannel has the accept's result, which it then finds null;
+            // the open fails there with a NullReferenceException while the accept goes on and the
+            // server listens. Such an open counts as opened; any other failure is thrown.
+            if (!(open.Exception?.InnerException is NullReferenceException race && race.TargetSite?.Name == "BeginAcceptChannel"))
+            {
+                await open.ConfigureAwait(false);
+            }
 
             // The opened listener wraps Mono's HTTP channel listener, which holds the encoder it
             // reads each request with; a listener without such a property is left as it is.
