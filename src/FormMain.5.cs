@@ -59,9 +59,12 @@ namespace CardProduction
                 CurrentProjectSettings.PrintSummaryWindowIsVisible.Set(!formPrintSummary.DontShowNextTime);
             }
 
+            // The form's settings are those of the project it opened (a multi-design project's
+            // primary one), so only that file takes them; the other designs keep their own.
             foreach (RuntimeProjectSettings projSettings in loadedProjects.Values)
             {
-                SaveProject(projSettings);
+                if (projSettings == multiDesignPrimaryProject)
+                    SaveProject(projSettings);
             }
         }
 
@@ -257,8 +260,12 @@ namespace CardProduction
                     }
                     return null;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    if (errors != null)
+                    {
+                        errors.Add(ex.Message);
+                    }
                     return null;
                 }
             }
@@ -630,7 +637,7 @@ namespace CardProduction
             DbConnectionAdaptor connAdaptor;
             // Access databases with paging go through DAO on the file named by the connection
             // string's "Data Source"; every other case uses a normal provider connection.
-            if (projConnSettings.DBType == Common.Enums.DBTypes.access12_2003 && pagingMode == PagingMode.Enable)
+            if (projConnSettings.DBType == Common.Enums.DBTypes.access12_2003 && enablePaging)
             {
                 Dictionary<string, string> connParams = Common.DB.ConnectionStringUtils.GetParams(projConnSettings.ConnectionString);
                 String fileName = connParams["Data Source"];
@@ -898,14 +905,14 @@ namespace CardProduction
                 string[] colsAndOrders = sortString.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 if (colsAndOrders.Length > 0)
                 {
-                    // Only the first column's direction is used. "DESC" does not contain "ASC", so
-                    // a descending column reaches the second check, and a column with no direction
-                    // counts as ascending.
-                    if (colsAndOrders[0].Contains("ASC"))
+                    // Only the first column's direction, the word that ends it, is used, so a
+                    // column name holding "ASC" or "DESC" does not count; a column with no
+                    // direction counts as ascending.
+                    if (colsAndOrders[0].TrimEnd().EndsWith(" ASC"))
                     {
                         retVal = "ASC";
                     }
-                    else if (colsAndOrders[0].Contains("DESC"))
+                    else if (colsAndOrders[0].TrimEnd().EndsWith(" DESC"))
                     {
                         retVal = "DESC";
                     }

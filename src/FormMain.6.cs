@@ -543,6 +543,12 @@ namespace CardProduction
                 }
                 else
                 {
+                    // An empty grid, or one without a current cell, has nothing to move from.
+                    if (dataGridView.CurrentCell == null)
+                    {
+                        return;
+                    }
+
                     int rowIndex = dataGridView.CurrentCell.RowIndex;
 
                     // On the last row, the method returns before UpdateNavigator is called.
@@ -579,6 +585,12 @@ namespace CardProduction
                 }
                 else
                 {
+                    // An empty grid, or one without a current cell, has nothing to move from.
+                    if (dataGridView.CurrentCell == null)
+                    {
+                        return;
+                    }
+
                     int rowIndex = dataGridView.CurrentCell.RowIndex;
 
                     if (rowIndex == 0)
@@ -866,10 +878,9 @@ namespace CardProduction
                     {
                         // Label
                         RunTimeFormLabel label = (RunTimeFormLabel)item;
-                        if (label.DataSource == DataSources.DataSource && label.DataSourceFilter != null)
+                        // As for text boxes, a label whose filter has no rows is skipped.
+                        if (label.DataSource == DataSources.DataSource && label.DataSourceFilter != null && label.DataSourceFilter.TBL_LabelProperties.Count > 0)
                         {
-                            // Unlike text boxes, the row count is not checked here, so a label
-                            // filter with no rows throws.
                             DataSourceProperties.TBL_LabelPropertiesRow lbl = label.DataSourceFilter.TBL_LabelProperties[0];
                             string dataColumnName = lbl.DATA_COLUMN_NAME.Trim();
 
@@ -1068,23 +1079,21 @@ namespace CardProduction
                             else
                             {
                                 // For stored images, the Bitmap is built over the memory stream,
-                                // which is disposed when this block ends.
-                                using (MemoryStream ms = new MemoryStream())
+                                // which stays open for as long as the Bitmap lives, as GDI+ requires.
+                                try
                                 {
-                                    try
-                                    {
-                                        byte[] bytes = (byte[]) imageColumnValue;
-                                        ms.Write(bytes, 0, bytes.Length);
-                                        ms.Position = 0;
-                                        Bitmap imageFromDb = new Bitmap(ms);
-                                        imageControl.Image = imageFromDb;
-                                        imageControl.IsLoading = false;
-                                        noImageWasShown = true;
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        logger.WarnFormat("Cannot show image: {0}", ex.Message);
-                                    }
+                                    byte[] bytes = (byte[]) imageColumnValue;
+                                    MemoryStream ms = new MemoryStream();
+                                    ms.Write(bytes, 0, bytes.Length);
+                                    ms.Position = 0;
+                                    Bitmap imageFromDb = new Bitmap(ms);
+                                    imageControl.Image = imageFromDb;
+                                    imageControl.IsLoading = false;
+                                    noImageWasShown = true;
+                                }
+                                catch (Exception ex)
+                                {
+                                    logger.WarnFormat("Cannot show image: {0}", ex.Message);
                                 }
                             }
                         }

@@ -111,10 +111,9 @@ namespace CardProduction
                                 byte[] imageBytes = (byte[])row.Cells[columnName].Value;
                                 try
                                 {
-                                    using (MemoryStream ms = new MemoryStream(imageBytes))
-                                    {
-                                        finalBitMap = (Bitmap)Image.FromStream(ms);
-                                    }
+                                    // The stream stays open for as long as the bitmap lives, as
+                                    // GDI+ requires.
+                                    finalBitMap = (Bitmap)Image.FromStream(new MemoryStream(imageBytes));
                                 }
                                 catch
                                 {

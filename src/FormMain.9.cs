@@ -817,9 +817,10 @@ namespace CardProduction
         }
 
         /// <summary>
-        /// Normalises tableSort. A single column with no direction gets " ASC" appended, so "Name"
-        /// becomes "Name ASC". For a list of several columns, every direction is rewritten to
-        /// sortOrder; for example, "A ASC, B DESC" with sortOrder "ASC" becomes "A ASC, B ASC".
+        /// Normalises tableSort. A single column with no direction gets " ASC" appended, and its
+        /// name is bracketed, so "Name" becomes "[Name] ASC" and "Name DESC" "[Name] DESC". For a
+        /// list of several columns, every direction is rewritten to sortOrder; for example,
+        /// "A ASC, B DESC" with sortOrder "ASC" becomes "A ASC, B ASC".
         /// </summary>
         private void FixTableSortString()
         {
@@ -834,7 +835,7 @@ namespace CardProduction
                     if (tableSort[0] != '[')
                     {
                         string realColName = tableSort.Split(' ')[0];
-                        tableSort = string.Format("[{0}]", realColName);
+                        tableSort = string.Format("[{0}]{1}", realColName, tableSort.Substring(realColName.Length));
                     }
                 }
                 else

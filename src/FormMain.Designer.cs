@@ -733,6 +733,7 @@ namespace CardProduction
             options.SaveAsFileType = type;
             options.FileName = file;
             exportWindow.SaveOptions(options);
+            exportWindow.Dispose();
         }
 
         private string TranslateStringWithDateFormat(string str)

@@ -239,6 +239,26 @@ namespace CardProduction.Tests
         }
 
         [Fact]
+        public void ASavedSortOfOneColumnKeepsItsDirection()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = ImageTests.OpenChanged(out string dir, "<ViewMode>", "<SaveSorting>true</SaveSorting><TableSort>LastName DESC</TableSort><ViewMode>");
+                try
+                {
+                    TestApp.Click(form, "saveToolStripMenuItem");
+                    var xml = new System.Xml.XmlDocument();
+                    xml.Load(Path.Combine(dir, "people.cdp"));
+                    Assert.Equal("[LastName] DESC", xml.SelectSingleNode("/Project/Settings/TableSort").InnerText);
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
         public void ColumnOrderIsChangedKeptOnReloadAndReset()
         {
             TestApp.Run(() =>

@@ -153,6 +153,31 @@ namespace CardProduction.Tests
         }
 
         [Fact]
+        public void SaveSettingsWritesThePrimaryDesignsFileAndLeavesTheOthers()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = OpenMds(out string dir, "people.mds");
+                try
+                {
+                    string student = File.ReadAllText(Path.Combine(dir, "student.cdp"));
+                    MoveTo(form, 1);
+                    Assert.Equal("ACME STUDENT", Design(form));
+                    TestApp.Grid(form).Columns["FirstName"].Width = 180;
+                    TestApp.Click(form, "saveToolStripMenuItem");
+                    Assert.Equal(student, File.ReadAllText(Path.Combine(dir, "student.cdp")));
+                    var staff = new System.Xml.XmlDocument();
+                    staff.Load(Path.Combine(dir, "staff.cdp"));
+                    Assert.Contains("<Item key=\"FirstName\">180</Item>", staff.SelectSingleNode("/Project/Settings/ColumnsWidths").InnerText);
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
         public void AgeBasedProjectPicksTheDesignByAgeAndStampsTheCardName()
         {
             TestApp.Run(() =>
