@@ -78,6 +78,8 @@ namespace CardProduction
             if (disposing)
             {
                 DisposeImage();
+                // The worker's loop ends here too when the owner's closing skipped its cancel.
+                loadImageWorker.CancelAsync();
             }
             if (disposing && (components != null))
             {
@@ -197,7 +199,7 @@ namespace CardProduction
                 }
                 catch( Exception exc)
                 {
-
+                    Common.Logger.Instance.ErrorFormat("Failed to load image: {0}", exc);
                 }
 
             } 
@@ -348,7 +350,7 @@ namespace CardProduction
                                      "|Tagged Image File Format (*.TIF;*.TIFF)|*.TIF;*.TIFF" +
                                      "|Portable Network Graphics (*.PNG)|*.PNG" +
                                      "|Bitmap Image File (*.BMP)|*.BMP" +
-                                     "|All image formats (*.GIF;*.JPG;*.JPEG;*.TIF;.TIFF;*.PNG;*.BMP)|*.GIF;*.JPG;*.JPEG;*.TIF;*.PNG;*.BMP";
+                                     "|All image formats (*.GIF;*.JPG;*.JPEG;*.TIF;*.TIFF;*.PNG;*.BMP)|*.GIF;*.JPG;*.JPEG;*.TIF;*.TIFF;*.PNG;*.BMP";
             openImageDialog.FilterIndex = 6;
             openImageDialog.InitialDirectory =
                 BLM.ProjectSettings.GetImagesDirectory(this.UserSettings);
@@ -539,15 +541,16 @@ namespace CardProduction
         /// <summary>
         /// Saves image
         /// </summary>
-        private void SaveImage()
+        private bool SaveImage()
         {
             if (pictureBox.Image != null)
             {
                 using (Image tmpImage = pictureBoxAdjustControl1.ApplyFilters(originalImage))
                 {
-                    formMain.SaveImageToDataSourceForCurrentRow(tmpImage);
+                    return formMain.SaveImageToDataSourceForCurrentRow(tmpImage);
                 }
             }
+            return true;
         }
         /// <summary>
         /// Invokes SaveImage
@@ -572,7 +575,11 @@ namespace CardProduction
                     formMain.ResumeLoadImageUpdate();
                 }
 
-                SaveImage();
+                // A failed save keeps the dialog open with the user's image.
+                if (!SaveImage())
+                {
+                    return;
+                }
 
                 if (autoCloseOnSave)
                 {

@@ -79,18 +79,14 @@ namespace CardProduction
 
         private void chkFromCurrent_CheckedChanged(object sender, EventArgs e)
         {
-            if (this.chkFromCurrent.Checked)
-            {
-                // Only the checked state is handled, which sets isStartFromTop to true. Unchecking
-                // leaves the flag as it was.
-                this.isStartFromTop = this.chkFromCurrent.Checked;
-                this.SetupUI();
-            }
+            // Ticked, the next search starts from the current row; unticked, from the top.
+            this.isStartFromTop = !this.chkFromCurrent.Checked;
+            this.SetupUI();
         }
 
         private void cmbColumns_SelectedIndexChanged(object sender, EventArgs e)
         {
-            this.isStartFromTop = true;
+            this.isStartFromTop = !this.chkFromCurrent.Checked;
             this.SetupUI();
         }
 
@@ -112,9 +108,9 @@ namespace CardProduction
                 if (column.Visible)
                 {
                     this.cmbColumns.Items.Add(column.HeaderText);
-                    // NameValueCollection.Add appends under the same key. Two visible columns with
+                    // Set, not Add: Add appends under the same key, and two visible columns with
                     // one header would give a comma-joined name that the grid cannot resolve.
-                    this.collsCollection.Add(column.HeaderText, column.Name);
+                    this.collsCollection[column.HeaderText] = column.Name;
                 }
                 // This runs inside the loop, so the selection is set again for each visible
                 // column. Each set raises SelectedIndexChanged and resets isStartFromTop.
@@ -141,10 +137,10 @@ namespace CardProduction
             }
             // Both ends starred is checked first. Otherwise "*abc*" would be taken as EndWith and
             // keep its trailing asterisk. Example: "*abc*" becomes "abc" with type Full.
-            if (searchString.StartsWith("*") && searchString.EndsWith("*"))
+            // A lone "*" is left to the next test, which empties it (an empty search matches
+            // nothing).
+            if (searchString.Length > 1 && searchString.StartsWith("*") && searchString.EndsWith("*"))
             {
-                // A lone "*" passes both tests. After the first Remove it is empty, and Remove(-1)
-                // then throws ArgumentOutOfRangeException.
                 searchString = searchString.Remove(0, 1);
                 searchString = searchString.Remove(searchString.Length - 1);
                 return Enums.SearchTypes.Full;
@@ -388,8 +384,9 @@ namespace CardProduction
             }
             else
             {
-                // Editing the text in normal mode restarts the next search from the top.
-                this.isStartFromTop = true;
+                // Editing the text in normal mode restarts the next search from the top, or from
+                // the current row when From Current is ticked.
+                this.isStartFromTop = !this.chkFromCurrent.Checked;
                 this.SetupUI();
             }
         }

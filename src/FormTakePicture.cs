@@ -142,7 +142,7 @@ namespace CardProduction
         {
             using (var dlg = new OpenFileDialog())
             {
-                dlg.Filter = "Joint Photographic Expert Group (*.JPG;*.JPEG)|*.JPG;*.JPEG|Graphics Interchange Format (*.GIF)|*.GIF|Tagged Image File Format (*.TIF;*.TIFF)|*.TIF;*.TIFF|Portable Network Graphics (*.PNG)|*.PNG|Bitmap Image File (*.BMP)|*.BMP|All image formats (*.GIF;*.JPG;*.JPEG;*.TIF;.TIFF;*.PNG;*.BMP)|*.GIF;*.JPG;*.JPEG;*.TIF;*.PNG;*.BMP";
+                dlg.Filter = "Joint Photographic Expert Group (*.JPG;*.JPEG)|*.JPG;*.JPEG|Graphics Interchange Format (*.GIF)|*.GIF|Tagged Image File Format (*.TIF;*.TIFF)|*.TIF;*.TIFF|Portable Network Graphics (*.PNG)|*.PNG|Bitmap Image File (*.BMP)|*.BMP|All image formats (*.GIF;*.JPG;*.JPEG;*.TIF;*.TIFF;*.PNG;*.BMP)|*.GIF;*.JPG;*.JPEG;*.TIF;*.TIFF;*.PNG;*.BMP";
                 // Index 6 is the last entry, "All image formats".
                 dlg.FilterIndex = 6;
                 dlg.InitialDirectory = ProjectSettings.GetImagesDirectory(projectSettings);
@@ -287,10 +287,12 @@ namespace CardProduction
 
             try
             {
-                // The old image is disposed only after ApplyFilters succeeds. On an exception
+                // The old image is disposed only after ApplyFilters succeeds and the new one is
+                // bound, so the adjust control never holds a disposed image. On an exception
                 // image still points at the undisposed original.
                 Image previous = image;
                 image = pictureBoxAdjustControl1.ApplyFilters(image);
+                pictureBoxAdjustControl1.BindImage(image);
                 previous.Dispose();
                 Done(image);
 

@@ -419,6 +419,14 @@ namespace CardProduction.Tests
                 grid.CurrentCell = grid.Rows[2].Cells["LastName"];
                 Assert.Equal("Cohen", find("Co*", "btnPre"));
                 Assert.Equal("No match", find("Nobody", "btnSearch"));
+                Assert.Equal("No match", find("*", "btnSearch"));
+
+                // From Current, ticked before the text is typed, searches on from the current row; unticked, from the top.
+                grid.CurrentCell = grid.Rows[1].Cells["LastName"];
+                Find<CheckBox>(search, "chkFromCurrent").Checked = true;
+                Assert.Equal("Peretz", find("*e*", "btnSearch"));
+                Find<CheckBox>(search, "chkFromCurrent").Checked = false;
+                Assert.Equal("Cohen", find("*e*", "btnSearch"));
 
                 Find<CheckBox>(search, "chIncrimental").Checked = true;
                 Find<TextBox>(search, "txtSearch").Text = "S";
