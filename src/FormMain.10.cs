@@ -1127,7 +1127,7 @@ namespace CardProduction
         /// Replaces the table contents with exactly one record. Keys with no matching column are
         /// ignored. String values for byte[] columns are treated as Base64. AcceptChanges marks the
         /// new row as unchanged, so it does not count as a pending edit. Errors are written to the
-        /// log file and not rethrown.
+        /// log file and rethrown, so the caller does not go on with no record.
         /// </summary>
         void ICardProductionApp.LoadData(Dictionary<string, object> record)
         {
@@ -1158,6 +1158,7 @@ namespace CardProduction
             catch(Exception e)
             {
                File.AppendAllText("log.log", "ERROR IN MAIN: " +e.Message+":"+e.StackTrace);
+               throw;
             }
         }
         /// <summary>

@@ -66,6 +66,7 @@ namespace CardProduction.Tests
             TestApp.Run(() =>
             {
                 Properties.Settings.Default["PrintServerPort"] = new Uri(Url).Port.ToString();
+                Properties.Settings.Default["PrintServerAllowedOrigins"] = "http://cloud.example";
                 Directory.SetCurrentDirectory(Folder);
                 Form = TestApp.Start(printServerMode: true);
             });
@@ -183,13 +184,18 @@ namespace CardProduction.Tests
                 int id = new Random().Next(100000, 999999);
                 DateTime start = DateTime.Now.AddSeconds(-1);
                 var fields = new { Id = id, FirstName = "Dana", LastName = "Member", Photo = "Cohen_Dana.jpg" };
-                HttpResponseMessage response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp"), Fields = fields }, auth: false);
+                var body = new { ProjectFilePath = Path.Combine(dir, "people.cdp"), Fields = fields };
+                // Without the auth header it refuses, as the other print requests do.
+                Assert.Equal(HttpStatusCode.MethodNotAllowed, Send(HttpMethod.Post, "PrintMember", body, auth: false).StatusCode);
+                HttpResponseMessage response = Send(HttpMethod.Post, "PrintMember", body);
                 Assert.True(response.IsSuccessStatusCode, Text(response));
                 Assert.True(PrintedTrack(start, "2;" + id + "?"));
                 Assert.Equal("Member", TestApp.Records(form).Rows.Cast<System.Data.DataRow>().Single()["LastName"]);
 
-                // Without fields it cannot.
-                response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp") }, auth: false);
+                // Without fields it cannot, nor with a binary field that is not Base64.
+                response = Send(HttpMethod.Post, "PrintMember", new { ProjectFilePath = Path.Combine(dir, "people.cdp") });
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                response = Send(HttpMethod.Post, "PrintMember", new { body.ProjectFilePath, Fields = new { FirstName = "Dana", LastName = "Member", PhotoData = "not Base64" } });
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
             });
         }
@@ -250,6 +256,15 @@ namespace CardProduction.Tests
                 Assert.Equal("POST", preflight.Headers.GetValues("Access-Control-Allow-Methods").Single());
                 Assert.Equal("CloudAuth", preflight.Headers.GetValues("Access-Control-Allow-Headers").Single());
 
+                // A page of an origin the setting does not list is refused.
+                HttpResponseMessage foreign = Send(HttpMethod.Options, "Print", auth: false, setUp: request =>
+                {
+                    request.Headers.Add("Origin", "http://other.example");
+                    request.Headers.Add("Access-Control-Request-Method", "POST");
+                });
+                Assert.Equal(HttpStatusCode.Forbidden, foreign.StatusCode);
+                Assert.False(foreign.Headers.Contains("Access-Control-Allow-Origin"));
+
                 HttpResponseMessage failed = Send(HttpMethod.Post, "Print", new { ProjectID = 1, CardID = 99 });
                 Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
                 var error = JObject.Parse(Text(failed));
@@ -292,6 +307,24 @@ namespace CardProduction.Tests
                 byte[] before = File.ReadAllBytes(uploaded);
                 Assert.False(TakePicture(window => window.Close()));
                 Assert.Equal(before, File.ReadAllBytes(uploaded));
+
+                // Closed as soon as it shows, before the server waits for it: it still answers.
+                var cached = TestApp.Field<FormTakePicture>(ZalvaZo.Common.DIContainer.Instance.Resolve<PrintingServer.IPrintServer>(), "formTakePicture");
+                EventHandler close = (s, e) => { if (cached.Visible) cached.Close(); };
+                cached.VisibleChanged += close;
+                try
+                {
+                    Task<HttpResponseMessage> answer = Task.Run(() => client.SendAsync(Request(HttpMethod.Post, "TakePicture", new { ProjectID = 1, CardName = "Student", SSN = "1001" })));
+                    using (ImageTests.Answer(picked))
+                    {
+                        Assert.True(TestApp.Pump(() => answer.IsCompleted, 30000), "no answer");
+                    }
+                    Assert.False(JsonConvert.DeserializeObject<bool>(Text(answer.Result)));
+                }
+                finally
+                {
+                    cached.VisibleChanged -= close;
+                }
             });
         }
     }

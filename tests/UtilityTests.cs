@@ -62,6 +62,10 @@ namespace CardProduction.Tests
             table.Remove("name");
             Assert.False(table.Contains("name"));
             Assert.Null(table.ReverseLookup(42));
+
+            // A key no longer in the table is removed as nothing.
+            table.Remove("name");
+            Assert.Equal(0, table.Count);
         }
     }
 }

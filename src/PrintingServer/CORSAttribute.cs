@@ -24,19 +24,28 @@ namespace CardProduction.PrintingServer
 
             var origin = request.Headers.GetValues("Origin")?.SingleOrDefault();
 
+            // Only pages of the origins the setting lists may call the server from a browser.
+            var allowedOrigins = Properties.Settings.Default.PrintServerAllowedOrigins.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+
+            if (!allowedOrigins.Contains(origin, StringComparer.OrdinalIgnoreCase))
+            {
+                actionContext.Response = new HttpResponseMessage(HttpStatusCode.Forbidden);
+                return;
+            }
+
             if (request.Method.Method == "OPTIONS" && origin != null)
             {
                 var response = new HttpResponseMessage();
                 response.Headers.Add("Access-Control-Allow-Origin", origin);
 
-                var requestMethod = request.Headers.GetValues("Access-Control-Request-Method")?.SingleOrDefault();
+                var requestMethod = request.Headers.TryGetValues("Access-Control-Request-Method", out var requestMethods) ? requestMethods.SingleOrDefault() : null;
 
                 if (requestMethod != null)
                 {
                     response.Headers.Add("Access-Control-Allow-Methods", requestMethod);
                 }
 
-                var requestHeaders = request.Headers.GetValues("Access-Control-Request-Headers")?.SingleOrDefault();
+                var requestHeaders = request.Headers.TryGetValues("Access-Control-Request-Headers", out var requestHeaderValues) ? requestHeaderValues.SingleOrDefault() : null;
 
                 if (requestHeaders != null)
                 {

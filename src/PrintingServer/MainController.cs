@@ -63,6 +63,7 @@ namespace CardProduction.PrintingServer
         }
 
         [AcceptVerbs("POST", "OPTIONS")]
+        [Auth]
         public void PrintMember(PrintMemberRequestDTO dto)
         {
             Program.SynchronizationContext.Send(state =>
@@ -113,6 +114,7 @@ namespace CardProduction.PrintingServer
                     bitmap = (Bitmap)bitmap.Clone();
 
                     var imageBytes = bitmap.GetImageBytes();
+                    bitmap.Dispose();
 
                     var memStream = new System.IO.MemoryStream(imageBytes);
 
@@ -143,6 +145,7 @@ namespace CardProduction.PrintingServer
                     bitmap = (Bitmap)bitmap.Clone();
 
                     var imageBytes = bitmap.GetImageBytes();
+                    bitmap.Dispose();
 
                     var base64String = Convert.ToBase64String(imageBytes);
 

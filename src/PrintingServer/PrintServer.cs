@@ -169,8 +169,9 @@ namespace CardProduction.PrintingServer
                 var oldProject = lastOpenedProject;
                 var oldProjectSettings = projectSettings;
 
-                lastOpenedProject = projectStore.OpenProjectFromServer(webServerUrl, authToken, projectId);
-                projectSettings = ProjectSettings.Open(lastOpenedProject.ManifestFilePath, "Production_ServerMode");
+                var project = projectStore.OpenProjectFromServer(webServerUrl, authToken, projectId);
+                projectSettings = ProjectSettings.Open(project.ManifestFilePath, "Production_ServerMode");
+                lastOpenedProject = project;
 
                 // The previous settings are saved only after the new project opened, so a failed
                 // open leaves the old project and settings current.
@@ -320,6 +321,7 @@ namespace CardProduction.PrintingServer
             object ev = new object();
             Exception err = null;
             bool taken = false;
+            bool done = false;
 
             // Send runs the block on the UI thread and waits for it, so the form is created and
             // shown from that thread.
@@ -370,7 +372,7 @@ namespace CardProduction.PrintingServer
                     {
                         lock (ev)
                         {
-
+                            done = true;
                             Monitor.PulseAll(ev);
                         }
                     }
@@ -380,9 +382,13 @@ namespace CardProduction.PrintingServer
 
             lock (ev)
             {
-                // Waits for the pulse from the Closed callback; the lock on ev is released while
+                // Waits for the pulse from the Closed callback unless it came already (the form
+                // may close before this thread gets here); the lock on ev is released while
                 // waiting.
-                Monitor.Wait(ev);
+                while (!done)
+                {
+                    Monitor.Wait(ev);
+                }
 
                 if (err != null)
                 {

@@ -118,6 +118,15 @@ namespace CardProduction.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:4300")]
+        public string PrintServerAllowedOrigins {
+            get {
+                return ((string)(this["PrintServerAllowedOrigins"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("30000")]
         public string PRINT_SUCCESS_TIMEOUT {
             get {

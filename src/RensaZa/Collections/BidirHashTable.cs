@@ -95,7 +95,11 @@ namespace RensaZa.Collections
             object val = m_htFwd[key];
 
             m_htFwd.Remove(key);
-            m_htBkwd.Remove(val);
+            // A key not in the table has no value, so nothing to remove backwards.
+            if (val != null)
+            {
+                m_htBkwd.Remove(val);
+            }
         }
 
         public void Clear()
