@@ -957,13 +957,13 @@ namespace CardProduction
         /// <summary>
         /// Selects num rows starting at the current row and moves the current cell to the last of
         /// them. Example: current index 3, num 4, 10 rows: lastIndex is 6 and rows 3 to 6 are
-        /// selected. The loop stops before the placeholder row. With num 0 or less, nothing is
-        /// selected.
+        /// selected. The loop and lastIndex stop before the placeholder row. With num 0 or less,
+        /// nothing is selected.
         /// </summary>
         void SelectNumberOfRecords(int num)
         {
             int i = dataGridView.CurrentRow.Index;
-            int lastIndex = Math.Min(i + num - 1, dataGridView.Rows.Count - 1);
+            int lastIndex = Math.Min(i + num - 1, dataGridView.Rows.Count - 2);
             if (lastIndex >= i)
                 dataGridView.CurrentCell = dataGridView.Rows[lastIndex].Cells[0];
             for (int j = 0; j < num; j++)

@@ -460,9 +460,10 @@ namespace CardProduction
                     }
                 }
 
-                // Re-validates the updated cell. It clears the row error when the cell is blank
-                // and marks it when the value is not a decimal Int64.
-                HexValueChangedExternally(row, CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1);
+                // Re-validates the updated cell, when there is one. It clears the row error when
+                // the cell is blank and marks it when the value is not a decimal Int64.
+                if (!string.IsNullOrEmpty(CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1))
+                    HexValueChangedExternally(row, CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1);
                 dataGridView.Invalidate(dataGridView.ClientRectangle);
 
                 CommitChanges(row, CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1,
@@ -535,7 +536,8 @@ namespace CardProduction
 
         /// <summary>
         /// Writes derived values into the data source after a serial is read. custFieldNum gets
-        /// custFieldVal briefly and is then restored, and custRowTo gets the hex form of column1.
+        /// custFieldVal briefly and is then restored, and custRowTo gets the hex form of column1
+        /// when there is such a column.
         /// </summary>
         private void RowEndEditingExternally(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int defayBeforeUpdate, bool isParityCheck)
         {
@@ -553,7 +555,7 @@ namespace CardProduction
                 Thread.Sleep(defayBeforeUpdate);
                 UpdateUnderlyingDataSource(row, custFieldNum, prevFieldNumVal);
             }
-            if (dataGridView.Columns.Contains(custRowTo))
+            if (dataGridView.Columns.Contains(custRowTo) && dataGridView.Columns.Contains(column1))
             {
                 // The cell is cleared to DBNull first, so a column1 value that does not parse
                 // leaves custRowTo null instead of stale.
@@ -747,11 +749,13 @@ namespace CardProduction
         }
 
         /// <summary>
-        /// Adds a text column for each unknown key, then replaces all grid rows with one row
-        /// holding the values.
+        /// Unbinds the grid from the project's records, adds a text column for each unknown key,
+        /// then replaces all grid rows with one row holding the values.
         /// </summary>
         internal void LoadRemoteValues(Dictionary<string, object> values)
         {
+            // A data-bound grid takes no rows of its own.
+            dataGridView.DataSource = null;
             foreach (var key in values.Keys)
             {
                 TryLoadMagneticPathRemoteValues(key, values[key]);
@@ -807,8 +811,8 @@ namespace CardProduction
 
         public bool LoadSingleProject(string path, bool isPartOfMultiDesignProjectLoading, CloudProject cloudProject, bool sdkMode)
         {
-            // Binding and layout stay suspended for the whole load and are resumed only on the
-            // success path.
+            // Binding and layout stay suspended for the whole load and are resumed when it ends,
+            // whether it succeeded or failed.
             using (new CursorGuard(Cursors.WaitCursor))
             {
                 bindingSource1.SuspendBinding();
@@ -987,12 +991,14 @@ namespace CardProduction
                     if (ex.Message.CompareTo("Invalid character in a Base-64 string.") == 0)
                         errMsg = "Bad project file format";
                     logger.Debug("LoadSingleProject failed with error: " + ex.ToString());
-                    UIHelpers.ErrorBox(this, ex, false);
+                    UIHelpers.ErrorBox(this, errMsg);
                     return false;
                 }
-
-                dataGridView.ResumeLayout();
-                bindingSource1.ResumeBinding();
+                finally
+                {
+                    dataGridView.ResumeLayout();
+                    bindingSource1.ResumeBinding();
+                }
                 return true;
             }            
         }

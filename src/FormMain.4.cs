@@ -126,21 +126,13 @@ namespace CardProduction
         public void LoadProjectSettingsByFilePath(string projectFilePath, System.Xml.XmlElement hintXmlRoot = null)
         {
             FormMain.RuntimeProjectSettings newRuntimeSettings;
-            // Projects are cached by file path, so each design file is parsed only on its first
-            // load. Later loads reuse the same panels and settings, and any hintXmlRoot passed
-            // then is ignored.
+            // Projects are cached by file path, so each design file is parsed only until it first
+            // loads in full. Later loads reuse the same panels and settings, and any hintXmlRoot
+            // passed then is ignored.
             if (!this.loadedProjects.TryGetValue(projectFilePath, out newRuntimeSettings))
             {
                 newRuntimeSettings = new RuntimeProjectSettings();
-                this.loadedProjects.Add(projectFilePath, newRuntimeSettings);
                 newRuntimeSettings.ProjectPath = projectFilePath;
-                // The first project ever put in the cache becomes the primary project. The "use
-                // primary project printer" option reads its printer from here until CleanUI clears
-                // the cache.
-                if (this.loadedProjects.Count == 1)
-                {
-                    this.multiDesignPrimaryProject = newRuntimeSettings;
-                }
 
                 var xmlRoot = hintXmlRoot;
                 if (hintXmlRoot == null)
@@ -185,10 +177,10 @@ namespace CardProduction
                 newRuntimeSettings.DefaultPrinterName = this.LoadDefaultProjectPrinter(xmlRoot);
                 var connectionSettings = this.LoadConnectionSettings(xmlRoot);
                 newRuntimeSettings.ConnectionSettings = connectionSettings;
-                // Per-design settings are only looked up in multi-design mode outside print EP. In
-                // every other case they stay null, and the InetPlug settings come from the project
-                // file instead.
-                if (this.isMultiDesignProject && !this.printEPIsRunning)
+                // Per-design settings are only looked up in multi-design mode, for any design but
+                // the external project of a running print EP. In every other case they stay null,
+                // and the InetPlug settings come from the project file instead.
+                if (this.isMultiDesignProject && !(this.printEPIsRunning && projectFilePath == this.printEPFilePath))
                 {
                     newRuntimeSettings.SingleProjectSettings = this.GetSingleProjectSettingsByProjectPath(projectFilePath);
                 }
@@ -204,6 +196,17 @@ namespace CardProduction
                 else
                 {
                     newRuntimeSettings.InetPlug = this.LoadInetPlugSettings(xmlRoot, ignoreErrors: true);
+                }
+
+                // Only a fully loaded project goes into the cache, so a file that failed to load
+                // is read again when it is next requested.
+                this.loadedProjects.Add(projectFilePath, newRuntimeSettings);
+                // The first project ever put in the cache becomes the primary project. The "use
+                // primary project printer" option reads its printer from here until CleanUI clears
+                // the cache.
+                if (this.loadedProjects.Count == 1)
+                {
+                    this.multiDesignPrimaryProject = newRuntimeSettings;
                 }
             }
 
@@ -248,11 +251,12 @@ namespace CardProduction
                     // according to subset match rules, however for print ep we need to ensure we are always loading this is the config project
                     // otherwise we may end up having requested project with 'Review' triggered option off (from other project), which will cause exception
 
-                    if (oldRuntimeSettings != null)
+                    if (oldRuntimeSettings != null && oldRuntimeSettings.SingleProjectSettings != null)
                     {
                         // Under print EP the config project name from the previous settings is
-                        // used, not the one matched for this row. The previous settings must
-                        // therefore have SingleProjectSettings set whenever this runs.
+                        // used, not the one matched for this row. Previous settings that were
+                        // themselves loaded under print EP have none, and the config project set
+                        // then stays current.
                         var projectName = oldRuntimeSettings.SingleProjectSettings.UserSettings; // use config project name (don't run project subset matching)
                         this.multiDesignProjectSettings.SetCurrentProject(projectName);
                     }
@@ -390,7 +394,6 @@ namespace CardProduction
                             if (!fontHelper.IsFontInstalled(lbl.Font.OriginalFontName))
                             {
                                 bindErrors.Add(string.Format("Font \"{0}\" is not installed", lbl.Font.OriginalFontName));
-                                lbl.Dispose();
                             }
 
                             if (lbl.DataSource == Enums.DataSources.DataSource && lbl.DataSourceFilter != null)

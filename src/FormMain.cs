@@ -607,10 +607,10 @@ namespace CardProduction
         private void previewDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Closing the preview window only hides it and cancels the close, so the same instance
-            // and its event handlers stay in use for the session. The only exception is when the
-            // owner form is closing, where the close must go through or the main form's shutdown
-            // would be blocked.
-            if (e.CloseReason == CloseReason.FormOwnerClosing) return;
+            // and its event handlers stay in use for the session. The exceptions are the owner
+            // form closing and the application's exit or the system's shutdown, where the close
+            // must go through or the main form's shutdown or the exit would be blocked.
+            if (e.CloseReason == CloseReason.FormOwnerClosing || e.CloseReason == CloseReason.ApplicationExitCall || e.CloseReason == CloseReason.WindowsShutDown) return;
 
             previewWindow.Hide();
             e.Cancel = true;
@@ -762,8 +762,10 @@ namespace CardProduction
                 DataGridViewRow vr = dataGridView.CurrentRow;
                 UpdateGridCellByFormViewControl(vr, cntr);
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Error(ex.ToString());
+                UI.Common.UIHelpers.ErrorBox(this, ex, false);
                 e.Cancel = true;
             }
         }

@@ -205,6 +205,8 @@ namespace CardProduction.Tests
                     RecentItem(form, path).PerformClick();
                     TestApp.WaitForRecords(form);
                     Assert.Equal(5, TestApp.Records(form).Rows.Count);
+                    // The failed load left the grid's layout to run again.
+                    Assert.Equal(0, TestApp.Field<int>(TestApp.Grid(form), "layout_suspended"));
                 }
                 finally
                 {
@@ -390,11 +392,14 @@ namespace CardProduction.Tests
                     {
                         form = TestApp.OpenSample(out _, "checks.cdp");
                     }
-                    Assert.Equal(2, errors.Count);
+                    Assert.Equal(3, errors.Count);
                     Assert.Equal("Image file does not exist: photos/stamp.png", errors[0]);
-                    Assert.Matches("Error with label control .*: column \"Department\" does not exist in database", errors[1]);
+                    Assert.Equal("Font \"No Such Font\" is not installed", errors[1]);
+                    Assert.Matches("Error with label control .*: column \"Department\" does not exist in database", errors[2]);
 
                     Control front = TestApp.Field<Control>(form, "currentWorkPanel");
+                    // The label whose font is missing stays on the card.
+                    Assert.Single(front.Controls.Cast<Control>(), c => c.Text == "Serving since 1990" && !c.IsDisposed);
                     Assert.NotNull(front.Controls.OfType<DesignerControls.ImageControl>().First(i => i.ImagePath == "photos/Levi_Avi.jpg").Image);
                     Panel formPanel = TestApp.Field<Panel>(form, "formPanel");
                     Assert.NotNull(formPanel.BackgroundImage);

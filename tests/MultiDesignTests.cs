@@ -17,11 +17,12 @@ namespace CardProduction.Tests
     public class MultiDesignTests
     {
         /// <summary>Opens a copy of a sample .mds as the recent list and Reload do; before that, runs the SQL on the copy's database.</summary>
-        private static FormMain OpenMds(out string dir, string mds, string sql = null)
+        private static FormMain OpenMds(out string dir, string mds, string sql = null, Action<string> prepare = null)
         {
             dir = TestApp.CopySample();
             Directory.SetCurrentDirectory(dir);
             if (sql != null) TestApp.Query(dir, sql);
+            prepare?.Invoke(dir);
             FormMain form = TestApp.Start();
             MethodInfo load = typeof(FormMain).GetMethod("LoadProject", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.True((bool)load.Invoke(form, new object[] { Path.Combine(dir, mds) }));
@@ -144,6 +145,37 @@ namespace CardProduction.Tests
                     Assert.NotEqual(dana[corner], avi[corner]);
                     Assert.Single(Printed(before, f => f.Length == dana.Length && f[corner] == dana[corner], 1));
                     Assert.Equal("ACME STUDENT", Design(form));
+                }
+                finally
+                {
+                    TestApp.Close(form);
+                }
+            });
+        }
+
+        [Fact]
+        public void PrintEpGoesOnWhenTheOperatorMovesToAnotherRecordMeanwhile()
+        {
+            TestApp.Run(() =>
+            {
+                FormMain form = OpenMds(out string dir, "people.mds", prepare: d =>
+                {
+                    string staff = Path.Combine(d, "staff.cdp");
+                    File.WriteAllText(staff, File.ReadAllText(staff).Replace("</Project>", "<PrintEPFilePath>people-ep.cdp</PrintEPFilePath></Project>"));
+                });
+                try
+                {
+                    TestApp.Grid(form).Rows[1].Selected = true;
+                    var watcher = new DialogWatcher();
+                    // The operator moves to the next record while the first card prints.
+                    bool moved = false;
+                    form.PrintDocumentBegin += (s, e) => { if (!moved) TestApp.Click(form, "bindingNavigatorMoveNextItem"); moved = true; };
+                    TestApp.Click(form, "toolStripButtonPrintEP");
+                    watcher.Dispose();
+                    Assert.Empty(watcher.Texts);
+                    var summary = TestApp.Field<ListView>(TestApp.Field<FormPrintSummary>(form, "formPrintSummary"), "listRows");
+                    Assert.Equal(new[] { "Completed", "Completed" }, summary.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+                    Assert.Equal("ACME STAFF", Design(form));
                 }
                 finally
                 {

@@ -357,6 +357,37 @@ namespace CardProduction.Tests
         });
 
         [Fact]
+        public void AReaderWithOnlyASubNumberColumnStoresThePartOfTheSerialAsked() => Test((form, dir) =>
+        {
+            var reader = new Reader();
+            reader.Cards.Enqueue("FF0001E240");
+            typeof(PluginsLoader).GetProperty("InetPlugin").SetValue(TestApp.Field<PluginsLoader>(form, "pluginsLoader"), reader);
+            Assert.Empty(Press(Keys.F4));
+            Assert.Equal("1 Completed", Summary(form).Single());
+            Assert.Equal("1234;;;;", Rows(dir, "CardNumber"));
+        }, dir =>
+        {
+            TestApp.Query(dir, "ALTER TABLE People ADD COLUMN CardNumber TEXT");
+            AddToProject(dir, "<InetPluginSettings><![CDATA[<InetPlugSettings><Enabled>true</Enabled><CardType>Prox</CardType><SNStart>3</SNStart><SNLength>8</SNLength>"
+                + "<EnableSubNumber>true</EnableSubNumber><SubNumberColumn>CardNumber</SubNumberColumn><SubNumberStart>1</SubNumberStart><SubNumberLength>4</SubNumberLength></InetPlugSettings>]]></InetPluginSettings>");
+        });
+
+        [Fact]
+        public void AnExternalDesignThatFailsToLoadFailsTheSameWayEachTime() => Test((form, dir) =>
+        {
+            Assert.Empty(Press(Keys.F9));
+            Assert.Empty(Press(Keys.F9));
+            // Each time the design fails before any card, and no card is tried on a half-loaded design.
+            Assert.Empty(Summary(form));
+            Assert.Equal(new[] { "Printing 1 cards, 1 copies", "Printing 1 cards, 1 copies" }, Status(form));
+        }, dir =>
+        {
+            AddToProject(dir, "<PrintEPFilePath>people-ep.cdp</PrintEPFilePath>");
+            string ep = Path.Combine(dir, "people-ep.cdp");
+            File.WriteAllText(ep, File.ReadAllText(ep).Replace("<DataSourceProperties />", "<DataSourceProperties>"));
+        });
+
+        [Fact]
         public void TheProjectsEncodersWriteEachCardAndDataThatDoesNotFitFailsItsRow() => Test((form, dir) =>
         {
             TestApp.Grid(form).Rows[1].Selected = true;
