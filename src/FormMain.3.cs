@@ -183,6 +183,8 @@ namespace CardProduction
                 // plugin with that control's data before printing.
                 if (scControls.Length > 1)
                     throw new Exception("Currently there is no support for printing a card with more than one smart card control");
+                if (scControls.Length == 0)
+                    throw new Exception("The card has no smart card control to encode");
                 // Get the single smart card control
                 SmartCardControl scControl = scControls[0];
 

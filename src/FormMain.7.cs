@@ -100,6 +100,12 @@ namespace CardProduction
 							}
 							catch (Exception ex)
 							{
+								imageControl.Image = null;
+
+								if (errors != null)
+								{
+									errors.Add("Image file cannot be read: " + imageControl.ImagePath + " (" + ex.Message + ")");
+								}
 							}
 						}
 						else
@@ -158,11 +164,11 @@ namespace CardProduction
 					logger.Debug("MagneticPathControl is bound to database");
 
 					DataSourceProperties dataSourceProperties = magneticPathControl.DataSourceFilter;
-					// Track values are looked up by row.Index in the table behind this row. The
-					// grid order must match that table's row order.
+					// Track values are looked up by the row's own index in the table behind it,
+					// which the grid's sort order does not change.
 					DataRow rowData = ToDataRow(row);
 
-					var tracks = Common.MagneticStrip.MagneticStripUtils.GetTracks(dataSourceProperties, rowData.Table, row.Index);
+					var tracks = Common.MagneticStrip.MagneticStripUtils.GetTracks(dataSourceProperties, rowData.Table, rowData.Table.Rows.IndexOf(rowData));
 
 					if (tracks.Count == 0)
 					{
@@ -266,7 +272,11 @@ namespace CardProduction
 
 				// The track text is drawn in white at the top-left corner of the page graphics.
 				// The output depends on the configured font family and size.
-				g.DrawString(data, new Font(fontFamily, fontSize), new SolidBrush(Color.White), new PointF(0, 0));
+				using (var font = new Font(fontFamily, fontSize))
+				using (var brush = new SolidBrush(Color.White))
+				{
+					g.DrawString(data, font, brush, new PointF(0, 0));
+				}
 
 				ReportPrintProgressAsync("Ending magnetic encoding");
 				logger.Debug("EncodeMagneticStrip - COMPLETED");

@@ -215,8 +215,8 @@ namespace CardProduction
                             using (MemoryStream ms = new MemoryStream(bytesOut))
                             {
                                 // The image is decoded only to prove the bytes are a readable
-                                // image. The decoded result is not used.
-                                Image.FromStream(ms);
+                                // image. The decoded result is not used and is released at once.
+                                Image.FromStream(ms).Dispose();
                             }
                             return true;
                         }

@@ -251,7 +251,7 @@ namespace CardProduction
             {
                 
                 CancelPrintingDelegate cp = CancelPrinting;
-                cp.BeginInvoke(null,null);
+                cp.EndInvoke(cp.BeginInvoke(null,null));
             }
             catch (Exception ex)
             {
@@ -413,7 +413,7 @@ namespace CardProduction
             foreach (Control control in printDateControls)
             {
                 DesignerControls.PrintDateControl pdc = (DesignerControls.PrintDateControl)control;
-                if (pdc.PrintConditionsPass(RowToDictionary(operation.Row)) == false || string.IsNullOrEmpty(pdc.UpdateColumnOnPrint)) { continue; }
+                if (pdc.PrintConditionsPass(RowToDictionary(operation.Row)) == false || string.IsNullOrEmpty(pdc.UpdateColumnOnPrint) || !dtRecords.Columns.Contains(pdc.UpdateColumnOnPrint)) { continue; }
 
                 var col = dtRecords.Columns[pdc.UpdateColumnOnPrint];
 
@@ -441,7 +441,7 @@ namespace CardProduction
                 return false;
 
             DataGridViewRow row = printRowState.Row;
-            if (this.CurrentRuntimeProjectSettings.SingleProjectSettings != null && string.IsNullOrEmpty(this.CurrentRuntimeProjectSettings.SingleProjectSettings.CardName))
+            if (this.CurrentRuntimeProjectSettings.SingleProjectSettings == null || string.IsNullOrEmpty(this.CurrentRuntimeProjectSettings.SingleProjectSettings.CardName))
             {
                 return false;
             }

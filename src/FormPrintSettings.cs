@@ -362,10 +362,11 @@ namespace CardProduction
             else
             {
                 // Each flag is ANDed with the current Enabled state so the security settings can
-                // only disable an option, never re-enable one a caller turned off. An empty
-                // settings collection leaves every option as the caller configured it.
-                this.chEncodeMagnetic.Enabled = securitySettings["MagneticField"] && this.chEncodeMagnetic.Enabled;
-                this.chEncodeSmartcard.Enabled = securitySettings["SmartCardField"] && this.chEncodeSmartcard.Enabled;
+                // only disable an option, never re-enable one a caller turned off; an option they
+                // disable is also unchecked. An empty settings collection leaves every option as
+                // the caller configured it.
+                this.MagneticStripeEnabled = securitySettings["MagneticField"] && this.chEncodeMagnetic.Enabled;
+                this.SmartCardEnabled = securitySettings["SmartCardField"] && this.chEncodeSmartcard.Enabled;
             }
         }
 
@@ -479,6 +480,7 @@ namespace CardProduction
         {
             this.overwriteProject = null;
             this.labelProject.Text = "";
+            this.labelProject.Tag = null;
 
         }
 
@@ -520,7 +522,7 @@ namespace CardProduction
             }
             set
             {
-                this.numericUpDownCopies.Value = (decimal)1;
+                this.numericUpDownCopies.Value = (decimal)value;
 
             }
         }

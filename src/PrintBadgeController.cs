@@ -126,6 +126,7 @@ namespace CardProduction
 				transform.Translate(e.PageSettings.PrintableArea.Left, e.PageSettings.PrintableArea.Top);
 			}
 			e.Graphics.Transform = transform;
+			transform.Dispose();
 
 			for (int i = 0; i < badgesPerPage && currentRowIndex < rows.Length; i++)
 			{
@@ -154,11 +155,12 @@ namespace CardProduction
 					badgeTransform.Translate(x, y);
 
 					e.Graphics.Transform = badgeTransform;
+					badgeTransform.Dispose();
 
 					PrintBadge(row, e);
 
-					// Shared across pages, so each PrintPage call goes on from the next unprinted
-					// row.
+					// Shared across the pages of a run, so each PrintPage call goes on from the
+					// next unprinted row.
 					currentRowIndex++;
 				}
 			}
@@ -173,7 +175,10 @@ namespace CardProduction
 		{ }
 
 		void pd_BeginPrint(object sender, PrintEventArgs e)
-		{ }
+		{
+			// Each run of the document, the preview's and then a print from it, starts at the first row.
+			currentRowIndex = 0;
+		}
 
 		public void Start(IWin32Window owner)
 		{
@@ -265,6 +270,9 @@ namespace CardProduction
 			};
 
 			e.Graphics.DrawString(text, sizedFont, brush, bounds, format);
+			sizedFont.Dispose();
+			brush.Dispose();
+			format.Dispose();
 		}
 	}
 }

@@ -414,7 +414,8 @@ namespace CardProduction
                     }
 
                     PrintRows(printState);
-                    return true;
+                    // A run that failed was reported by PrintRows; the caller learns of it here.
+                    return printState.Status != PrintStatus.Failed;
                 }
                 finally
                 {
@@ -766,9 +767,10 @@ namespace CardProduction
 			PrinterInfo pInfo = new PrinterInfo((printState.OverwritePrinterSettings ?? pd.PrinterSettings).PrinterName);
 			var successEvent = new AutoResetEvent(false);
 			var errorEvent = new AutoResetEvent(false);
+			Task statusPolling = Task.CompletedTask;
 
 			if (settings.IS_PRINT_STATUS_CHECKED == "True" && !printState.IsPrintPreview)
-				Task.Factory.StartNew(() =>
+				statusPolling = Task.Factory.StartNew(() =>
 				{
 					// Status polling runs on a pool thread every 100 ms while the rows print on
 					// this thread. It stops once the success condition has been met or the job has ended.
@@ -875,7 +877,7 @@ namespace CardProduction
 				{
 					// Cancellation is rethrown after the event is raised, so it passes through
 					// PrintRows to the caller. Other failures are reported through OnPrintFailed
-					// and then swallowed here.
+					// and end here; the Failed status tells DoPrint's caller.
 					OnPrintCancelled(printState, ex);
 					throw;
 				}
@@ -887,7 +889,11 @@ namespace CardProduction
 			finally
 			{
 				OnPrintEnd(printState); // raise event
-				ignoreUpdatePreview--;
+				// Only a card run raised the counter; a badge run left it as it was.
+				if (!printState.IsBadgeProject)
+					ignoreUpdatePreview--;
+				// The wait events are released once the status polling, which may still set them, has ended.
+				statusPolling.ContinueWith(task => { successEvent.Dispose(); errorEvent.Dispose(); });
 				logger.Debug("PrintRows - END");
 			}
 		}

@@ -180,6 +180,36 @@ namespace CardProduction.Tests
         }
 
         [Fact]
+        public void WithTheDatabasePluginACardPrintedAfterADeletedRecordCarriesItsOwnMagneticTrack()
+        {
+            TestApp.Run(() =>
+            {
+                using (new Configuration("", DatabasePlugin))
+                using (new DialogWatcher(DialogResult.Yes))
+                {
+                    FormMain form = TestApp.OpenSample(out _);
+                    try
+                    {
+                        // The plug-in's records keep the deleted first record, which the grid no longer shows.
+                        DataGridView grid = TestApp.Grid(form);
+                        grid.Rows[0].Selected = true;
+                        TestApp.Click(form, "bindingNavigatorDeleteItem");
+                        grid.CurrentCell = grid.Rows[3].Cells[1];
+                        grid.ClearSelection();
+                        DateTime start = DateTime.Now;
+                        TestApp.Click(form, "menuItemFastPrint");
+                        Func<string, bool> last = text => text.Replace(" ", "").StartsWith("~2;5?");
+                        Assert.Contains(PrintTests.Printed(start, PrintTests.Text, texts => texts.Any(last)), t => last(t));
+                    }
+                    finally
+                    {
+                        TestApp.Close(form);
+                    }
+                }
+            });
+        }
+
+        [Fact]
         public void WithoutTheDatabasePluginAFormViewEditAndAPrintedCardsStampsReachTheDatabase()
         {
             TestApp.Run(() =>

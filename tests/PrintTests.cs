@@ -274,7 +274,8 @@ namespace CardProduction.Tests
             TestApp.Grid(form).CurrentCell = TestApp.Grid(form).Rows[1].Cells[1];
             using (var watcher = new DialogWatcher())
             {
-                TestApp.Click(form, "menuItemFastPrint");
+                // Fast Print, as the menu and the print server call it, says the run failed.
+                Assert.False(((UI.Common.ICardProductionApp)form).PrintFast());
                 Assert.Equal(new[] { "Print Error: Error occuried while printing: Settings to access printer 'NoSuchCardPrinter' are not valid." }, watcher.Texts);
             }
             Assert.Contains("NoSuchCardPrinter", TestApp.Records(form).Rows[1].RowError);
@@ -307,6 +308,49 @@ namespace CardProduction.Tests
             TestApp.Field<NumericUpDown>(dialog, "numericFrom").Value = 5;
             TestApp.Field<NumericUpDown>(dialog, "numericTo").Value = 4;
             Assert.Equal("", rows());
+        });
+
+        [Fact]
+        public void ThePrintModeDialogKeepsItsCopiesForgetsAResetProjectAndUnchecksAForbiddenEncoding() => Test((form, dir) =>
+        {
+            var designs = new BLM.MultiDesignProject();
+            designs.Open(Path.Combine(dir, "people.mds"));
+            var dialog = new FormPrintSettings(TestApp.Field<PrintDocument>(form, "pd")) { Copies = 3, MagneticStripeEnabled = true, MultiDesignProject = designs };
+            Assert.Equal(3, dialog.Copies);
+
+            // The machine's printing security forbids the magnetic stripe, which the dialog checks by default.
+            Common.RegistrySettingsProvider.SaveKeyValue("PrintingSecurity", "MagneticField", "False", Common.RegistrySettingsProvider.SettingsLevel.HKEY_LOCAL_MACHINE);
+            string chosen = null;
+            int ticks = 0;
+            try
+            {
+                // Change Project picks the staff design; the reset then forgets it.
+                using (new DialogWatcher(f =>
+                {
+                    if (f is Common.FormSelectString)
+                    {
+                        f.Controls.OfType<ComboBox>().Single().Text = "Staff";
+                        return DialogResult.OK;
+                    }
+                    if (ticks++ == 0)
+                        f.BeginInvoke((Action)TestApp.Field<Button>(f, "buttonChangeProject").PerformClick);
+                    if (dialog.SelectedProjectPath == null && ticks < 50)
+                        return null;
+                    chosen = dialog.SelectedProjectPath;
+                    dialog.ResetOverwriteProject();
+                    return DialogResult.OK;
+                }))
+                {
+                    dialog.ShowDialog(form);
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(Common.RegistrySettingsProvider.RootKey + @"\PrintingSecurity");
+            }
+            Assert.Equal(Path.Combine(dir, "staff.cdp"), chosen);
+            Assert.Null(dialog.SelectedProjectPath);
+            Assert.False(dialog.MagneticStripeChecked);
         });
 
         /// <summary>The proximity reader of the card printer, fed with the serials of the cards to come.</summary>
@@ -387,7 +431,36 @@ namespace CardProduction.Tests
             string sheet = Printed(start, Text, texts => texts.Any(t => t.Contains(mark))).Single(t => t.Contains(mark));
             Assert.Equal(5, sheet.Split(new[] { mark }, StringSplitOptions.None).Length - 1);
             Assert.Equal(1, sheet.Count(c => c == '\f'));
-        }, dir =>
+            // The card preview's refresh is as it was before the run.
+            Assert.Equal(0, TestApp.Field<int>(form, "ignoreUpdatePreview"));
+        }, Badges, "badges.cdp");
+
+        [Fact]
+        public void ABadgeSheetPrintedFromItsPreviewHoldsTheBadges() => Test((form, dir) =>
+        {
+            TestApp.Grid(form).SelectAll();
+            DateTime start = DateTime.Now;
+            using (new DialogWatcher(f =>
+            {
+                if (!(f is PrintPreviewDialog))
+                    return DialogResult.OK;
+                // The preview draws the document, then its Print button prints it (Mono's button only
+                // writes a line).
+                PrintDocument document = ((PrintPreviewDialog)f).Document;
+                document.PrintController = new PreviewPrintController();
+                document.Print();
+                document.PrintController = new StandardPrintController();
+                document.Print();
+                return DialogResult.OK;
+            }))
+            {
+                TestApp.Click(form, "toolStripButtonPrintPreview");
+            }
+            string sheet = Printed(start, Text, texts => texts.Any(t => t.Contains(mark))).FirstOrDefault(t => t.Contains(mark)) ?? "";
+            Assert.Equal(5, sheet.Split(new[] { mark }, StringSplitOptions.None).Length - 1);
+        }, Badges, "badges.cdp");
+
+        private static void Badges(string dir)
         {
             XDocument project = XDocument.Load(Path.Combine(dir, "people.cdp"));
             XElement[] front = project.Root.Element("FrontPanel").Elements().ToArray();
@@ -395,6 +468,6 @@ namespace CardProduction.Tests
             front[0].Add(new XElement("IsBadge", "true"), new XElement("BadgeCountX", 2), new XElement("BadgeCountY", 3));
             front[1].Element("Text").Value = mark;
             project.Save(Path.Combine(dir, "badges.cdp"));
-        }, "badges.cdp");
+        }
     }
 }
