@@ -197,6 +197,25 @@ namespace CardProduction.Tests
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
                 response = Send(HttpMethod.Post, "PrintMember", new { body.ProjectFilePath, Fields = new { FirstName = "Dana", LastName = "Member", PhotoData = "not Base64" } });
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+
+                // Nor when the card does not print, here on a printer gone from CUPS.
+                var printer = TestApp.Field<System.Drawing.Printing.PrintDocument>(form, "pd").PrinterSettings;
+                string installed = printer.PrinterName;
+                try
+                {
+                    try { printer.PrinterName = "NoSuchCardPrinter"; } catch (NullReferenceException) { }
+                    using (var dialogs = new DialogWatcher())
+                    {
+                        Task<HttpResponseMessage> answer = client.SendAsync(Request(HttpMethod.Post, "PrintMember", body));
+                        Assert.True(TestApp.Pump(() => answer.IsCompleted, 120000));
+                        Assert.Equal(HttpStatusCode.InternalServerError, answer.Result.StatusCode);
+                        Assert.Contains("NoSuchCardPrinter", dialogs.Texts.Single());
+                    }
+                }
+                finally
+                {
+                    printer.PrinterName = installed;
+                }
             });
         }
 

@@ -271,12 +271,15 @@ namespace CardProduction.PrintingServer
         void IPrintServer.Print(String webServerUrl, String authToken, int projectId, int cardId)
         {
             LoadMember(webServerUrl, authToken, projectId, cardId);
-            App.PrintFast();
+            if (!App.PrintFast())
+            {
+                throw new Exception("The card was not printed");
+            }
         }
 
         /// <summary>
-        /// Returns false on any exception instead of throwing; each step is appended to log.log in
-        /// the working directory.
+        /// Returns false when the card was not printed or on any exception instead of throwing; each
+        /// step is appended to log.log in the working directory.
         /// </summary>
         bool IPrintServer.PrintMember(string projectFilePath, Dictionary<string, object> fields)
         {
@@ -293,9 +296,9 @@ namespace CardProduction.PrintingServer
                 App.LoadData(fields);
                 File.AppendAllText("log.log", "After LoadData" + Environment.NewLine);
                 File.AppendAllText("log.log", "Before PrintFast : " + Environment.NewLine);
-                App.PrintFast();
+                bool printed = App.PrintFast();
                 File.AppendAllText("log.log", "After PrintFast : " + Environment.NewLine);
-                return true;
+                return printed;
             }
             catch (Exception ex)
             {
