@@ -35,7 +35,7 @@ namespace CardProduction.PrintingServer
         public Dictionary<String, Object> Fields { get; set; }
     }
 
-    public class TaskPictureRequestDTO
+    public class TakePictureRequestDTO
     {
         public int ProjectID { get; set; }
         public string CardName { get; set; }
@@ -86,15 +86,13 @@ namespace CardProduction.PrintingServer
 
         [AcceptVerbs("POST", "OPTIONS")]
         [Auth]
-        public bool TakePicture(TaskPictureRequestDTO dto)
+        public bool TakePicture(TakePictureRequestDTO dto)
         {
             var printServer = DIContainer.Instance.Resolve<IPrintServer>();
-            var result = printServer.TakePicture(
+            return printServer.TakePicture(
                 this.GetWebServerUrl(),
                 this.GetAuthToken(),
                 dto.ProjectID, dto.SSN);
-
-            return result;
         }
 
         [AcceptVerbs("GET")]
