@@ -130,7 +130,7 @@ namespace CardProduction.PrintingServer
 
             // Any URL of up to two segments maps to MainController: the first names the action,
             // Main when absent, and the second is an optional id.
-            config.Routes.MapHttpRoute("API\u00A0Default", "{action}/{id}", new { controller = "Main", action = "Main", id = RouteParameter.Optional });
+            config.Routes.MapHttpRoute("API Default", "{action}/{id}", new { controller = "Main", action = "Main", id = RouteParameter.Optional });
 
             config.Filters.Add(new CloudExceptionFilterAttribute());
 
@@ -310,8 +310,7 @@ namespace CardProduction.PrintingServer
         Bitmap[] IPrintServer.Preview(String webServerUrl, String authToken, int projectId, String cardName, String ssn)
         {
             LoadMember(webServerUrl, authToken, projectId, cardName, ssn);
-            var cardPreview = App.GetCardPreview();
-            return cardPreview;
+            return App.GetCardPreview();
         }
 
 
