@@ -64,8 +64,7 @@ namespace CardProduction.PrintingServer
             {
                 var request = actionContext.Request;
                 var err = actionContext.Exception.ToErrorDTO();
-                var response = request.CreateResponse(HttpStatusCode.InternalServerError, err);
-                actionContext.Response = response;
+                actionContext.Response = request.CreateResponse(HttpStatusCode.InternalServerError, err);
             }
 
             this.HandleRequestWithOrigin(actionContext);

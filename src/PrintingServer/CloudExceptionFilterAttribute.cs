@@ -41,17 +41,14 @@ namespace CardProduction.PrintingServer
 
                 logger.Error(context.Exception.ToString());
 
-                var response = context.Request.CreateResponse(HttpStatusCode.InternalServerError, this.ToErrorDTO(context.Exception));
-                context.Response = response;
+                context.Response = context.Request.CreateResponse(HttpStatusCode.InternalServerError, this.ToErrorDTO(context.Exception));
             }
         }
 
         private ErrorDTO ToErrorDTO(Exception err)
         {
-            if (err is CGException)
+            if (err is CGException cge)
             {
-                var cge = (CGException)err;
-
                 return new ErrorDTO
                 {
                     ErrorCode = (int)cge.ErrorCode,

@@ -10,8 +10,7 @@ namespace CardProduction.PrintingServer
         {
             MemoryStream ms = new MemoryStream();
             image.Save(ms, ImageFormat.Jpeg);
-            var res = ms.ToArray();
-            return res;
+            return ms.ToArray();
         }
     }
 }

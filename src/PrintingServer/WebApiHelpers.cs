@@ -12,8 +12,7 @@ namespace CardProduction.PrintingServer
         {
             var taskCompletion = new TaskCompletionSource<T>();
             taskCompletion.SetResult(t);
-            Task<T> task = taskCompletion.Task;
-            return task;
+            return taskCompletion.Task;
         }
     }
 }
