@@ -35,7 +35,7 @@ namespace CardProduction
         /// </summary>
         /// <param name="settings">the settings read, null if reading failed</param>
         /// <returns>false if reading failed and the user chose not to continue, true otherwise</returns>
-        public static bool LoadOSPrinterSetting(IWin32Window owner, string printerName, out PrinterSettings settings, bool quiteMode)
+        public static bool LoadOSPrinterSetting(IWin32Window owner, string printerName, out PrinterSettings settings, bool quietMode)
         {
             settings = null;
             try
@@ -53,7 +53,7 @@ namespace CardProduction
             catch (Exception) {
                 // In quiet mode no dialog may block, so any failure is treated as "continue" with
                 // settings left null.
-                if (quiteMode)
+                if (quietMode)
                 {
                     return true;
                 }
