@@ -522,7 +522,7 @@ namespace CardProduction
             }
             set
             {
-                this.numericUpDownCopies.Value = (decimal)value;
+                this.numericUpDownCopies.Value = value;
 
             }
         }
