@@ -29,16 +29,14 @@ namespace CardProduction
         /// </summary>
         public static FormPrinterRetry.PrinterRetryDialogResult ShowAsDialog(Form parent)
         {
-            FormPrinterRetry.PrinterRetryDialogResult result;
             using (var dialog = new FormPrinterRetry())
             {
                 // The designer hides the control box, so the four buttons are the normal way out.
                 // If the form closes any other way, UserResult keeps its default, KeepWaiting, the
                 // first enum member.
                 dialog.ShowDialog(parent);
-                result = dialog.UserResult;
+                return dialog.UserResult;
             }
-            return result;
         }
 
         /// <summary>
