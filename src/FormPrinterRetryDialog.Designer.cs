@@ -33,14 +33,6 @@ namespace CardProduction
 
         private void InitializeComponent()
         {
-            System.Windows.Forms.AnchorStyles anchorStyles1 = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right));
-            System.Windows.Forms.AnchorStyles anchorStyles2 = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right));
-            System.Windows.Forms.AnchorStyles anchorStyles3 = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right));
-            System.Windows.Forms.AnchorStyles anchorStyles4 = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right));
             this.label1 = new System.Windows.Forms.Label();
             this.waitButton = new System.Windows.Forms.Button();
             this.panel1 = new System.Windows.Forms.Panel();
@@ -62,7 +54,8 @@ namespace CardProduction
             // 
             // waitButton
             // 
-            this.waitButton.Anchor = anchorStyles3;
+            this.waitButton.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.waitButton.Location = new System.Drawing.Point(12, 86);
             this.waitButton.Name = "waitButton";
             this.waitButton.Size = new System.Drawing.Size(84, 23);
@@ -86,7 +79,8 @@ namespace CardProduction
             // 
             // ejectCardButton
             // 
-            this.ejectCardButton.Anchor = anchorStyles1;
+            this.ejectCardButton.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.ejectCardButton.Location = new System.Drawing.Point(290, 86);
             this.ejectCardButton.Name = "ejectCardButton";
             this.ejectCardButton.Size = new System.Drawing.Size(84, 23);
@@ -97,7 +91,8 @@ namespace CardProduction
             // 
             // cancelJobButton
             // 
-            this.cancelJobButton.Anchor = anchorStyles2;
+            this.cancelJobButton.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.cancelJobButton.Location = new System.Drawing.Point(102, 86);
             this.cancelJobButton.Name = "cancelJobButton";
             this.cancelJobButton.Size = new System.Drawing.Size(88, 23);
@@ -108,7 +103,8 @@ namespace CardProduction
             // 
             // cancelAllButton
             // 
-            this.cancelAllButton.Anchor = anchorStyles4;
+            this.cancelAllButton.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
             this.cancelAllButton.Location = new System.Drawing.Point(196, 86);
             this.cancelAllButton.Name = "cancelAllButton";
             this.cancelAllButton.Size = new System.Drawing.Size(88, 23);
