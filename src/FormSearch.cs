@@ -12,7 +12,7 @@ namespace CardProduction
         private Button btnPre;
         private Button btnSearch;
         private Button btnSelect;
-        private CheckBox chIncrimental;
+        private CheckBox chIncremental;
         private CheckBox chkFromCurrent;
         private System.ComponentModel.IContainer components = null;
         private ComboBox cmbColumns;
@@ -69,12 +69,12 @@ namespace CardProduction
         {
         }
 
-        private void chIncrimental_CheckedChanged(object sender, EventArgs e)
+        private void chIncremental_CheckedChanged(object sender, EventArgs e)
         {
             // In incremental mode typing drives the search, so the Find buttons are hidden rather
             // than only disabled.
-            this.btnSearch.Visible = !this.chIncrimental.Checked;
-            this.btnPre.Visible = !this.chIncrimental.Checked;
+            this.btnSearch.Visible = !this.chIncremental.Checked;
+            this.btnPre.Visible = !this.chIncremental.Checked;
         }
 
         private void chkFromCurrent_CheckedChanged(object sender, EventArgs e)
@@ -131,7 +131,7 @@ namespace CardProduction
         {
             // Incremental mode skips asterisk parsing, so asterisks are passed to the search as
             // typed.
-            if (this.chIncrimental.Checked)
+            if (this.chIncremental.Checked)
             {
                 return Enums.SearchTypes.Incremental;
             }
@@ -161,7 +161,7 @@ namespace CardProduction
         private void InitializeComponent()
         {
             this.txtSearch = new TextBox();
-            this.chIncrimental = new CheckBox();
+            this.chIncremental = new CheckBox();
             this.btnSearch = new Button();
             this.cmbColumns = new ComboBox();
             this.btnPre = new Button();
@@ -179,13 +179,13 @@ namespace CardProduction
             this.txtSearch.TabIndex = 0;
             this.txtSearch.KeyPress += new KeyPressEventHandler(this.txtSearch_KeyPress);
             this.txtSearch.TextChanged += new EventHandler(this.txtSearch_TextChanged);
-            this.chIncrimental.AutoSize = true;
-            this.chIncrimental.Location = new System.Drawing.Point(4, 0);
-            this.chIncrimental.Name = "chIncrimental";
-            this.chIncrimental.Size = new System.Drawing.Size(0x76, 0x11);
-            this.chIncrimental.TabIndex = 1;
-            this.chIncrimental.Text = "Incremental Search";
-            this.chIncrimental.CheckedChanged += new EventHandler(this.chIncrimental_CheckedChanged);
+            this.chIncremental.AutoSize = true;
+            this.chIncremental.Location = new System.Drawing.Point(4, 0);
+            this.chIncremental.Name = "chIncremental";
+            this.chIncremental.Size = new System.Drawing.Size(0x76, 0x11);
+            this.chIncremental.TabIndex = 1;
+            this.chIncremental.Text = "Incremental Search";
+            this.chIncremental.CheckedChanged += new EventHandler(this.chIncremental_CheckedChanged);
             this.btnSearch.Location = new System.Drawing.Point(4, 0x6f);
             this.btnSearch.Name = "btnSearch";
             this.btnSearch.Size = new System.Drawing.Size(0x53, 20);
@@ -263,7 +263,7 @@ namespace CardProduction
             base.Controls.Add(this.btnPre);
             base.Controls.Add(this.cmbColumns);
             base.Controls.Add(this.btnSearch);
-            base.Controls.Add(this.chIncrimental);
+            base.Controls.Add(this.chIncremental);
             base.Controls.Add(this.txtSearch);
             base.FormBorderStyle = FormBorderStyle.FixedDialog;
             base.Name = "frmSearch";
@@ -326,7 +326,7 @@ namespace CardProduction
 
         private void SetupUI()
         {
-            if (this.chIncrimental.Checked)
+            if (this.chIncremental.Checked)
             {
                 this.btnSearch.Enabled = false;
                 this.btnPre.Enabled = false;
@@ -378,7 +378,7 @@ namespace CardProduction
 
         private void txtSearch_TextChanged(object sender, EventArgs e)
         {
-            if (this.chIncrimental.Checked)
+            if (this.chIncremental.Checked)
             {
                 ((FormMain)base.Owner).Invoke(new FormMain.ManualSearchDelegate(((FormMain)base.Owner).ManualSearch), new object[] { this.txtSearch.Text.Trim(), Enums.SearchTypes.Incremental, Enums.SearchDirection.Forward, false });
             }

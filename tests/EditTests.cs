@@ -428,7 +428,7 @@ namespace CardProduction.Tests
                 Find<CheckBox>(search, "chkFromCurrent").Checked = false;
                 Assert.Equal("Cohen", find("*e*", "btnSearch"));
 
-                Find<CheckBox>(search, "chIncrimental").Checked = true;
+                Find<CheckBox>(search, "chIncremental").Checked = true;
                 Find<TextBox>(search, "txtSearch").Text = "S";
                 Assert.Equal("Shalev", grid.CurrentRow.Cells["LastName"].Value);
                 grid.ClearSelection();
