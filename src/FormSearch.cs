@@ -16,7 +16,7 @@ namespace CardProduction
         private CheckBox chkFromCurrent;
         private System.ComponentModel.IContainer components = null;
         private ComboBox cmbColumns;
-        private NameValueCollection collsCollection = null;
+        private NameValueCollection columnNamesByHeader = null;
         private bool isStartFromTop = true;
         private Label label1;
         private Label label2;
@@ -29,7 +29,7 @@ namespace CardProduction
         {
             this.mainForm = mainForm;
             this.InitializeComponent();
-            this.collsCollection = new NameValueCollection();
+            this.columnNamesByHeader = new NameValueCollection();
         }
 
         private void btnClose_Click(object sender, EventArgs e)
@@ -110,7 +110,7 @@ namespace CardProduction
                     this.cmbColumns.Items.Add(column.HeaderText);
                     // Set, not Add: Add appends under the same key, and two visible columns with
                     // one header would give a comma-joined name that the grid cannot resolve.
-                    this.collsCollection[column.HeaderText] = column.Name;
+                    this.columnNamesByHeader[column.HeaderText] = column.Name;
                 }
                 // This runs inside the loop, so the selection is set again for each visible
                 // column. Each set raises SelectedIndexChanged and resets isStartFromTop.
@@ -305,7 +305,7 @@ namespace CardProduction
             Enums.SearchTypes searchType = this.GetSearchType(ref searchString);
             // Maps the picked header text back to the grid column name. Throws if nothing is
             // selected in the combo box, so the column list must already be filled.
-            string columnName = this.collsCollection[this.cmbColumns.SelectedItem.ToString().Trim()].Trim();
+            string columnName = this.columnNamesByHeader[this.cmbColumns.SelectedItem.ToString().Trim()].Trim();
             ((FormMain)base.Owner).DataGridViewReference.CurrentCell = ((FormMain)base.Owner).DataGridViewReference.CurrentRow.Cells[columnName];
             // A return value of -1 means no row matched. Any other value counts as a match.
             if (this.mainForm.ManualSearch(searchString, searchType, direction, this.isStartFromTop) == -1)
