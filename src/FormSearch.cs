@@ -300,8 +300,7 @@ namespace CardProduction
             // Repaints now so "Searching....." and the disabled buttons appear before the search
             // blocks the UI thread.
             this.Update();
-            string searchString = string.Empty;
-            searchString = this.txtSearch.Text.Trim();
+            string searchString = this.txtSearch.Text.Trim();
             Enums.SearchTypes searchType = this.GetSearchType(ref searchString);
             // Maps the picked header text back to the grid column name. Throws if nothing is
             // selected in the combo box, so the column list must already be filled.
@@ -356,7 +355,7 @@ namespace CardProduction
             if (this.isStartFromTop)
             {
                 // The first search uses Next and later ones use Forward. The difference lies in
-                // ManualSearch, which is not shown here.
+                // ManualSearch.
                 this.MoveSearchCursor(Enums.SearchDirection.Next);
             }
             else
@@ -368,8 +367,8 @@ namespace CardProduction
 
         private void txtSearch_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // Character 13 is Enter, which acts the same as pressing Find.
-            if (e.KeyChar == Convert.ToChar(13))
+            // Enter acts the same as pressing Find.
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 this.StartSearching();
                 this.FocusSearchText();
