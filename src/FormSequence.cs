@@ -123,7 +123,7 @@ namespace CardProduction
 
 		private void LoadData()
 		{
-			if (CanAddNew())
+			if (CannotAddNew())
 			{
 				lblNewAvailable.Text = "Not Availalbe";
 				chkAddNew.Enabled = false;
@@ -164,7 +164,7 @@ namespace CardProduction
 			numStartValue.Maximum = int.MaxValue - numUpdateCount.Value + 1;
 		}
 
-		private bool CanAddNew()
+		private bool CannotAddNew()
 		{
 			// Counts as true only with no primary key and more than one unique column. When true,
 			// LoadData marks adding as not available.
