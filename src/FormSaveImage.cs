@@ -288,7 +288,7 @@ namespace CardProduction
             // isAdjustingVisible in step with the layout.
             if (!this.UserSettings.ViewImageWindowIsImageAdjustingDetailsVisible.Get())
             {
-                ToogleAdjustmentControls();
+                ToggleAdjustmentControls();
             }
 
             this.Location = this.UserSettings.ViewImageWindowLocation.Get();
@@ -669,14 +669,14 @@ namespace CardProduction
 
         private void hideEditingButton_Click(object sender, EventArgs e)
         {
-            ToogleAdjustmentControls();
+            ToggleAdjustmentControls();
         }
 
         /// <summary>
         /// LockItems pins the controls to top-left while the window is resized, so anchors don't
         /// shift them. UnlockItems restores the anchors afterwards.
         /// </summary>
-        private void ToogleAdjustmentControls()
+        private void ToggleAdjustmentControls()
         {
             if (isAdjustingVisible)
             {
@@ -705,7 +705,7 @@ namespace CardProduction
 
         private void SetToMinimumSize()
         {
-            // These sizes match the minimums set in ToogleAdjustmentControls for each state.
+            // These sizes match the minimums set in ToggleAdjustmentControls for each state.
             if (isAdjustingVisible)
             {
                 MinimumSize = new Size(420, 504);

@@ -393,10 +393,10 @@ namespace CardProduction
 
         private void hideEditingButton_Click(object sender, EventArgs e)
         {
-            ToogleAdjustmentControls();
+            ToggleAdjustmentControls();
         }
 
-        private void ToogleAdjustmentControls()
+        private void ToggleAdjustmentControls()
         {
             // Anchors are locked before resizing so the picture box and buttons keep their place
             // while the form shrinks or grows, then restored.
