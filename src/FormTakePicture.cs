@@ -89,29 +89,29 @@ namespace CardProduction
             // pictureBox uses Zoom, so the image is scaled by one factor and centred, leaving bars
             // on two sides. This picks the branch by which side fills the box and subtracts half
             // the bar from the crop offset on the other axis.
-            var Ratio = image.Width * 1.0 / pictureBox.Width;
-            Rectangle cropedBound;
+            var ratio = image.Width * 1.0 / pictureBox.Width;
+            Rectangle croppedBound;
             // two way to crop a picture
-            if (pictureBox.Height * Ratio >= image.Height)
+            if (pictureBox.Height * ratio >= image.Height)
             {
-                cropedBound = new Rectangle((int)(cropBound.X * Ratio),
-                    (int)(cropBound.Y * Ratio - (pictureBox.Height * Ratio - image.Height) / 2),
-                    (int)(cropBound.Width * Ratio),
-                    (int)(cropBound.Height * Ratio));
+                croppedBound = new Rectangle((int)(cropBound.X * ratio),
+                    (int)(cropBound.Y * ratio - (pictureBox.Height * ratio - image.Height) / 2),
+                    (int)(cropBound.Width * ratio),
+                    (int)(cropBound.Height * ratio));
             }
             else
             {
                 // Image taller than the box: height fills it and bars lie left and right. Example:
-                // a 640x480 image in a 320x218 box gives Ratio 480/218 ≈ 2.202, and X is shifted
+                // a 640x480 image in a 320x218 box gives ratio 480/218 ≈ 2.202, and X is shifted
                 // by (320*2.202-640)/2 ≈ 32 pixels.
-                Ratio = image.Height * 1.0 / pictureBox.Height;
-                cropedBound = new Rectangle((int)(cropBound.X * Ratio - (pictureBox.Width * Ratio - image.Width) / 2),
-                    (int)(cropBound.Y * Ratio),
-                    (int)(cropBound.Width * Ratio),
-                    (int)(cropBound.Height * Ratio));
+                ratio = image.Height * 1.0 / pictureBox.Height;
+                croppedBound = new Rectangle((int)(cropBound.X * ratio - (pictureBox.Width * ratio - image.Width) / 2),
+                    (int)(cropBound.Y * ratio),
+                    (int)(cropBound.Width * ratio),
+                    (int)(cropBound.Height * ratio));
             }
 
-            var filter = new Crop(cropedBound);
+            var filter = new Crop(croppedBound);
             // The cast assumes the bound image is a Bitmap. Crop returns a new bitmap and leaves
             // the input intact, so the caller still owns and disposes its argument.
             var bitmap = filter.Apply((Bitmap)image);
