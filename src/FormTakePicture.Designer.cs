@@ -303,7 +303,7 @@ namespace CardProduction
             this.Name = "FormTakePicture";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Take Picture";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.dlgImageSave_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormTakePicture_FormClosing);
             this.basePanel.ResumeLayout(false);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();

@@ -134,8 +134,8 @@ namespace CardProduction
             SetDefaultCropSize();
             pix.RebindControl(lblCrop);
             SetDefaultCropSize();
-            this.LocationChanged += FormSaveImage_LocationChanged;
-            this.SizeChanged += FormSaveImage_SizeChanged;
+            this.LocationChanged += FormTakePicture_LocationChanged;
+            this.SizeChanged += FormTakePicture_SizeChanged;
         }
 
         public void LoadImage()
@@ -319,7 +319,7 @@ namespace CardProduction
             }, null);
         }
 
-        private void dlgImageSave_FormClosing(object sender, FormClosingEventArgs e)
+        private void FormTakePicture_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Location, size, crop and panel state are saved on every close attempt, including the
             // owner closing.
@@ -555,11 +555,11 @@ namespace CardProduction
             LoadImage();
         }
 
-        private void FormSaveImage_LocationChanged(object sender, EventArgs e)
+        private void FormTakePicture_LocationChanged(object sender, EventArgs e)
         {
         }
 
-        private void FormSaveImage_SizeChanged(object sender, EventArgs e)
+        private void FormTakePicture_SizeChanged(object sender, EventArgs e)
         {
         }
 
