@@ -254,7 +254,7 @@ namespace CardProduction
             // half the vertical padding. Example: a 1000x500 image in a 348x236 box gives ratio
             // about 2.874. The box height in image pixels is about 678, so Y is shifted up by
             // (678-500)/2 = 89.
-            if (((double)pictureBox.Height) * ratio >= image.Height)
+            if (pictureBox.Height * ratio >= image.Height)
             {
                 imageRect = new Rectangle((int)(dest.X * ratio), (int)(dest.Y * ratio - (pictureBox.Height * ratio - image.Height) / 2),
                     (int)(dest.Width * ratio), (int)(dest.Height * ratio));
@@ -272,9 +272,7 @@ namespace CardProduction
 
             // The image is cast to Bitmap, so ApplyFilters must return a Bitmap. Crop returns a
             // new image and leaves the input as it is.
-            var resImage = crop.Apply((Bitmap)image);
-
-            return resImage;
+            return crop.Apply((Bitmap)image);
         }
 
         /// <summary>
@@ -804,9 +802,7 @@ namespace CardProduction
             }
 
 
-            decimal degree = this.numRotateAngle.Value;
-
-            this.pictureBoxAdjustControl1.PictureRotate(degree);
+            this.pictureBoxAdjustControl1.PictureRotate(this.numRotateAngle.Value);
         }
         #endregion Flip Buttons
 

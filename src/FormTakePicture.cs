@@ -114,9 +114,7 @@ namespace CardProduction
             var filter = new Crop(croppedBound);
             // The cast assumes the bound image is a Bitmap. Crop returns a new bitmap and leaves
             // the input intact, so the caller still owns and disposes its argument.
-            var bitmap = filter.Apply((Bitmap)image);
-
-            return bitmap;
+            return filter.Apply((Bitmap)image);
         }
 
         protected override void OnLoad(EventArgs e)
@@ -546,8 +544,7 @@ namespace CardProduction
             }
 
             // The control range is −360 to 360.
-            var hashedValue = numRotateAngle.Value;
-            pictureBoxAdjustControl1.PictureRotate(hashedValue);
+            pictureBoxAdjustControl1.PictureRotate(numRotateAngle.Value);
         }
 
         private void btnLoadImage_Click(object sender, EventArgs e)
