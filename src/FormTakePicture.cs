@@ -89,34 +89,32 @@ namespace CardProduction
             // pictureBox uses Zoom, so the image is scaled by one factor and centred, leaving bars
             // on two sides. This picks the branch by which side fills the box and subtracts half
             // the bar from the crop offset on the other axis.
-            var Ratio = image.Width * 1.0 / pictureBox.Width;
-            Rectangle cropedBound;
+            var ratio = image.Width * 1.0 / pictureBox.Width;
+            Rectangle croppedBound;
             // two way to crop a picture
-            if (pictureBox.Height * Ratio >= image.Height)
+            if (pictureBox.Height * ratio >= image.Height)
             {
-                cropedBound = new Rectangle((int)(cropBound.X * Ratio),
-                    (int)(cropBound.Y * Ratio - (pictureBox.Height * Ratio - image.Height) / 2),
-                    (int)(cropBound.Width * Ratio),
-                    (int)(cropBound.Height * Ratio));
+                croppedBound = new Rectangle((int)(cropBound.X * ratio),
+                    (int)(cropBound.Y * ratio - (pictureBox.Height * ratio - image.Height) / 2),
+                    (int)(cropBound.Width * ratio),
+                    (int)(cropBound.Height * ratio));
             }
             else
             {
                 // Image taller than the box: height fills it and bars lie left and right. Example:
-                // a 640x480 image in a 320x218 box gives Ratio 480/218 ≈ 2.202, and X is shifted
+                // a 640x480 image in a 320x218 box gives ratio 480/218 ≈ 2.202, and X is shifted
                 // by (320*2.202-640)/2 ≈ 32 pixels.
-                Ratio = image.Height * 1.0 / pictureBox.Height;
-                cropedBound = new Rectangle((int)(cropBound.X * Ratio - (pictureBox.Width * Ratio - image.Width) / 2),
-                    (int)(cropBound.Y * Ratio),
-                    (int)(cropBound.Width * Ratio),
-                    (int)(cropBound.Height * Ratio));
+                ratio = image.Height * 1.0 / pictureBox.Height;
+                croppedBound = new Rectangle((int)(cropBound.X * ratio - (pictureBox.Width * ratio - image.Width) / 2),
+                    (int)(cropBound.Y * ratio),
+                    (int)(cropBound.Width * ratio),
+                    (int)(cropBound.Height * ratio));
             }
 
-            var filter = new Crop(cropedBound);
+            var filter = new Crop(croppedBound);
             // The cast assumes the bound image is a Bitmap. Crop returns a new bitmap and leaves
             // the input intact, so the caller still owns and disposes its argument.
-            var bitmap = filter.Apply((Bitmap)image);
-
-            return bitmap;
+            return filter.Apply((Bitmap)image);
         }
 
         protected override void OnLoad(EventArgs e)
@@ -134,8 +132,8 @@ namespace CardProduction
             SetDefaultCropSize();
             pix.RebindControl(lblCrop);
             SetDefaultCropSize();
-            this.LocationChanged += FormSaveImage_LocationChanged;
-            this.SizeChanged += FormSaveImage_SizeChanged;
+            this.LocationChanged += FormTakePicture_LocationChanged;
+            this.SizeChanged += FormTakePicture_SizeChanged;
         }
 
         public void LoadImage()
@@ -319,7 +317,7 @@ namespace CardProduction
             }, null);
         }
 
-        private void dlgImageSave_FormClosing(object sender, FormClosingEventArgs e)
+        private void FormTakePicture_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Location, size, crop and panel state are saved on every close attempt, including the
             // owner closing.
@@ -393,10 +391,10 @@ namespace CardProduction
 
         private void hideEditingButton_Click(object sender, EventArgs e)
         {
-            ToogleAdjustmentControls();
+            ToggleAdjustmentControls();
         }
 
-        private void ToogleAdjustmentControls()
+        private void ToggleAdjustmentControls()
         {
             // Anchors are locked before resizing so the picture box and buttons keep their place
             // while the form shrinks or grows, then restored.
@@ -546,8 +544,7 @@ namespace CardProduction
             }
 
             // The control range is −360 to 360.
-            var hashedValue = numRotateAngle.Value;
-            pictureBoxAdjustControl1.PictureRotate(hashedValue);
+            pictureBoxAdjustControl1.PictureRotate(numRotateAngle.Value);
         }
 
         private void btnLoadImage_Click(object sender, EventArgs e)
@@ -555,11 +552,11 @@ namespace CardProduction
             LoadImage();
         }
 
-        private void FormSaveImage_LocationChanged(object sender, EventArgs e)
+        private void FormTakePicture_LocationChanged(object sender, EventArgs e)
         {
         }
 
-        private void FormSaveImage_SizeChanged(object sender, EventArgs e)
+        private void FormTakePicture_SizeChanged(object sender, EventArgs e)
         {
         }
 
