@@ -362,7 +362,7 @@ namespace CardProduction
                 // dialog choice clears the flag.
                 cardArrived = true;
                 var custFieldVal = CurrentRuntimeProjectSettings.InetPlug.CustFieldVal;
-                var defayBeforeUpdate = CurrentRuntimeProjectSettings.InetPlug.DelayBeforeUpdate;
+                var delayBeforeUpdate = CurrentRuntimeProjectSettings.InetPlug.DelayBeforeUpdate;
                 var isParityCheck = CurrentRuntimeProjectSettings.InetPlug.IsParityCheck;
                 var cardType = (FargoCardType)Enum.Parse(typeof(FargoCardType), CurrentRuntimeProjectSettings.InetPlug.CardType);
                 string cardNo = "";
@@ -470,7 +470,7 @@ namespace CardProduction
 
                 CommitChanges(row, CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1,
                               CurrentRuntimeProjectSettings.InetPlug.CustRowTo,
-                              CurrentRuntimeProjectSettings.InetPlug.CustFieldNum, custFieldVal, defayBeforeUpdate,
+                              CurrentRuntimeProjectSettings.InetPlug.CustFieldNum, custFieldVal, delayBeforeUpdate,
                               isParityCheck);
                 ReportPrintProgressAsync("End proximity encoding");
 
@@ -520,13 +520,13 @@ namespace CardProduction
             }
         }
 
-        private void CommitChanges(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int defayBeforeUpdate, bool isParityCheck)
+        private void CommitChanges(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int delayBeforeUpdate, bool isParityCheck)
         {
             // Pushes pending grid edits into the bound row before the direct data-source updates
             // below. Otherwise an open edit could overwrite them.
             dataGridView.BindingContext[dataGridView.DataSource].EndCurrentEdit();
 
-            RowEndEditingExternally(row, column1, custRowTo, custFieldNum, custFieldVal, defayBeforeUpdate, isParityCheck);
+            RowEndEditingExternally(row, column1, custRowTo, custFieldNum, custFieldVal, delayBeforeUpdate, isParityCheck);
 
             // Ends the edit again, because RowEndEditingExternally changes underlying values that
             // must be committed before saving.
@@ -541,7 +541,7 @@ namespace CardProduction
         /// custFieldVal briefly and is then restored, and custRowTo gets the hex form of column1
         /// when there is such a column.
         /// </summary>
-        private void RowEndEditingExternally(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int defayBeforeUpdate, bool isParityCheck)
+        private void RowEndEditingExternally(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int delayBeforeUpdate, bool isParityCheck)
         {
             if (dataGridView.Columns.Contains(custFieldNum))
             {
@@ -550,11 +550,11 @@ namespace CardProduction
                 var prevFieldNumVal = row.Cells[custFieldNum].Value.ToString().Trim();
 
                 UpdateUnderlyingDataSource(row, custFieldNum, custFieldVal);
-                // Saves the temporary custFieldVal, then waits defayBeforeUpdate milliseconds.
+                // Saves the temporary custFieldVal, then waits delayBeforeUpdate milliseconds.
                 // Thread.Sleep blocks the calling thread for that time. After the wait the old
                 // value goes back, and CommitChanges saves it.
                 UpdateDataSource();
-                Thread.Sleep(defayBeforeUpdate);
+                Thread.Sleep(delayBeforeUpdate);
                 UpdateUnderlyingDataSource(row, custFieldNum, prevFieldNumVal);
             }
             if (dataGridView.Columns.Contains(custRowTo) && dataGridView.Columns.Contains(column1))
