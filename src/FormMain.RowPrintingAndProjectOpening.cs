@@ -572,9 +572,9 @@ namespace CardProduction
 
                     if (Int64.TryParse(row.Cells[column1].Value.ToString(), out value))
                     {
-                        // convertToHex2 receives the decimal text. With parity off, "41394"
+                        // convertToHex receives the decimal text. With parity off, "41394"
                         // becomes "A1B2".
-                        UpdateUnderlyingDataSource(row, custRowTo, convertToHex2(row.Cells[column1].Value.ToString(), isParityCheck));
+                        UpdateUnderlyingDataSource(row, custRowTo, convertToHex(row.Cells[column1].Value.ToString(), isParityCheck));
                     }
                 }
             }
@@ -585,7 +585,7 @@ namespace CardProduction
         /// plain uppercase hex: 41394 gives "A1B2". Input that does not parse as Int64 returns
         /// null.
         /// </summary>
-        private string convertToHex2(string value, bool isParityCheck)
+        private string convertToHex(string value, bool isParityCheck)
         {
             // Bit 32 is set on top of the value when the parity count is odd.
             Int64 carrieMask = 0x100000000; //2^32
