@@ -588,7 +588,7 @@ namespace CardProduction
         private string convertToHex(string value, bool isParityCheck)
         {
             // Bit 32 is set on top of the value when the parity count is odd.
-            Int64 carrieMask = 0x100000000; //2^32
+            Int64 carryMask = 0x100000000; //2^32
             // Bit 31 is the only bit tested on each pass. Shifting tmp left moves bits 30, 29 and
             // so on into that position.
             Int64 parityMask = 0x80000000; //2^31
@@ -609,7 +609,7 @@ namespace CardProduction
             }
             // An even count leaves the value unchanged. An odd count sets bit 32. For example,
             // 2147483648 (0x80000000) has one set bit in range, so the result is "180000000".
-            intVal = ((parityCnt % 2 == 0) ? intVal : intVal | carrieMask);
+            intVal = ((parityCnt % 2 == 0) ? intVal : intVal | carryMask);
             return intVal.ToString("X");
         }
 
