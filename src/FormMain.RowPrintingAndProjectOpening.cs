@@ -709,12 +709,12 @@ namespace CardProduction
                     CurrentProjectSettings.WorkspaceDirectory.Set(Path.GetDirectoryName(openProjectFileDialog.FileName));
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 UIHelpers.MessageBox(this,
-                                     "Unable to load project. Failed with error :\r\n" + ex2.Message,
+                                     "Unable to load project. Failed with error :\r\n" + ex.Message,
                                      "Open Project", MessageBoxIcon.Error);
-                logger.Error(ex2.ToString());
+                logger.Error(ex.ToString());
             }
         }
 
