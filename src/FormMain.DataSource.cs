@@ -96,8 +96,8 @@ namespace CardProduction
                 // Example: distance 300 in a height of 600 is stored as "0.5", written with
                 // invariant culture so the decimal point does not depend on the machine's locale.
                 SaveXmlSetting(xmlDoc, "SplitterPosition", ((double)splitContainerMain.SplitterDistance / splitContainerMain.Height).ToString(CultureInfo.InvariantCulture));
-                SaveXmlSetting(xmlDoc, "ColumnsOrders", Common.Enums.SerializeObject(GetGridColumsOrders()));
-                SaveXmlSetting(xmlDoc, "ColumnsWidths", Common.Enums.SerializeObject(GetGridColumsWidths()));
+                SaveXmlSetting(xmlDoc, "ColumnsOrders", Common.Enums.SerializeObject(GetGridColumnsOrders()));
+                SaveXmlSetting(xmlDoc, "ColumnsWidths", Common.Enums.SerializeObject(GetGridColumnsWidths()));
                 xmlDoc.Save(projectSettings.ProjectPath);
 
                 if (CurrentProjectSettings != null)
@@ -133,7 +133,7 @@ namespace CardProduction
             xmlValue.InnerXml = value.ToString();
         }
 
-        private Dictionary<string, int> GetGridColumsOrders()
+        private Dictionary<string, int> GetGridColumnsOrders()
         {
             Dictionary<string, int> retVal = new Dictionary<string, int>();
             foreach (DataGridViewColumn dataGridViewColumn in dataGridView.Columns)
@@ -145,7 +145,7 @@ namespace CardProduction
             return retVal;
         }
 
-        private Dictionary<string, int> GetGridColumsWidths()
+        private Dictionary<string, int> GetGridColumnsWidths()
         {
             Dictionary<string, int> retVal = new Dictionary<string, int>();
             foreach (DataGridViewColumn dataGridViewColumn in dataGridView.Columns)
