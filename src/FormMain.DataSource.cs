@@ -425,7 +425,7 @@ namespace CardProduction
             var builder = new Common.DbQueryBuilder(baseQuery, projConnSettings.DBType == Common.Enums.DBTypes.mssql2005);
             dataGridFilterExtender1.FillQueryBuilder(builder);
 
-            var oprLoad = new ComponentOperationDelegate((opr2) =>
+            var oprLoad = new ComponentOperationDelegate((opr) =>
             {
                 // The closure writes into the captured locals totalRowCount, totalPageCount,
                 // currentPage and con, and the Completed and Cancelling handlers read them.
