@@ -563,18 +563,18 @@ namespace CardProduction
             }
         }
 
-        private void UpdateUnderlyingDataSource(DataGridViewRow row, string columnNane, object data)
+        private void UpdateUnderlyingDataSource(DataGridViewRow row, string columnName, object data)
         {
             bool oldDuring = duringGridViewUpdate;
             duringGridViewUpdate = true;
 
             try
             {
-                row.Cells[columnNane].Value = data;
+                row.Cells[columnName].Value = data;
                 DataRowView rowView = (System.Data.DataRowView)row.DataBoundItem;
                 rowView.BeginEdit();
-                row.Cells[columnNane].Value = data;
-                row.Cells[columnNane].Value = row.Cells[columnNane].FormattedValue;
+                row.Cells[columnName].Value = data;
+                row.Cells[columnName].Value = row.Cells[columnName].FormattedValue;
                 rowView.EndEdit();
             }
             catch (Exception ex)
