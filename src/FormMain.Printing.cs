@@ -654,7 +654,7 @@ namespace CardProduction
 
 		private MultiDesignSingleProjectSettings[] GetProjectsFromSelectedCells()
 		{
-			List<MultiDesignSingleProjectSettings> getInetProject = new List<MultiDesignSingleProjectSettings>();
+			List<MultiDesignSingleProjectSettings> projects = new List<MultiDesignSingleProjectSettings>();
 			foreach (DataGridViewCell cell in dataGridView.SelectedCells)
 			{
 				DataGridViewRow row = dataGridView.Rows[cell.RowIndex];
@@ -662,11 +662,11 @@ namespace CardProduction
 				if (settings != null)
 				{
 					// Each design is listed once, even when several selected cells belong to it.
-					if (!getInetProject.Contains(settings))
-						getInetProject.Add(settings);
+					if (!projects.Contains(settings))
+						projects.Add(settings);
 				}
 			}
-			return getInetProject.ToArray() ;
+			return projects.ToArray() ;
 		}
 
 		private void printToolStripMenuItem_Click(object sender, EventArgs e)
