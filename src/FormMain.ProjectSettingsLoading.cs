@@ -561,12 +561,12 @@ namespace CardProduction
         private string LoadDefaultProjectPrinter(System.Xml.XmlElement xmlRoot)
         {
             var ret = "";
-            var defPathPrinterNode = xmlRoot.SelectSingleNode("//DefaultPrinterName");
-            if (defPathPrinterNode != null && !string.IsNullOrEmpty(defPathPrinterNode.InnerText))
+            var defaultPrinterNode = xmlRoot.SelectSingleNode("//DefaultPrinterName");
+            if (defaultPrinterNode != null && !string.IsNullOrEmpty(defaultPrinterNode.InnerText))
             {
                 // The printer is empty, not null, when the file stores none, so callers test with
                 // IsNullOrEmpty.
-                ret = (string)Enums.DesirializeObject(defPathPrinterNode.InnerText);
+                ret = (string)Enums.DesirializeObject(defaultPrinterNode.InnerText);
             }
 
             return ret;
