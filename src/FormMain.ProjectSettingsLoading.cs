@@ -638,8 +638,7 @@ namespace CardProduction
                 // NOTE:
                 // for multi service, this setting contain all plug-ins (facad mode)
                 // for production, this setting contain and instantiate an single plug-in
-                InetPlugSettings ret = (InetPlugSettings)Enums.DesirializeObject(node.InnerText);
-                return ret;
+                return (InetPlugSettings)Enums.DesirializeObject(node.InnerText);
             }
             catch (Exception)
             {
