@@ -508,7 +508,7 @@ namespace CardProduction
                 if (this.CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && crrRow != null && imgProp != null)
                 {
 
-                    if (imgProp.DS_COLUMN_TYPE == 1)///photo
+                    if (imgProp.DS_COLUMN_TYPE == (int)Common.Enums.ImageColumnType.FilePath)///photo
                     {
                         string imgName = string.Empty;
                         bool hasImage = false;
