@@ -1000,8 +1000,6 @@ namespace CardProduction
 
         #region Controls added with InitializeComponent
 
-        // Each of these controls is the only way to its handler's job: the handlers were written
-        // for them, but no field existed.
         private System.Windows.Forms.ToolStripMenuItem closeToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemResetToolbar;
         private System.Windows.Forms.ToolStripMenuItem resetColumnOrdersToolStripMenuItem;
