@@ -1078,7 +1078,7 @@ namespace CardProduction
 			}
 		}
 
-		private void EncodeMifare(PrintRowOperationState row, IPrintReport printReport)
+		private void EncodeMifare(PrintRowOperationState operation, IPrintReport printReport)
 		{
 			if (!printSettingsDialog.MifarePlugChecked)
 			{
@@ -1090,10 +1090,10 @@ namespace CardProduction
 			PluginContracts.IMifarePlugin mifarePlugin = Plugin.FactorySolution.PluginFactory.CreateMifarePlug(CurrentRuntimeProjectSettings.MifarePlug, pd.PrinterSettings.PrinterName, printReport);
 			// The Mifare blocks to write come from the project settings, and the data comes from
 			// the row.
-			mifarePlugin.Encode(settings.Blocks, row.DataRow, null);
+			mifarePlugin.Encode(settings.Blocks, operation.DataRow, null);
 		}
 
-		private void EncodeNfc(PrintRowOperationState row, IPrintReport printReport)
+		private void EncodeNfc(PrintRowOperationState operation, IPrintReport printReport)
 		{
 			if (!printSettingsDialog.NFCPlugChecked)
 			{
@@ -1103,7 +1103,7 @@ namespace CardProduction
 			ReportPrintProgressAsync("Nfc plug is enabled");
 			PluginContracts.INfcPlugSettings settings = CurrentRuntimeProjectSettings.NfcPlug;
 			PluginContracts.INfcPlugin nfcPlugin = Plugin.FactorySolution.PluginFactory.CreateNfcPlug(CurrentRuntimeProjectSettings.NfcPlug, pd.PrinterSettings.PrinterName, printReport);
-			nfcPlugin.Encode(settings, row.DataRow);
+			nfcPlugin.Encode(settings, operation.DataRow);
 		}
 	}
 }
