@@ -376,9 +376,9 @@ namespace CardProduction
             }
         }
 
-        private void CheckPanelBinding(Control.ControlCollection Controls, string panelName, List<string> bindErrors)
+        private void CheckPanelBinding(Control.ControlCollection controls, string panelName, List<string> bindErrors)
         {
-            foreach (Control ctrl in Controls)
+            foreach (Control ctrl in controls)
             {
                 // The match is on the exact runtime type name, so a subclass of any of these
                 // controls is skipped and never checked.
