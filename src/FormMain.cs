@@ -718,9 +718,9 @@ namespace CardProduction
 
         private void cntr_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // 27 is the Escape character, so Escape in a form control discards the pending edit
-            // without rejecting the other table changes.
-            if (e.KeyChar == 27)
+            // Escape in a form control discards the pending edit without rejecting the other table
+            // changes.
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 CancelChanges(false);
             }
