@@ -508,7 +508,7 @@ namespace CardProduction
                 if (this.CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && crrRow != null && imgProp != null)
                 {
 
-                    if (imgProp.DS_COLUMN_TYPE == 1)///photo
+                    if (imgProp.DS_COLUMN_TYPE == (int)Common.Enums.ImageColumnType.FilePath)///photo
                     {
                         string imgName = string.Empty;
                         bool hasImage = false;
@@ -563,18 +563,18 @@ namespace CardProduction
             }
         }
 
-        private void UpdateUnderlyingDataSource(DataGridViewRow row, string columnNane, object data)
+        private void UpdateUnderlyingDataSource(DataGridViewRow row, string columnName, object data)
         {
             bool oldDuring = duringGridViewUpdate;
             duringGridViewUpdate = true;
 
             try
             {
-                row.Cells[columnNane].Value = data;
+                row.Cells[columnName].Value = data;
                 DataRowView rowView = (System.Data.DataRowView)row.DataBoundItem;
                 rowView.BeginEdit();
-                row.Cells[columnNane].Value = data;
-                row.Cells[columnNane].Value = row.Cells[columnNane].FormattedValue;
+                row.Cells[columnName].Value = data;
+                row.Cells[columnName].Value = row.Cells[columnName].FormattedValue;
                 rowView.EndEdit();
             }
             catch (Exception ex)
@@ -1000,8 +1000,6 @@ namespace CardProduction
 
         #region Controls added with InitializeComponent
 
-        // Each of these controls is the only way to its handler's job: the handlers were written
-        // for them, but no field existed.
         private System.Windows.Forms.ToolStripMenuItem closeToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem toolStripMenuItemResetToolbar;
         private System.Windows.Forms.ToolStripMenuItem resetColumnOrdersToolStripMenuItem;

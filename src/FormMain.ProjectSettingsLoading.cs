@@ -376,9 +376,9 @@ namespace CardProduction
             }
         }
 
-        private void CheckPanelBinding(Control.ControlCollection Controls, string panelName, List<string> bindErrors)
+        private void CheckPanelBinding(Control.ControlCollection controls, string panelName, List<string> bindErrors)
         {
-            foreach (Control ctrl in Controls)
+            foreach (Control ctrl in controls)
             {
                 // The match is on the exact runtime type name, so a subclass of any of these
                 // controls is skipped and never checked.
@@ -561,12 +561,12 @@ namespace CardProduction
         private string LoadDefaultProjectPrinter(System.Xml.XmlElement xmlRoot)
         {
             var ret = "";
-            var defPathPrinterNode = xmlRoot.SelectSingleNode("//DefaultPrinterName");
-            if (defPathPrinterNode != null && !string.IsNullOrEmpty(defPathPrinterNode.InnerText))
+            var defaultPrinterNode = xmlRoot.SelectSingleNode("//DefaultPrinterName");
+            if (defaultPrinterNode != null && !string.IsNullOrEmpty(defaultPrinterNode.InnerText))
             {
                 // The printer is empty, not null, when the file stores none, so callers test with
                 // IsNullOrEmpty.
-                ret = (string)Enums.DesirializeObject(defPathPrinterNode.InnerText);
+                ret = (string)Enums.DesirializeObject(defaultPrinterNode.InnerText);
             }
 
             return ret;
@@ -638,8 +638,7 @@ namespace CardProduction
                 // NOTE:
                 // for multi service, this setting contain all plug-ins (facad mode)
                 // for production, this setting contain and instantiate an single plug-in
-                InetPlugSettings ret = (InetPlugSettings)Enums.DesirializeObject(node.InnerText);
-                return ret;
+                return (InetPlugSettings)Enums.DesirializeObject(node.InnerText);
             }
             catch (Exception)
             {

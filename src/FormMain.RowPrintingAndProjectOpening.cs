@@ -362,7 +362,7 @@ namespace CardProduction
                 // dialog choice clears the flag.
                 cardArrived = true;
                 var custFieldVal = CurrentRuntimeProjectSettings.InetPlug.CustFieldVal;
-                var defayBeforeUpdate = CurrentRuntimeProjectSettings.InetPlug.DelayBeforeUpdate;
+                var delayBeforeUpdate = CurrentRuntimeProjectSettings.InetPlug.DelayBeforeUpdate;
                 var isParityCheck = CurrentRuntimeProjectSettings.InetPlug.IsParityCheck;
                 var cardType = (FargoCardType)Enum.Parse(typeof(FargoCardType), CurrentRuntimeProjectSettings.InetPlug.CardType);
                 string cardNo = "";
@@ -470,7 +470,7 @@ namespace CardProduction
 
                 CommitChanges(row, CurrentRuntimeProjectSettings.InetPlug.UpdateColumn1,
                               CurrentRuntimeProjectSettings.InetPlug.CustRowTo,
-                              CurrentRuntimeProjectSettings.InetPlug.CustFieldNum, custFieldVal, defayBeforeUpdate,
+                              CurrentRuntimeProjectSettings.InetPlug.CustFieldNum, custFieldVal, delayBeforeUpdate,
                               isParityCheck);
                 ReportPrintProgressAsync("End proximity encoding");
 
@@ -520,13 +520,13 @@ namespace CardProduction
             }
         }
 
-        private void CommitChanges(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int defayBeforeUpdate, bool isParityCheck)
+        private void CommitChanges(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int delayBeforeUpdate, bool isParityCheck)
         {
             // Pushes pending grid edits into the bound row before the direct data-source updates
             // below. Otherwise an open edit could overwrite them.
             dataGridView.BindingContext[dataGridView.DataSource].EndCurrentEdit();
 
-            RowEndEditingExternally(row, column1, custRowTo, custFieldNum, custFieldVal, defayBeforeUpdate, isParityCheck);
+            RowEndEditingExternally(row, column1, custRowTo, custFieldNum, custFieldVal, delayBeforeUpdate, isParityCheck);
 
             // Ends the edit again, because RowEndEditingExternally changes underlying values that
             // must be committed before saving.
@@ -541,7 +541,7 @@ namespace CardProduction
         /// custFieldVal briefly and is then restored, and custRowTo gets the hex form of column1
         /// when there is such a column.
         /// </summary>
-        private void RowEndEditingExternally(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int defayBeforeUpdate, bool isParityCheck)
+        private void RowEndEditingExternally(DataGridViewRow row, string column1, string custRowTo, string custFieldNum, string custFieldVal, int delayBeforeUpdate, bool isParityCheck)
         {
             if (dataGridView.Columns.Contains(custFieldNum))
             {
@@ -550,11 +550,11 @@ namespace CardProduction
                 var prevFieldNumVal = row.Cells[custFieldNum].Value.ToString().Trim();
 
                 UpdateUnderlyingDataSource(row, custFieldNum, custFieldVal);
-                // Saves the temporary custFieldVal, then waits defayBeforeUpdate milliseconds.
+                // Saves the temporary custFieldVal, then waits delayBeforeUpdate milliseconds.
                 // Thread.Sleep blocks the calling thread for that time. After the wait the old
                 // value goes back, and CommitChanges saves it.
                 UpdateDataSource();
-                Thread.Sleep(defayBeforeUpdate);
+                Thread.Sleep(delayBeforeUpdate);
                 UpdateUnderlyingDataSource(row, custFieldNum, prevFieldNumVal);
             }
             if (dataGridView.Columns.Contains(custRowTo) && dataGridView.Columns.Contains(column1))
@@ -572,9 +572,9 @@ namespace CardProduction
 
                     if (Int64.TryParse(row.Cells[column1].Value.ToString(), out value))
                     {
-                        // convertToHex2 receives the decimal text. With parity off, "41394"
+                        // convertToHex receives the decimal text. With parity off, "41394"
                         // becomes "A1B2".
-                        UpdateUnderlyingDataSource(row, custRowTo, convertToHex2(row.Cells[column1].Value.ToString(), isParityCheck));
+                        UpdateUnderlyingDataSource(row, custRowTo, convertToHex(row.Cells[column1].Value.ToString(), isParityCheck));
                     }
                 }
             }
@@ -585,10 +585,10 @@ namespace CardProduction
         /// plain uppercase hex: 41394 gives "A1B2". Input that does not parse as Int64 returns
         /// null.
         /// </summary>
-        private string convertToHex2(string value, bool isParityCheck)
+        private string convertToHex(string value, bool isParityCheck)
         {
             // Bit 32 is set on top of the value when the parity count is odd.
-            Int64 carrieMask = 0x100000000; //2^32
+            Int64 carryMask = 0x100000000; //2^32
             // Bit 31 is the only bit tested on each pass. Shifting tmp left moves bits 30, 29 and
             // so on into that position.
             Int64 parityMask = 0x80000000; //2^31
@@ -609,7 +609,7 @@ namespace CardProduction
             }
             // An even count leaves the value unchanged. An odd count sets bit 32. For example,
             // 2147483648 (0x80000000) has one set bit in range, so the result is "180000000".
-            intVal = ((parityCnt % 2 == 0) ? intVal : intVal | carrieMask);
+            intVal = ((parityCnt % 2 == 0) ? intVal : intVal | carryMask);
             return intVal.ToString("X");
         }
 
@@ -709,12 +709,12 @@ namespace CardProduction
                     CurrentProjectSettings.WorkspaceDirectory.Set(Path.GetDirectoryName(openProjectFileDialog.FileName));
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 UIHelpers.MessageBox(this,
-                                     "Unable to load project. Failed with error :\r\n" + ex2.Message,
+                                     "Unable to load project. Failed with error :\r\n" + ex.Message,
                                      "Open Project", MessageBoxIcon.Error);
-                logger.Error(ex2.ToString());
+                logger.Error(ex.ToString());
             }
         }
 
