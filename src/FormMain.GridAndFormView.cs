@@ -345,17 +345,17 @@ namespace CardProduction
             {
                 // Names are collected first and removed afterwards, because a dictionary cannot be
                 // changed while its keys are being enumerated.
-                List<string> columnsThatDonNotExist = new List<string>();
+                List<string> columnsThatDoNotExist = new List<string>();
 
                 foreach (string columnName in columnsOrders.Keys)
                 {
                     if (!dtRecords.Columns.Contains(columnName))
                     {
-                        columnsThatDonNotExist.Add(columnName);
+                        columnsThatDoNotExist.Add(columnName);
                     }
                 }
 
-                foreach (string currentColumnName in columnsThatDonNotExist)
+                foreach (string currentColumnName in columnsThatDoNotExist)
                 {
                     int currentOrder = columnsOrders[currentColumnName];
                     columnsOrders.Remove(currentColumnName);
