@@ -1010,7 +1010,7 @@ namespace CardProduction
 
             imageControl.IsLoading = true;
 
-            bool noImageWasShown = false;
+            bool imageWasShown = false;
 
             DataSourceProperties dataSourceProperties = this.multiDesignPrimaryProject.DataSourceProperties;
 
@@ -1059,7 +1059,7 @@ namespace CardProduction
                                             // File images load in the background. IsLoading is
                                             // left for the loader and not reset here.
                                             imageControl.LoadParallelyFromFile(fullImagePath);
-                                            noImageWasShown = true;
+                                            imageWasShown = true;
                                         }
                                         else
                                         {
@@ -1089,7 +1089,7 @@ namespace CardProduction
                                     Bitmap imageFromDb = new Bitmap(ms);
                                     imageControl.Image = imageFromDb;
                                     imageControl.IsLoading = false;
-                                    noImageWasShown = true;
+                                    imageWasShown = true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1103,7 +1103,7 @@ namespace CardProduction
 
             // In every case where no image was set above, the default image is shown and the
             // loading state is cleared.
-            if (!noImageWasShown)
+            if (!imageWasShown)
             {
                 imageControl.Image = ImageControl.DefaultImage;
                 imageControl.IsLoading = false;
