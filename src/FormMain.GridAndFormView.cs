@@ -914,11 +914,11 @@ namespace CardProduction
                                 column = new DataColumn("valMember", typeof(string));
                                 dt.Columns.Add(column);
 
-                                foreach (var item2 in data)
+                                foreach (var customItem in data)
                                 {
                                     DataRow dr = dt.NewRow();
-                                    dr["dispMember"] = item2;
-                                    dr["valMember"] = item2;
+                                    dr["dispMember"] = customItem;
+                                    dr["valMember"] = customItem;
                                     dt.Rows.Add(dr);
                                 }
  
