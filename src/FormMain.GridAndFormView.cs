@@ -297,7 +297,7 @@ namespace CardProduction
             }
             else
             {
-                return (DAO._DBEngine)new DAO.DBEngineClass();
+                return new DAO.DBEngineClass();
             }
         }
 
@@ -307,8 +307,7 @@ namespace CardProduction
             // the test checks only that bit and ignores any others that are set.
             const int dbAutoIncrField = 16;
 
-            bool result = (field.Attributes & dbAutoIncrField) == dbAutoIncrField;
-            return result;
+            return (field.Attributes & dbAutoIncrField) == dbAutoIncrField;
         }
 
         private string ExtractTableNameFromQuery(string query)
@@ -335,8 +334,7 @@ namespace CardProduction
 
             // For "SELECT * FROM [Cards]", the brackets are at 14 and 20, so Substring(15, 5)
             // returns "Cards". "[]" yields an empty name.
-            string tableName = query.Substring(tableStartIndex + 1, tableEndIndex - tableStartIndex - 1);
-            return tableName;
+            return query.Substring(tableStartIndex + 1, tableEndIndex - tableStartIndex - 1);
         }
 
         private void FixGridColumnsOrders()
@@ -1125,8 +1123,7 @@ namespace CardProduction
                 return null;
             }
 
-            DataRow dataRow = rowView.Row;
-            return dataRow;
+            return rowView.Row;
         }
     }
 }
