@@ -700,7 +700,7 @@ namespace CardProduction
 			}
 		}
 
-		public int ManualSearch(string searchString, Enums.SearchTypes serarchType, Enums.SearchDirection direction, bool startFromTop)
+		public int ManualSearch(string searchString, Enums.SearchTypes searchType, Enums.SearchDirection direction, bool startFromTop)
 		{
 			if (searchString == string.Empty)
 				return -1;
@@ -744,7 +744,7 @@ namespace CardProduction
 					indexes.Add(dataGridView.SelectedRows[i].Index);
 				}
 			}
-			result = Search(currentIndex, serarchType, direction);
+			result = Search(currentIndex, searchType, direction);
 			if (result != -1)
 			{
 				DataGridViewRow row = dataGridView.Rows[result];
@@ -763,7 +763,7 @@ namespace CardProduction
 			return result;
 		}
 
-		private int Search(int startIndex, Enums.SearchTypes serarchType, Enums.SearchDirection direction)
+		private int Search(int startIndex, Enums.SearchTypes searchType, Enums.SearchDirection direction)
 		{
 			int index = 0;
 			if (direction != Enums.SearchDirection.NONE)
@@ -780,7 +780,7 @@ namespace CardProduction
 				{
 					string str = dataGridView.Rows[index].Cells[dataGridView.CurrentCell.ColumnIndex].FormattedValue.ToString();
 					str = str.ToUpper();
-					switch (serarchType)
+					switch (searchType)
 					{
 						case Enums.SearchTypes.STARTS_WITH:
 							if(str.StartsWith(searchWord.ToUpper()))

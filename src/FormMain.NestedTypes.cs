@@ -332,7 +332,7 @@ namespace CardProduction
         }
         private delegate void SetToolStripTextDelegate(String text);
         internal delegate void CancelPrintingDelegate();
-        internal delegate int ManualSearchDelegate(String searchString, SearchTypes serachType, SearchDirection direction, Boolean startFromTop);
+        internal delegate int ManualSearchDelegate(String searchString, SearchTypes searchType, SearchDirection direction, Boolean startFromTop);
 
         private delegate void AsyncBuildIndexGVDelegate(DataGridView dgv);
 
