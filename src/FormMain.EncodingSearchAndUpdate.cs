@@ -930,12 +930,12 @@ namespace CardProduction
 
 						conn.Open();
 
-						using (DbCommand cmdBuilder = conn.CreateCommand())
+						using (DbCommand selectCommand = conn.CreateCommand())
 						{
-							cmdBuilder.CommandType = CommandType.Text;
-							cmdBuilder.CommandText = projConnSettings.QueryStrings[0];
+							selectCommand.CommandType = CommandType.Text;
+							selectCommand.CommandText = projConnSettings.QueryStrings[0];
 
-							using (DbDataAdapter da = dbProvide.GetDataAdapter(cmdBuilder))
+							using (DbDataAdapter da = dbProvide.GetDataAdapter(selectCommand))
 							{
 								// The Access handler is attached only when the table has one
 								// auto-increment key column. It is always detached again in the
@@ -947,25 +947,25 @@ namespace CardProduction
 									oleDbAdapter.RowUpdated += oleDbAdapter_RowUpdated;
 								}
 
-								using (DbCommandBuilder cmd = dbProvide.GetCommandBuilder())
+								using (DbCommandBuilder commandBuilder = dbProvide.GetCommandBuilder())
 								{
 
-									cmd.DataAdapter = da;
+									commandBuilder.DataAdapter = da;
 
-									cmd.ConflictOption = System.Data.ConflictOption.OverwriteChanges;
+									commandBuilder.ConflictOption = System.Data.ConflictOption.OverwriteChanges;
 
 									// Square-bracket identifier quoting is applied to every
 									// provider except System.Data.OracleClient.
 									if (projConnSettings.ProviderName != "System.Data.OracleClient")
 									{
-										cmd.QuotePrefix = "[";
-										cmd.QuoteSuffix = "]";
+										commandBuilder.QuotePrefix = "[";
+										commandBuilder.QuoteSuffix = "]";
 									}
 
 									// SetAllValues false makes updates set only the columns whose
 									// values changed. OverwriteChanges means the last writer wins
 									// instead of a concurrency check.
-									cmd.SetAllValues = false;
+									commandBuilder.SetAllValues = false;
 
 									da.AcceptChangesDuringUpdate = true;
 									da.MissingMappingAction = MissingMappingAction.Passthrough;
