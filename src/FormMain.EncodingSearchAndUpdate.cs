@@ -910,9 +910,9 @@ namespace CardProduction
 
 				logger.DebugFormat("Inside UpdateDataSource. isDataBinded = {0}", isDataBinded);
 
-				var dbProvide = new DbFactoryProvider(projConnSettings.ProviderName);
+				var dbProvider = new DbFactoryProvider(projConnSettings.ProviderName);
 
-				using (DbConnection conn = dbProvide.GetConnection())
+				using (DbConnection conn = dbProvider.GetConnection())
 				{
 					conn.ConnectionString = projConnSettings.ConnectionString;
 
@@ -935,7 +935,7 @@ namespace CardProduction
 							selectCommand.CommandType = CommandType.Text;
 							selectCommand.CommandText = projConnSettings.QueryStrings[0];
 
-							using (DbDataAdapter da = dbProvide.GetDataAdapter(selectCommand))
+							using (DbDataAdapter da = dbProvider.GetDataAdapter(selectCommand))
 							{
 								// The Access handler is attached only when the table has one
 								// auto-increment key column. It is always detached again in the
@@ -947,7 +947,7 @@ namespace CardProduction
 									oleDbAdapter.RowUpdated += oleDbAdapter_RowUpdated;
 								}
 
-								using (DbCommandBuilder commandBuilder = dbProvide.GetCommandBuilder())
+								using (DbCommandBuilder commandBuilder = dbProvider.GetCommandBuilder())
 								{
 
 									commandBuilder.DataAdapter = da;
