@@ -973,13 +973,13 @@ namespace CardProduction
 
 									da.ContinueUpdateOnError = false;
 
-									int count = 0;
+									int addedBeforeUpdate = 0;
 
 									foreach (DataRow r in rows)
 									{
 										if (r.RowState == DataRowState.Added)
 										{
-											count++;
+											addedBeforeUpdate++;
 										}
 									}
 
@@ -988,20 +988,20 @@ namespace CardProduction
 									// Added rows can be lower than the first.
 									da.Update(rows);
 
-									int count1 = 0;
+									int addedAfterUpdate = 0;
 
 									foreach (DataRow r in rows)
 									{
 										if (r.RowState == DataRowState.Added)
 										{
-											count1++;
+											addedAfterUpdate++;
 										}
 									}
 									// Rows still in Added state after Update were not inserted, so
 									// only the rows that actually reached the database raise the
 									// count. Example: 3 added before and 1 still added after adds
 									// 2.
-									totalRowCount = totalRowCount + count - count1;
+									totalRowCount = totalRowCount + addedBeforeUpdate - addedAfterUpdate;
 
 									conn.Close();
 								}
