@@ -305,7 +305,7 @@ namespace CardProduction
 			{
 				// Only the digits 0 to 9 and the listed punctuation are kept. Everything else is
 				// dropped, so an input of "12a;3" becomes "12;3".
-				if (character >= 48 && character <= 57)
+				if (character >= '0' && character <= '9')
 				{
 					sb.Append(character);
 				}
@@ -863,8 +863,7 @@ namespace CardProduction
 				return true;
 			}
 
-			bool result = UpdateDataSource(changed);
-			return result;
+			return UpdateDataSource(changed);
 		}
 
 		private bool UpdateDataSource(DataRow[] rows)
