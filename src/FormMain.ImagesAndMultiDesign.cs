@@ -477,21 +477,21 @@ namespace CardProduction
                             throw new Exception(errMessage);
                         }
                         logger.Debug("Computed image name is: " + imageName);
-                        string imagePath2;
+                        string storedImagePath;
 
                         if (hasImagePath)
                         {
-                            imagePath2 = row.Cells[selectedFilter.DS_COLUMN_NAME].Value.ToString();
+                            storedImagePath = row.Cells[selectedFilter.DS_COLUMN_NAME].Value.ToString();
                         }
                         else
                         {
-                            imagePath2 = imageName;
+                            storedImagePath = imageName;
                         }
 
-                        string oldFileName = Path.GetFileName(imagePath2);
-                        string imageDir = Path.GetDirectoryName(imagePath2);
+                        string oldFileName = Path.GetFileName(storedImagePath);
+                        string imageDir = Path.GetDirectoryName(storedImagePath);
 
-                        logger.Debug("DB file name is: " + imagePath2);
+                        logger.Debug("DB file name is: " + storedImagePath);
 
                         //
                         // If we got a database file, ask if user wants to overwrite it
@@ -527,7 +527,7 @@ namespace CardProduction
                             // Keeps the directory from the stored value and swaps in the chosen
                             // file name. For example, "dept\old.jpg" with the computed name
                             // "new.jpg" gives "dept\new.jpg".
-                            imagePath2 = Path.Combine(imageDir, imageName);
+                            storedImagePath = Path.Combine(imageDir, imageName);
                         }
 
                         string fullPath;
@@ -535,13 +535,13 @@ namespace CardProduction
                         // Relative values are resolved against DS_INIT_PATH. For example,
                         // "C:\Photos" and "dept\new.jpg" give "C:\Photos\dept\new.jpg". Rooted
                         // values are used unchanged.
-                        if (Path.IsPathRooted(imagePath2))
+                        if (Path.IsPathRooted(storedImagePath))
                         {
-                            fullPath = imagePath2;
+                            fullPath = storedImagePath;
                         }
                         else
                         {
-                            fullPath = Path.Combine(selectedFilter.DS_INIT_PATH, imagePath2);
+                            fullPath = Path.Combine(selectedFilter.DS_INIT_PATH, storedImagePath);
                         }
 
                         logger.Debug("New image db file path is: " + fullPath);
@@ -597,7 +597,7 @@ namespace CardProduction
                         }
                         else
                         {
-                            imagePathToUse = imagePath2;
+                            imagePathToUse = storedImagePath;
                         }
 
                         logger.Debug("Updating database with image file path: " + imagePathToUse);
