@@ -703,7 +703,7 @@ namespace CardProduction
         /// </summary>
         private Common.DataSourceProperties.TBL_ImagePropertiesRow[] GetBoundImageFields()
         {
-            List<int> imageIndicies = new List<int>();
+            List<int> imageIndices = new List<int>();
 
             if (currentWorkPanel != null)
             {
@@ -714,7 +714,7 @@ namespace CardProduction
                         ImageControl img = (ImageControl)c;
                         if (img.DataSourceFilter2 > -1)
                         {
-                            imageIndicies.Add(img.DataSourceFilter2);
+                            imageIndices.Add(img.DataSourceFilter2);
                         }
                     }
                 }
@@ -729,7 +729,7 @@ namespace CardProduction
                         ImageControl img = (ImageControl)c;
                         if (img.DataSourceFilter2 > -1)
                         {
-                            imageIndicies.Add(img.DataSourceFilter2);
+                            imageIndices.Add(img.DataSourceFilter2);
                         }
                     }
                 }
@@ -744,7 +744,7 @@ namespace CardProduction
                         RunTimeImageControl img = (RunTimeImageControl) c;
                         if (img.DataSourceFilter2 > -1)
                         {
-                            imageIndicies.Add(img.DataSourceFilter2);
+                            imageIndices.Add(img.DataSourceFilter2);
                         }
                     }
                 }
@@ -755,7 +755,7 @@ namespace CardProduction
 
             List<Common.DataSourceProperties.TBL_ImagePropertiesRow> boundColumns = new List<Common.DataSourceProperties.TBL_ImagePropertiesRow>();
             List<string> boundColumnNamesAdded = new List<string>();
-            foreach (int index in imageIndicies)
+            foreach (int index in imageIndices)
             {
                 // DataTable.Select takes a filter expression here, so the id is matched as a
                 // quoted literal, as in id='4'. Ids with no matching row are dropped without
