@@ -33,7 +33,7 @@ namespace CardProduction
             try
             {
 
-                FormSaveImage d = EnsureFormSaveImageIsOpened();
+                EnsureFormSaveImageIsOpened();
 
                 UpdateImagePreviewWindow(dataGridView.CurrentRow);
             }
