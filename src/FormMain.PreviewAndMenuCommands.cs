@@ -597,13 +597,12 @@ namespace CardProduction
         private string GetImageDirectory()
         {
             string imageDir = null;
-            DataSourceProperties.TBL_ImagePropertiesRow firstImgaeFilter = GetFirstImageDataSourceFilter();
+            DataSourceProperties.TBL_ImagePropertiesRow firstImageFilter = GetFirstImageDataSourceFilter();
             
-            if (CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && firstImgaeFilter != null)
+            if (CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && firstImageFilter != null)
             {
                 
-                DataSourceProperties.TBL_ImagePropertiesRow firstImagePropertesRow = firstImgaeFilter;
-                imageDir = firstImagePropertesRow.DS_INIT_PATH;                
+                imageDir = firstImageFilter.DS_INIT_PATH;                
             }
             return imageDir;
         }
