@@ -873,8 +873,8 @@ namespace CardProduction
                 {
                     throw new System.ApplicationException("No project opened");
                 }
-                DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertesRow = GetFirstExportableImageDataSourceFilter();
-                if (firstExportableImagePropertesRow == null)
+                DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertiesRow = GetFirstExportableImageDataSourceFilter();
+                if (firstExportableImagePropertiesRow == null)
                 {
                     UIHelpers.ErrorBox(this, "No image with set property 'Ext' exists");
                     return;
@@ -883,7 +883,7 @@ namespace CardProduction
                 DataImportExport.ImageExport imageExporting = new DataImportExport.ImageExport();
 
                 string dbPath = (projConnSettings == null || StringUtils.IsNullOrWhitespace(projConnSettings.ConnectionString)) ? "<Not set>" : Common.DB.ConnectionStringUtils.GetDatabaseName(projConnSettings.ConnectionString);
-                imageExporting.DoExport(dataGridView, exportOptions, dbPath, firstExportableImagePropertesRow, CurrentDataSourceProperties);
+                imageExporting.DoExport(dataGridView, exportOptions, dbPath, firstExportableImagePropertiesRow, CurrentDataSourceProperties);
 
                 SaveSettings();
             }
@@ -941,17 +941,17 @@ namespace CardProduction
                 }
             }
 
-            DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertesRow = null;
+            DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertiesRow = null;
             if (minDS_FilterID != int.MaxValue)
             {
                 DataRow[] sf = CurrentDataSourceProperties.TBL_ImageProperties.Select(String.Format("id='{0}'", minDS_FilterID));
                 if (sf != null && sf.Length > 0)
                 {
-                    firstExportableImagePropertesRow = sf[0] as DataSourceProperties.TBL_ImagePropertiesRow;
+                    firstExportableImagePropertiesRow = sf[0] as DataSourceProperties.TBL_ImagePropertiesRow;
                 }
             }
 
-            return firstExportableImagePropertesRow;
+            return firstExportableImagePropertiesRow;
         }
 
         /// <summary>
