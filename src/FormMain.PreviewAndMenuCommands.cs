@@ -48,8 +48,7 @@ namespace CardProduction
         {
             get
             {
-                CurrencyManager cm = (CurrencyManager)dataGridView.BindingContext[dataGridView.DataSource, dataGridView.DataMember];
-                return cm;
+                return (CurrencyManager)dataGridView.BindingContext[dataGridView.DataSource, dataGridView.DataMember];
             }
         }
 
@@ -801,10 +800,9 @@ namespace CardProduction
         /// </summary>
         private void SortBy(string selectedColumnName)
         {
-            string newOrderByColumnName = selectedColumnName;
-            if (newOrderByColumnName != orderByColumnName)
+            if (selectedColumnName != orderByColumnName)
             {
-                orderByColumnName = newOrderByColumnName;
+                orderByColumnName = selectedColumnName;
                 orderByASC = true;
                 currentPage = 1;
             }
