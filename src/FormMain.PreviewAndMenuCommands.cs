@@ -1213,16 +1213,16 @@ namespace CardProduction
         /// </summary>
         private void dataGridView_RowEnter(object sender, DataGridViewCellEventArgs e)
         {
-            DataGridViewRow newRow = dataGridView.Rows[e.RowIndex];
+            DataGridViewRow enteredRow = dataGridView.Rows[e.RowIndex];
 
-            if (newRow.IsNewRow) return;
+            if (enteredRow.IsNewRow) return;
 
             if (!formViewAdding && !formViewEditing)
             {
-                UpdateFormView(newRow);
+                UpdateFormView(enteredRow);
             }
 
-            UpdateRowStyle(newRow);
+            UpdateRowStyle(enteredRow);
         }
 
         private bool IsMsAccess { get { return projConnSettings.DBType == Common.Enums.DBTypes.ACCESS; } }
