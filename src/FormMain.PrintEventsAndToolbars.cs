@@ -152,7 +152,6 @@ namespace CardProduction
         }
         internal void SetFilters(string[] filters)
         {
-            string[] f = dataGridFilterExtender1.GetFilters();
             dataGridFilterExtender1.SetFilters(filters);
         }
         #region ImagesWindow
@@ -598,7 +597,6 @@ namespace CardProduction
         #region File Menu
         private void databaseToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
         {
-            ProjectSettings settings = CurrentProjectSettings;
             changeColumnsOrderToolStripMenuItem.Enabled
                 = Permission.ChangeColumnOrder.Allow;
         }
@@ -1167,9 +1165,7 @@ namespace CardProduction
         Bitmap[] ICardProductionApp.GetCardPreview()
         {
             UpdatePreviewWindow(dataGridView.CurrentRow);
-            var bitmaps = previewWindow.LastRenderedBitmaps;
-
-            return bitmaps;
+            return previewWindow.LastRenderedBitmaps;
         }
 
         bool ICardProductionApp.PrintFast()
