@@ -179,7 +179,7 @@ namespace CardProduction
                 string columnName = (string)imageControl.DataSourcePropertyWrapper;
                 // A constant image has no column in the record.
                 if (columnName == null) continue;
-                dtRecords.Rows[currentCell.RowIndex][columnName] = (object)DBNull.Value;
+                dtRecords.Rows[currentCell.RowIndex][columnName] = DBNull.Value;
             }
             UpdateDataSource();
             UpdateAllViews();
@@ -929,7 +929,7 @@ namespace CardProduction
         /// </summary>
         private void dataGridView_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == ((char)27)/*Esc*/)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 CancelChanges(true);
             }
