@@ -116,7 +116,7 @@ namespace CardProduction
                 return MifarePlug != null && MifarePlug.Enabled;
             }
 
-            public Boolean HasNFcPlug()
+            public Boolean HasNfcPlug()
             {
                 return NfcPlug != null && NfcPlug.Enabled;
             }

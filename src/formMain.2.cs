@@ -499,7 +499,7 @@ namespace CardProduction
 			}
 			else
 			{
-				return CurrentRuntimeProjectSettings.HasNFcPlug();
+				return CurrentRuntimeProjectSettings.HasNfcPlug();
 			}
 		}
 
