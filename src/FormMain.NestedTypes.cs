@@ -343,6 +343,6 @@ namespace CardProduction
         }
 
         private delegate void ReloadDataDelegate(Boolean resetDataSource);
-        private delegate void ReloadDataForCpecificRowDelegate(Boolean resetDataSource, Int32 rowIndex);
+        private delegate void ReloadDataForSpecificRowDelegate(Boolean resetDataSource, Int32 rowIndex);
     }
 }
