@@ -1037,7 +1037,7 @@ namespace CardProduction
                         {
                             ImageColumnType columnType = (ImageColumnType) imageProps.DS_COLUMN_TYPE;
 
-                            if (columnType == ImageColumnType.FileName)
+                            if (columnType == ImageColumnType.FilePath)
                             {
                                 string imageFilePath = imageColumnValue.ToString().Trim();
                                 if (imageFilePath != string.Empty)
