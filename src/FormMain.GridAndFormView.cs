@@ -297,7 +297,7 @@ namespace CardProduction
             }
             else
             {
-                return (DAO._DBEngine)new DAO.DBEngineClass();
+                return new DAO.DBEngineClass();
             }
         }
 
@@ -307,8 +307,7 @@ namespace CardProduction
             // the test checks only that bit and ignores any others that are set.
             const int dbAutoIncrField = 16;
 
-            bool result = (field.Attributes & dbAutoIncrField) == dbAutoIncrField;
-            return result;
+            return (field.Attributes & dbAutoIncrField) == dbAutoIncrField;
         }
 
         private string ExtractTableNameFromQuery(string query)
@@ -335,8 +334,7 @@ namespace CardProduction
 
             // For "SELECT * FROM [Cards]", the brackets are at 14 and 20, so Substring(15, 5)
             // returns "Cards". "[]" yields an empty name.
-            string tableName = query.Substring(tableStartIndex + 1, tableEndIndex - tableStartIndex - 1);
-            return tableName;
+            return query.Substring(tableStartIndex + 1, tableEndIndex - tableStartIndex - 1);
         }
 
         private void FixGridColumnsOrders()
@@ -345,17 +343,17 @@ namespace CardProduction
             {
                 // Names are collected first and removed afterwards, because a dictionary cannot be
                 // changed while its keys are being enumerated.
-                List<string> columnsThatDonNotExist = new List<string>();
+                List<string> columnsThatDoNotExist = new List<string>();
 
                 foreach (string columnName in columnsOrders.Keys)
                 {
                     if (!dtRecords.Columns.Contains(columnName))
                     {
-                        columnsThatDonNotExist.Add(columnName);
+                        columnsThatDoNotExist.Add(columnName);
                     }
                 }
 
-                foreach (string currentColumnName in columnsThatDonNotExist)
+                foreach (string currentColumnName in columnsThatDoNotExist)
                 {
                     int currentOrder = columnsOrders[currentColumnName];
                     columnsOrders.Remove(currentColumnName);
@@ -914,11 +912,11 @@ namespace CardProduction
                                 column = new DataColumn("valMember", typeof(string));
                                 dt.Columns.Add(column);
 
-                                foreach (var item2 in data)
+                                foreach (var customItem in data)
                                 {
                                     DataRow dr = dt.NewRow();
-                                    dr["dispMember"] = item2;
-                                    dr["valMember"] = item2;
+                                    dr["dispMember"] = customItem;
+                                    dr["valMember"] = customItem;
                                     dt.Rows.Add(dr);
                                 }
  
@@ -1010,7 +1008,7 @@ namespace CardProduction
 
             imageControl.IsLoading = true;
 
-            bool noImageWasShown = false;
+            bool imageWasShown = false;
 
             DataSourceProperties dataSourceProperties = this.multiDesignPrimaryProject.DataSourceProperties;
 
@@ -1039,7 +1037,7 @@ namespace CardProduction
                         {
                             ImageColumnType columnType = (ImageColumnType) imageProps.DS_COLUMN_TYPE;
 
-                            if (columnType == ImageColumnType.FileName)
+                            if (columnType == ImageColumnType.FilePath)
                             {
                                 string imageFilePath = imageColumnValue.ToString().Trim();
                                 if (imageFilePath != string.Empty)
@@ -1059,7 +1057,7 @@ namespace CardProduction
                                             // File images load in the background. IsLoading is
                                             // left for the loader and not reset here.
                                             imageControl.LoadParallelyFromFile(fullImagePath);
-                                            noImageWasShown = true;
+                                            imageWasShown = true;
                                         }
                                         else
                                         {
@@ -1089,7 +1087,7 @@ namespace CardProduction
                                     Bitmap imageFromDb = new Bitmap(ms);
                                     imageControl.Image = imageFromDb;
                                     imageControl.IsLoading = false;
-                                    noImageWasShown = true;
+                                    imageWasShown = true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1103,7 +1101,7 @@ namespace CardProduction
 
             // In every case where no image was set above, the default image is shown and the
             // loading state is cleared.
-            if (!noImageWasShown)
+            if (!imageWasShown)
             {
                 imageControl.Image = ImageControl.DefaultImage;
                 imageControl.IsLoading = false;
@@ -1125,8 +1123,7 @@ namespace CardProduction
                 return null;
             }
 
-            DataRow dataRow = rowView.Row;
-            return dataRow;
+            return rowView.Row;
         }
     }
 }

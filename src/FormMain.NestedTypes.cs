@@ -116,7 +116,7 @@ namespace CardProduction
                 return MifarePlug != null && MifarePlug.Enabled;
             }
 
-            public Boolean HasNFcPlug()
+            public Boolean HasNfcPlug()
             {
                 return NfcPlug != null && NfcPlug.Enabled;
             }
@@ -332,7 +332,7 @@ namespace CardProduction
         }
         private delegate void SetToolStripTextDelegate(String text);
         internal delegate void CancelPrintingDelegate();
-        internal delegate int ManualSearchDelegate(String searchString, SearchTypes serachType, SearchDirection direction, Boolean startFromTop);
+        internal delegate int ManualSearchDelegate(String searchString, SearchTypes searchType, SearchDirection direction, Boolean startFromTop);
 
         private delegate void AsyncBuildIndexGVDelegate(DataGridView dgv);
 
@@ -343,6 +343,6 @@ namespace CardProduction
         }
 
         private delegate void ReloadDataDelegate(Boolean resetDataSource);
-        private delegate void ReloadDataForCpecificRowDelegate(Boolean resetDataSource, Int32 rowIndex);
+        private delegate void ReloadDataForSpecificRowDelegate(Boolean resetDataSource, Int32 rowIndex);
     }
 }

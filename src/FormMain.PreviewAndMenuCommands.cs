@@ -48,8 +48,7 @@ namespace CardProduction
         {
             get
             {
-                CurrencyManager cm = (CurrencyManager)dataGridView.BindingContext[dataGridView.DataSource, dataGridView.DataMember];
-                return cm;
+                return (CurrencyManager)dataGridView.BindingContext[dataGridView.DataSource, dataGridView.DataMember];
             }
         }
 
@@ -597,13 +596,12 @@ namespace CardProduction
         private string GetImageDirectory()
         {
             string imageDir = null;
-            DataSourceProperties.TBL_ImagePropertiesRow firstImgaeFilter = GetFirstImageDataSourceFilter();
+            DataSourceProperties.TBL_ImagePropertiesRow firstImageFilter = GetFirstImageDataSourceFilter();
             
-            if (CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && firstImgaeFilter != null)
+            if (CurrentDataSourceProperties.TBL_ImageProperties.Count > 0 && firstImageFilter != null)
             {
                 
-                DataSourceProperties.TBL_ImagePropertiesRow firstImagePropertesRow = firstImgaeFilter;
-                imageDir = firstImagePropertesRow.DS_INIT_PATH;                
+                imageDir = firstImageFilter.DS_INIT_PATH;                
             }
             return imageDir;
         }
@@ -802,10 +800,9 @@ namespace CardProduction
         /// </summary>
         private void SortBy(string selectedColumnName)
         {
-            string newOrderByColumnName = selectedColumnName;
-            if (newOrderByColumnName != orderByColumnName)
+            if (selectedColumnName != orderByColumnName)
             {
-                orderByColumnName = newOrderByColumnName;
+                orderByColumnName = selectedColumnName;
                 orderByASC = true;
                 currentPage = 1;
             }
@@ -874,8 +871,8 @@ namespace CardProduction
                 {
                     throw new System.ApplicationException("No project opened");
                 }
-                DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertesRow = GetFirstExportableImageDataSourceFilter();
-                if (firstExportableImagePropertesRow == null)
+                DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertiesRow = GetFirstExportableImageDataSourceFilter();
+                if (firstExportableImagePropertiesRow == null)
                 {
                     UIHelpers.ErrorBox(this, "No image with set property 'Ext' exists");
                     return;
@@ -884,7 +881,7 @@ namespace CardProduction
                 DataImportExport.ImageExport imageExporting = new DataImportExport.ImageExport();
 
                 string dbPath = (projConnSettings == null || StringUtils.IsNullOrWhitespace(projConnSettings.ConnectionString)) ? "<Not set>" : Common.DB.ConnectionStringUtils.GetDatabaseName(projConnSettings.ConnectionString);
-                imageExporting.DoExport(dataGridView, exportOptions, dbPath, firstExportableImagePropertesRow, CurrentDataSourceProperties);
+                imageExporting.DoExport(dataGridView, exportOptions, dbPath, firstExportableImagePropertiesRow, CurrentDataSourceProperties);
 
                 SaveSettings();
             }
@@ -942,17 +939,17 @@ namespace CardProduction
                 }
             }
 
-            DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertesRow = null;
+            DataSourceProperties.TBL_ImagePropertiesRow firstExportableImagePropertiesRow = null;
             if (minDS_FilterID != int.MaxValue)
             {
                 DataRow[] sf = CurrentDataSourceProperties.TBL_ImageProperties.Select(String.Format("id='{0}'", minDS_FilterID));
                 if (sf != null && sf.Length > 0)
                 {
-                    firstExportableImagePropertesRow = sf[0] as DataSourceProperties.TBL_ImagePropertiesRow;
+                    firstExportableImagePropertiesRow = sf[0] as DataSourceProperties.TBL_ImagePropertiesRow;
                 }
             }
 
-            return firstExportableImagePropertesRow;
+            return firstExportableImagePropertiesRow;
         }
 
         /// <summary>
@@ -1216,16 +1213,16 @@ namespace CardProduction
         /// </summary>
         private void dataGridView_RowEnter(object sender, DataGridViewCellEventArgs e)
         {
-            DataGridViewRow newRow = dataGridView.Rows[e.RowIndex];
+            DataGridViewRow enteredRow = dataGridView.Rows[e.RowIndex];
 
-            if (newRow.IsNewRow) return;
+            if (enteredRow.IsNewRow) return;
 
             if (!formViewAdding && !formViewEditing)
             {
-                UpdateFormView(newRow);
+                UpdateFormView(enteredRow);
             }
 
-            UpdateRowStyle(newRow);
+            UpdateRowStyle(enteredRow);
         }
 
         private bool IsMsAccess { get { return projConnSettings.DBType == Common.Enums.DBTypes.ACCESS; } }

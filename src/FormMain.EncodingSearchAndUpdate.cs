@@ -305,7 +305,7 @@ namespace CardProduction
 			{
 				// Only the digits 0 to 9 and the listed punctuation are kept. Everything else is
 				// dropped, so an input of "12a;3" becomes "12;3".
-				if (character >= 48 && character <= 57)
+				if (character >= '0' && character <= '9')
 				{
 					sb.Append(character);
 				}
@@ -700,7 +700,7 @@ namespace CardProduction
 			}
 		}
 
-		public int ManualSearch(string searchString, Enums.SearchTypes serarchType, Enums.SearchDirection direction, bool startFromTop)
+		public int ManualSearch(string searchString, Enums.SearchTypes searchType, Enums.SearchDirection direction, bool startFromTop)
 		{
 			if (searchString == string.Empty)
 				return -1;
@@ -744,7 +744,7 @@ namespace CardProduction
 					indexes.Add(dataGridView.SelectedRows[i].Index);
 				}
 			}
-			result = Search(currentIndex, serarchType, direction);
+			result = Search(currentIndex, searchType, direction);
 			if (result != -1)
 			{
 				DataGridViewRow row = dataGridView.Rows[result];
@@ -763,7 +763,7 @@ namespace CardProduction
 			return result;
 		}
 
-		private int Search(int startIndex, Enums.SearchTypes serarchType, Enums.SearchDirection direction)
+		private int Search(int startIndex, Enums.SearchTypes searchType, Enums.SearchDirection direction)
 		{
 			int index = 0;
 			if (direction != Enums.SearchDirection.NONE)
@@ -780,7 +780,7 @@ namespace CardProduction
 				{
 					string str = dataGridView.Rows[index].Cells[dataGridView.CurrentCell.ColumnIndex].FormattedValue.ToString();
 					str = str.ToUpper();
-					switch (serarchType)
+					switch (searchType)
 					{
 						case Enums.SearchTypes.STARTS_WITH:
 							if(str.StartsWith(searchWord.ToUpper()))
@@ -863,8 +863,7 @@ namespace CardProduction
 				return true;
 			}
 
-			bool result = UpdateDataSource(changed);
-			return result;
+			return UpdateDataSource(changed);
 		}
 
 		private bool UpdateDataSource(DataRow[] rows)
@@ -910,9 +909,9 @@ namespace CardProduction
 
 				logger.DebugFormat("Inside UpdateDataSource. isDataBinded = {0}", isDataBinded);
 
-				var dbProvide = new DbFactoryProvider(projConnSettings.ProviderName);
+				var dbProvider = new DbFactoryProvider(projConnSettings.ProviderName);
 
-				using (DbConnection conn = dbProvide.GetConnection())
+				using (DbConnection conn = dbProvider.GetConnection())
 				{
 					conn.ConnectionString = projConnSettings.ConnectionString;
 
@@ -930,12 +929,12 @@ namespace CardProduction
 
 						conn.Open();
 
-						using (DbCommand cmdBuilder = conn.CreateCommand())
+						using (DbCommand selectCommand = conn.CreateCommand())
 						{
-							cmdBuilder.CommandType = CommandType.Text;
-							cmdBuilder.CommandText = projConnSettings.QueryStrings[0];
+							selectCommand.CommandType = CommandType.Text;
+							selectCommand.CommandText = projConnSettings.QueryStrings[0];
 
-							using (DbDataAdapter da = dbProvide.GetDataAdapter(cmdBuilder))
+							using (DbDataAdapter da = dbProvider.GetDataAdapter(selectCommand))
 							{
 								// The Access handler is attached only when the table has one
 								// auto-increment key column. It is always detached again in the
@@ -947,25 +946,25 @@ namespace CardProduction
 									oleDbAdapter.RowUpdated += oleDbAdapter_RowUpdated;
 								}
 
-								using (DbCommandBuilder cmd = dbProvide.GetCommandBuilder())
+								using (DbCommandBuilder commandBuilder = dbProvider.GetCommandBuilder())
 								{
 
-									cmd.DataAdapter = da;
+									commandBuilder.DataAdapter = da;
 
-									cmd.ConflictOption = System.Data.ConflictOption.OverwriteChanges;
+									commandBuilder.ConflictOption = System.Data.ConflictOption.OverwriteChanges;
 
 									// Square-bracket identifier quoting is applied to every
 									// provider except System.Data.OracleClient.
 									if (projConnSettings.ProviderName != "System.Data.OracleClient")
 									{
-										cmd.QuotePrefix = "[";
-										cmd.QuoteSuffix = "]";
+										commandBuilder.QuotePrefix = "[";
+										commandBuilder.QuoteSuffix = "]";
 									}
 
 									// SetAllValues false makes updates set only the columns whose
 									// values changed. OverwriteChanges means the last writer wins
 									// instead of a concurrency check.
-									cmd.SetAllValues = false;
+									commandBuilder.SetAllValues = false;
 
 									da.AcceptChangesDuringUpdate = true;
 									da.MissingMappingAction = MissingMappingAction.Passthrough;
@@ -973,13 +972,13 @@ namespace CardProduction
 
 									da.ContinueUpdateOnError = false;
 
-									int count = 0;
+									int addedBeforeUpdate = 0;
 
 									foreach (DataRow r in rows)
 									{
 										if (r.RowState == DataRowState.Added)
 										{
-											count++;
+											addedBeforeUpdate++;
 										}
 									}
 
@@ -988,20 +987,20 @@ namespace CardProduction
 									// Added rows can be lower than the first.
 									da.Update(rows);
 
-									int count1 = 0;
+									int addedAfterUpdate = 0;
 
 									foreach (DataRow r in rows)
 									{
 										if (r.RowState == DataRowState.Added)
 										{
-											count1++;
+											addedAfterUpdate++;
 										}
 									}
 									// Rows still in Added state after Update were not inserted, so
 									// only the rows that actually reached the database raise the
 									// count. Example: 3 added before and 1 still added after adds
 									// 2.
-									totalRowCount = totalRowCount + count - count1;
+									totalRowCount = totalRowCount + addedBeforeUpdate - addedAfterUpdate;
 
 									conn.Close();
 								}

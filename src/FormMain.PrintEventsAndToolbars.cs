@@ -152,7 +152,6 @@ namespace CardProduction
         }
         internal void SetFilters(string[] filters)
         {
-            string[] f = dataGridFilterExtender1.GetFilters();
             dataGridFilterExtender1.SetFilters(filters);
         }
         #region ImagesWindow
@@ -180,7 +179,7 @@ namespace CardProduction
                 string columnName = (string)imageControl.DataSourcePropertyWrapper;
                 // A constant image has no column in the record.
                 if (columnName == null) continue;
-                dtRecords.Rows[currentCell.RowIndex][columnName] = (object)DBNull.Value;
+                dtRecords.Rows[currentCell.RowIndex][columnName] = DBNull.Value;
             }
             UpdateDataSource();
             UpdateAllViews();
@@ -598,7 +597,6 @@ namespace CardProduction
         #region File Menu
         private void databaseToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
         {
-            ProjectSettings settings = CurrentProjectSettings;
             changeColumnsOrderToolStripMenuItem.Enabled
                 = Permission.ChangeColumnOrder.Allow;
         }
@@ -931,7 +929,7 @@ namespace CardProduction
         /// </summary>
         private void dataGridView_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == ((char)27)/*Esc*/)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 CancelChanges(true);
             }
@@ -1167,9 +1165,7 @@ namespace CardProduction
         Bitmap[] ICardProductionApp.GetCardPreview()
         {
             UpdatePreviewWindow(dataGridView.CurrentRow);
-            var bitmaps = previewWindow.LastRenderedBitmaps;
-
-            return bitmaps;
+            return previewWindow.LastRenderedBitmaps;
         }
 
         bool ICardProductionApp.PrintFast()
